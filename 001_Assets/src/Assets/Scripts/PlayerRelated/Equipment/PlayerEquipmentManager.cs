@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+using Assets.Scripts.Developer;
+using Assets.Scripts.Purchasing;
+using UnityEngine;
+using UnityEngine.Networking;
+using Assets.Scripts.Utility;
+using Object = UnityEngine.Object;
+
+namespace Assets.Scripts.PlayerRelated.Equipment
+{
+	public class PlayerEquipmentManager : NetworkBehaviour
+	{
+		[SerializeField]
+		private ProductCategories categories;
+
+		private Dictionary<ProductCategory, Action<string>> registry;
+
+		public void Register(ProductCategory category, Action<string> onEquipped)
+		{}
+
+		public void OnEquipmentChange(ProductCategory category, string productId)
+		{}
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Assets.Scripts.SceneElements
+{
+    [CreateAssetMenu(menuName = "Data/Scene Element Reference")]
+    public class SceneElementReference : ScriptableObject
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Assets.Scripts.Store
+{
+    class StoreDisabler : MonoBehaviour
+    {
+        void Start()
+        {
+        }
+    }
+}

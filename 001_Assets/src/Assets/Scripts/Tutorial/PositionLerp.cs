@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Assets.Scripts.Tutorial
+{
+    public class PositionLerp : MonoBehaviour
+    {
+        [SerializeField] private float lerpSpeed;
+    }
+}

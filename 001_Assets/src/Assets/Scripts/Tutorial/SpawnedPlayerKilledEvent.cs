@@ -1,0 +1,12 @@
+using Assets.Scripts.PlayerRelated;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace Assets.Scripts.Tutorial
+{
+    public class SpawnedPlayerKilledEvent : MonoBehaviour
+    {
+        [SerializeField] private UnityEvent OnKilledEvent;
+        [SerializeField] private PrefabSpawnPoint spawner;
+    }
+}

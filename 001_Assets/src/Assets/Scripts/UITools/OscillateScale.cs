@@ -1,0 +1,34 @@
+using UnityEngine;
+
+namespace Assets.Scripts.UITools
+{
+    public class OscillateScale : MonoBehaviour
+    {
+        [SerializeField]
+        private AnimationCurve curve;
+
+        [SerializeField]
+        private float speed;
+
+        private RectTransform tf;
+
+        private float time;
+
+        void Awake()
+        {
+            tf = GetComponent<RectTransform>();
+            time = 0;
+        }
+
+        void Update()
+        {
+            float x = curve.Evaluate(time);
+            Vector3 value = new Vector3(x, x, 1.0f);
+            tf.localScale = value;
+            
+            time += Time.deltaTime * speed;
+
+            if (time >= 1.0f) time = 0.0f;
+        }
+    }
+}

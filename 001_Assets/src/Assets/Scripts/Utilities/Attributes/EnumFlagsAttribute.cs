@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Assets.Scripts.Utilities.Attributes
+{
+    public class EnumFlagsAttribute : PropertyAttribute
+    {
+    }
+}

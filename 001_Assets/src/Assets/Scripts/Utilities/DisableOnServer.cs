@@ -1,0 +1,25 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace Assets.Scripts.Utilities
+{
+    public class DisableOnServer : MonoBehaviour
+    {
+        [SerializeField]
+        private GameObject[] disable;
+
+        void Awake()
+        {
+            if (NetworkServer.active)
+            {
+                foreach (GameObject a in disable)
+                {
+                    if (a != null)
+                    {
+                        Destroy(a);
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace Assets.Scripts.Vallelio
+{
+    public class KeepAliveMessage : MessageBase
+    {
+
+    }
+}

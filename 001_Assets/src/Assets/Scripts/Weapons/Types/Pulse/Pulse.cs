@@ -1,0 +1,122 @@
+using Assets.Scripts.PlayerRelated;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+
+namespace Assets.Scripts.Weapons.Types.Pulse
+{
+    public class Pulse : NetworkBehaviour
+    {
+        public event VoidGameObject OnHitPlayer;
+        public delegate void VoidGameObject(GameObject go);
+
+        [SerializeField]
+        private float knockback = 0;
+        [SerializeField]
+        private AnimationCurve damageFalloff;
+        [SerializeField]
+        private AnimationCurve pulseSize;
+        [SerializeField]
+        private AnimationCurve alphaFade;
+
+        [SerializeField]
+        private float range;
+        [SerializeField]
+        private LayerMask mask;
+        [SerializeField]
+        private string playerTag;
+        [SerializeField]
+        private int damage;
+        [SerializeField]
+        private GameObject player;
+        [SerializeField]
+        private GameObject spriteObj;
+        [SerializeField]
+        private float speed = 1f;
+
+        [SerializeField]
+        private float updatePhysicsInterval = 0.1f;
+
+        private SpriteRenderer rend;
+
+        private string damageSource = string.Empty;
+        private float curRange = 0;
+        private float startTime = 0;
+        private List<GameObject> playersHit;
+        private float nextUpdatePhysicsInterval;
+
+        public string DamageSource
+        {
+            get
+            {
+                return damageSource;
+            }
+            set
+            {
+                this.damageSource = value;
+            }
+        }
+
+        public float Knockback
+        {
+            get
+            {
+                return this.knockback;
+            }
+            set
+            {
+                this.knockback = value;
+            }
+        }
+
+        public GameObject AssociatedPlayer
+        {
+            get
+            {
+                return player;
+            }
+            set
+            {
+                this.player = value;
+            }
+        }
+
+        void Awake()
+        {
+            if (this.spriteObj != null)
+            {
+                this.rend = this.spriteObj.GetComponent<SpriteRenderer>();
+            }
+
+            this.startTime = Time.time;
+            this.playersHit = new List<GameObject>();
+        }
+
+        void Update()
+        {
+            if (NetworkServer.active)
+            {
+            }
+            else if (NetworkClient.active)
+            {
+                this.UpdateClient();
+            }
+        }
+
+        void UpdateClient()
+        {
+            float delta = (Time.time - startTime) * this.speed;
+            float height = this.rend.sprite.texture.height;
+            float pixelsPerUnit = this.rend.sprite.pixelsPerUnit;
+            float virtualHeight = height / pixelsPerUnit;
+            float origSize = virtualHeight;
+            Color col = rend.color;
+            col.a = alphaFade.Evaluate(delta);
+            rend.color = col;
+
+            float calculatedSize = range * pulseSize.Evaluate(delta) / origSize * 2.0f;
+            gameObject.transform.localScale = new Vector3(calculatedSize, calculatedSize, gameObject.transform.localScale.z);
+        }
+    }
+}

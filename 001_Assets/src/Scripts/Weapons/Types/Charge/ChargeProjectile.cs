@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Assets.Scripts.Weapons.Charge
+{
+    public class ChargeProjectile : MonoBehaviour
+    {
+
+    }
+
+}

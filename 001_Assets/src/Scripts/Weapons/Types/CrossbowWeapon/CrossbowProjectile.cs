@@ -1,0 +1,25 @@
+using UnityEngine;
+
+namespace Assets.Scripts.Weapons.Types.CrossbowWeapon
+{
+    public class CrossbowProjectile : ProjectileScript
+    {
+        [SerializeField]
+        private bool applyFreeze = true;
+        [SerializeField]
+        private float freezeDuration = 1f;
+
+        public bool ApllyFreeze
+        {
+            get { return applyFreeze; }
+            set { applyFreeze = value; }
+        }
+
+        public float FreezeDuration
+        {
+            get { return freezeDuration; }
+            set { freezeDuration = value; }
+        }
+    }
+
+}

@@ -1,0 +1,11 @@
+namespace Assets.Scripts.Purchasing
+{
+	public class Receipt
+	{
+		public string Store;
+
+		public string TransactionID;
+
+		public string Payload;
+	}
+}

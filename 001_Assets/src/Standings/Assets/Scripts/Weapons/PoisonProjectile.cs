@@ -1,0 +1,29 @@
+using UnityEngine;
+
+using Assets.Scripts.AudioRelated;
+
+namespace Assets.Scripts.Weapons
+{
+    public class PoisonProjectile : ProjectileScript
+    {
+        [SerializeField]
+        private bool poisonEffect = true;
+        [SerializeField]
+        private int poisonLength = 20;
+        [SerializeField]
+        private int poisonDamagePerSecond = 2;
+
+        public bool PoisonEffect
+        {
+            get { return poisonEffect; }
+        }
+        public int PoisonLength
+        {
+            get { return poisonLength; }
+        }
+        public int PoisonDamage
+        {
+            get { return poisonDamagePerSecond; }
+        }
+    }
+}
