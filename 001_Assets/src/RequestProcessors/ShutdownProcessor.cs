@@ -1,4 +1,3 @@
-using Assets.Scripts.Mobile;
 using UnityEngine;
 
 namespace Assets.Scripts.Developer.RequestProcessors

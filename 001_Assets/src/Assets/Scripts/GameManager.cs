@@ -3,8 +3,6 @@ using Assets.Scripts.PlayerRelated;
 using Assets.Scripts.PlayerRelated.Equipment;
 using Assets.Scripts.Stats.Data;
 using Assets.Scripts.Tutorial;
-using Assets.Scripts.Ui.Wallet;
-using GoogleMobileAds.Api;
 using System;
 using System.Collections.Generic;
 using System.Linq;

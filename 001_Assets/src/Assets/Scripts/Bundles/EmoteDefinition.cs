@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using Assets.Scripts.Chat;
-using Assets.Scripts.Localization;
-using Assets.Scripts.PlayerRelated.Effects;
 using Assets.Scripts.Purchasing;
 using UnityEngine;
 

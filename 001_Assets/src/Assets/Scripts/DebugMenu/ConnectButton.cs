@@ -1,5 +1,4 @@
 using Assets.Scripts.Vallelio;
-using Assets.Scripts.Network.NetworkEvents;
 using Assets.Scripts.UITools;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -1,5 +1,4 @@
 using Assets.Scripts.PlayerRelated.Control;
-using Assets.Scripts.Utility;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,13 +1,10 @@
 using Assets.Scripts.AdRelated;
-using Assets.Scripts.Analytics;
 using Assets.Scripts.Vallelio;
 using Assets.Scripts.PlayerRelated.Control;
 using Assets.Scripts.PortalRelated;
-using Assets.Scripts.SpawnRelated.Spawnables;
 using Assets.Scripts.Weapons;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.Tilemaps;
 using Random = UnityEngine.Random;
 
 namespace Assets.Scripts.PlayerRelated

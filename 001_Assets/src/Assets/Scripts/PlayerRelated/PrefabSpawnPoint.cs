@@ -1,7 +1,6 @@
 using Assets.Scripts.Vallelio;
 using UnityEngine;
 using UnityEngine.Networking;
-using BetterUtil.Internal.Extensions;
 using Assets.Scripts.PlayerRelated;
 
 namespace Assets.Scripts.PlayerRelated

@@ -1,7 +1,6 @@
 using Assets.Scripts.Vallelio;
 using UnityEngine;
 using UnityEngine.Networking;
-using BetterUtil.Internal.Extensions;
 
 namespace Assets.Scripts.PowerUpRelated
 {

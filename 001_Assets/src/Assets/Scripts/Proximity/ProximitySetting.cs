@@ -1,5 +1,3 @@
-using Assets.Scripts.Data;
-using BetterUtil.Internal.Extensions;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -1,4 +1,3 @@
-using Callbacks;
 using UnityEngine;
 
 namespace Assets.Scripts.ServerChecklist

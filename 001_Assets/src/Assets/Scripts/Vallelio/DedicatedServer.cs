@@ -1,5 +1,4 @@
 using Assets.Scripts.ServerChecklist;
-using CUDLR;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;

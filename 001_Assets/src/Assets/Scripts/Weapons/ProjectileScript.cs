@@ -4,12 +4,7 @@ using UnityEngine.Networking;
 using System.Collections.Generic;
 
 using Assets.Scripts.PlayerRelated;
-using Assets.Scripts.TutorialRelated;
 using Assets.Scripts.Developer.RequestProcessors;
-using Assets.Scripts.Environment;
-using Assets.Scripts.Environment.Hazards.HealingStation;
-using Assets.Scripts.UI.GameOverMessages;
-using Assets.Scripts.GameMiscellaneous.ObjectPooling;
 
 namespace Assets.Scripts.Weapons
 {

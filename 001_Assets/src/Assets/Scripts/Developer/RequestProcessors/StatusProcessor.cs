@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Net;
-using BetterUtil.Request;
 using Assets.Scripts.PlayerRelated;
 
 namespace Assets.Scripts.Developer.RequestProcessors

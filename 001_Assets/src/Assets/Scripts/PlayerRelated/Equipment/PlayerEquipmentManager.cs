@@ -4,7 +4,6 @@ using Assets.Scripts.Developer;
 using Assets.Scripts.Purchasing;
 using UnityEngine;
 using UnityEngine.Networking;
-using Assets.Scripts.Utility;
 using Object = UnityEngine.Object;
 
 namespace Assets.Scripts.PlayerRelated.Equipment

@@ -1,4 +1,3 @@
-using Assets.Scripts.Data;
 using Assets.Scripts.SessionPoints.Data;
 using UnityEngine;
 using UnityEngine.Networking;

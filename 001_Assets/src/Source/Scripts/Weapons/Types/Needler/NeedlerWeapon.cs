@@ -1,4 +1,3 @@
-using Assets.Scripts.Grid;
 using UnityEngine;
 using UnityEngine.Networking;
 

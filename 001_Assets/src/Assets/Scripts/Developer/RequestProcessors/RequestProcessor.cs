@@ -1,0 +1,11 @@
+using System.Net;
+
+namespace Assets.Scripts.Developer.RequestProcessors
+{
+    public interface RequestProcessor
+    {
+        string Key { get; }
+
+        string Process(HttpListenerRequest request);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Assets.Scripts
+{
+    public enum MsgGroup : short
+    {
+        VersionCheck = 52,
+        TopPlayer = 55
+    }
+}

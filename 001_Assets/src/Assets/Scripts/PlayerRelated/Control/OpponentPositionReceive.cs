@@ -1,0 +1,9 @@
+namespace Assets.Scripts.PlayerRelated.Control
+{
+	public class OpponentPositionReceive
+	{
+		public static void Setup()
+		{
+		}
+	}
+}

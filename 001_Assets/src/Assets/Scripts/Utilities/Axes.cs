@@ -1,0 +1,8 @@
+namespace BetterUtil
+{
+    public enum Axes
+    {
+        X,
+        Y
+    }
+}

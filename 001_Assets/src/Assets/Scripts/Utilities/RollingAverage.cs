@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+
+namespace Assets.Scripts.Utilities
+{
+    public class RollingAverage
+    {
+        private readonly Queue<float> samples = new Queue<float>();
+        private readonly int maxSamples;
+        private float sum;
+
+        public RollingAverage(int samples, float initial)
+        {
+            maxSamples = samples < 1 ? 1 : samples;
+            for (int i = 0; i < maxSamples; i++)
+                AddSample(initial);
+        }
+
+        public float Average
+        {
+            get { return sum / samples.Count; }
+        }
+
+        public void AddSample(float sample)
+        {
+            samples.Enqueue(sample);
+            sum += sample;
+            if (samples.Count > maxSamples)
+                sum -= samples.Dequeue();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Assets.Scripts.Vallelio
+{
+    public class Server : MonoBehaviour
+    {
+        public void StartServer()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Assets.Scripts.Vallelio
+{
+    [Flags]
+    public enum ServerMode
+    {
+        Standard = 1,
+        WebSockets = 2
+    }
+}
