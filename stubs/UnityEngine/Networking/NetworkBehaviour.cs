@@ -101,7 +101,8 @@ namespace UnityEngine.Networking
             Invoker inv;
             if (!s_Invokers.TryGetValue(cmdHash, out inv) || inv.kind != kind) return false;
             if (GetType() != inv.invokeClass && !GetType().IsSubclassOf(inv.invokeClass)) return false;
-            inv.invokeFunction(this, reader);
+            // The registered function calls the method whose body starts with RemoteCall.Intercept: let it run.
+            RemoteCall.RunDelivered(this, inv.name, () => inv.invokeFunction(this, reader));
             return true;
         }
 
@@ -223,15 +224,32 @@ namespace UnityEngine.Networking
         /// <summary>The channel for this behaviour's updates: [NetworkSettings(channel)] or 0.</summary>
         public virtual int GetNetworkChannel()
         {
-            var settings = GetType().GetCustomAttribute<NetworkSettingsAttribute>(true);
+            var settings = Settings(GetType());
             return settings != null ? settings.channel : Channels.DefaultReliable;
         }
 
         /// <summary>Seconds between updates: [NetworkSettings(sendInterval)] or 0.1.</summary>
         public virtual float GetNetworkSendInterval()
         {
-            var settings = GetType().GetCustomAttribute<NetworkSettingsAttribute>(true);
+            var settings = Settings(GetType());
             return settings != null ? settings.sendInterval : 0.1f;
+        }
+
+        private static readonly Dictionary<Type, NetworkSettingsAttribute> s_Settings = new Dictionary<Type, NetworkSettingsAttribute>();
+
+        /// <summary>The type's [NetworkSettings] (cached: the server asks every frame).</summary>
+        private static NetworkSettingsAttribute Settings(Type type)
+        {
+            lock (s_Settings)
+            {
+                NetworkSettingsAttribute settings;
+                if (!s_Settings.TryGetValue(type, out settings))
+                {
+                    settings = type.GetCustomAttribute<NetworkSettingsAttribute>(true);
+                    s_Settings[type] = settings;
+                }
+                return settings;
+            }
         }
 
         #endregion

@@ -312,6 +312,12 @@ namespace UnityEngine.Networking
             s_IsReady = false;
         }
 
+        /// <summary>Gets the scene's networked objects ready to be matched with the server's: gives a sceneId (see SceneIds) to every unspawned NetworkIdentity that has none. NetworkClient.Connect calls it.</summary>
+        public static void PrepareToSpawnSceneObjects()
+        {
+            SceneIds.Assign();
+        }
+
         /// <summary>Records the local player (on the Owner message) and tells its behaviours.</summary>
         internal static void SetLocalPlayer(NetworkIdentity uv, short playerControllerId)
         {

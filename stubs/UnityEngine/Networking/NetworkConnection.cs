@@ -162,7 +162,15 @@ namespace UnityEngine.Networking
                 {
                     lastMessageTime = Time.time;
                     var msg = new NetworkMessage { msgType = msgType, reader = payload, conn = this, channelId = channelId };
-                    handler(msg);
+                    try
+                    {
+                        handler(msg);
+                    }
+                    catch (Exception e)
+                    {
+                        // As Unity logs an exception thrown by a handler; the next messages still arrive.
+                        UnityEngine.Host.Engine.LogException(e);
+                    }
                 }
                 else
                 {

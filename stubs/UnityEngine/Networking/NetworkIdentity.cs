@@ -90,6 +90,9 @@ namespace UnityEngine.Networking
 
         internal void SetSceneId(NetworkSceneId newSceneId) { m_SceneId = newSceneId; }
 
+        /// <summary>A client object made by a spawn handler takes the server's assetId (for its unspawn handler).</summary>
+        internal void ForceAssetId(NetworkHash128 newAssetId) { m_AssetId = newAssetId; }
+
         internal void SetConnectionToServer(NetworkConnection conn) { m_ConnectionToServer = conn; }
 
         internal void SetConnectionToClient(NetworkConnection conn, short newPlayerControllerId)

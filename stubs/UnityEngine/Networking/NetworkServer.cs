@@ -32,6 +32,7 @@ namespace UnityEngine.Networking
         public static bool localClientActive { get { return s_LocalClientActive; } }
         public static bool dontListen { get; set; }
         public static bool useWebSockets { get; set; }
+        /// <summary>The port listened on; after Listen(0), the port actually bound.</summary>
         public static int listenPort { get { return s_ServerPort; } }
         public static int serverHostId { get { return s_ServerHostId; } }
         public static float maxDelay { get; set; } = 0.1f;
@@ -57,6 +58,9 @@ namespace UnityEngine.Networking
                     Debug.LogError("StartServer listen failed.");
                     return false;
                 }
+                // Port 0 binds a free port: listenPort tells which.
+                var bound = NetworkBackend.Current.ListenPort;
+                if (bound > 0) s_ServerPort = bound;
                 s_ServerHostId = 0;
             }
             s_Active = true;
@@ -252,7 +256,7 @@ namespace UnityEngine.Networking
             if (conn.isReady) return;
             conn.isReady = true;
             NetworkBackend.Current.ClientReady(conn, false);
-            foreach (var uv in s_Objects.Values.ToArray())
+            foreach (var uv in s_Objects.Values.Where(v => v != null).OrderBy(v => v.netId.Value).ToArray())
             {
                 if (uv == null || uv.gameObject == null || !uv.gameObject.activeSelf) continue;
                 if (uv.OnCheckObserver(conn)) uv.AddObserver(conn);
@@ -372,10 +376,11 @@ namespace UnityEngine.Networking
             Spawn(obj);
         }
 
-        /// <summary>Spawns the scene's networked objects (those with a sceneId) that are not spawned yet.</summary>
+        /// <summary>Spawns the scene's networked objects (those with a sceneId) that are not spawned yet; unspawned NetworkIdentities without a sceneId get one first (see SceneIds).</summary>
         public static bool SpawnObjects()
         {
             if (!s_Active) return true;
+            SceneIds.Assign();
             var sceneObjects = Engine.Live()
                 .SelectMany(g => g.GetComponents<NetworkIdentity>())
                 .Where(uv => !uv.sceneId.IsEmpty() && uv.netId.IsEmpty())

@@ -147,7 +147,7 @@ namespace UnityEngine.Networking
     /// <summary>
     /// The seam where a transport and the object protocol plug in (not Unity API). The UNET stand-in keeps
     /// all state (connections, handlers, spawned objects, observers, ready, players) and frames messages;
-    /// everything that must leave this process goes through NetworkBackend.Current. The default moves
+    /// everything that must leave this process goes through NetworkBackend.Current. This base class moves
     /// nothing: Listen and Connect succeed but no peer ever connects, sends are dropped.
     ///
     /// A backend reports events back through: NetworkServer.TransportConnected(conn) (after
@@ -155,10 +155,13 @@ namespace UnityEngine.Networking
     /// NetworkServer.TransportDisconnected(conn), NetworkClient.TransportConnected(),
     /// NetworkClient.TransportDisconnected(), NetworkClient.TransportError(error), and
     /// conn.TransportReceive(bytes, count, channelId) for received bytes (framed messages).
+    ///
+    /// Current is a TcpBackend (TcpTransport.cs: TCP sockets pumped in Engine.PreUpdate) whose object
+    /// protocol is NetworkProtocolBackend (Protocol.cs); a test may set another one.
     /// </summary>
     internal class NetworkBackend
     {
-        internal static NetworkBackend Current = new NetworkBackend();
+        internal static NetworkBackend Current = new TcpBackend();
 
         // --- transport ---
 
@@ -178,6 +181,15 @@ namespace UnityEngine.Networking
         public virtual void Disconnect(NetworkConnection conn) { }
 
         public virtual int RemotePort(NetworkConnection conn) { return 0; }
+
+        /// <summary>The port actually bound by the last Listen (useful with port 0); -1 when unknown.</summary>
+        public virtual int ListenPort { get { return -1; } }
+
+        /// <summary>Engine.PreUpdate: accept, connect, read and deliver to the game (main thread).</summary>
+        public virtual void Pump() { }
+
+        /// <summary>Engine.PostLateUpdate: send the SyncVars and what is queued.</summary>
+        public virtual void LateUpdate() { }
 
         // --- object protocol (UNET's spawn/destroy/owner/SyncVar messages) ---
 
@@ -218,7 +230,7 @@ namespace UnityEngine.Networking
         }
     }
 
-    /// <summary>Hooks the UNET stand-in into the host loop: clears its static state on Engine.Reset, unspawns destroyed objects.</summary>
+    /// <summary>Hooks the UNET stand-in into the host loop: pumps the transport before Update, sends SyncVars after LateUpdate, clears its static state on Engine.Reset, unspawns destroyed objects.</summary>
     internal static class NetworkingModule
     {
 #pragma warning disable CA2255
@@ -228,6 +240,8 @@ namespace UnityEngine.Networking
         {
             Engine.Resetting += ResetAll;
             Engine.Destroying += OnDestroying;
+            Engine.PreUpdate += () => NetworkBackend.Current.Pump();
+            Engine.PostLateUpdate += () => NetworkBackend.Current.LateUpdate();
         }
 
         private static void OnDestroying(GameObject go)

@@ -4,8 +4,12 @@ namespace Assets.Scripts.Vallelio
 {
     public class Server : MonoBehaviour
     {
+        [SerializeField]
+        private HotNetworkManager manager;
+
         public void StartServer()
         {
+            manager.StartServer();
         }
     }
 }

@@ -173,6 +173,7 @@ namespace Assets.Scripts.Vallelio
         public override void OnServerConnect(NetworkConnection conn)
         {
             base.OnServerConnect(conn);
+            conn.Send((short) MsgGroup.VersionCheck, new VersionMessage(new Version(Application.version)));
             OnClientConnectEvent.Invoke(conn);
         }
 

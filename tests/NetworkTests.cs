@@ -1,0 +1,66 @@
+using System;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary> A dedicated server and clients, each in its own world, over loopback. </summary>
+    public class NetworkTests : IDisposable
+    {
+        private readonly int port = World.FreePort();
+        private readonly World server;
+        private World client;
+
+        public NetworkTests()
+        {
+            server = World.Server(port);
+        }
+
+        public void Dispose()
+        {
+            client?.Dispose();
+            server.Dispose();
+            Environment.SetEnvironmentVariable("UNITY_APP_VERSION", null);
+        }
+
+        private void Join(string version)
+        {
+            Environment.SetEnvironmentVariable("UNITY_APP_VERSION", version);
+            client = World.Client();
+            client.Frame();
+            Assert.Equal("", client.Do("type Address 127.0.0.1:" + port));
+            Assert.Equal("", client.Do("click JoinButton"));
+        }
+
+        private bool VersionPassed()
+        {
+            return (bool)client.Type("Assets.Scripts.Vallelio.VersionChecker").GetProperty("VersionPassed").GetValue(null);
+        }
+
+        [Fact]
+        public void SameMajorVersionPasses()
+        {
+            Join("1.4");
+            World.RunUntil(VersionPassed, "version check", 10f, server, client);
+            Assert.DoesNotContain("PopupText", client.Ui());
+        }
+
+        [Fact]
+        public void OtherMajorVersionShowsTheUpdatePopup()
+        {
+            Join("2.0");
+            World.RunUntil(() => client.Ui().Contains("PopupText: A new version"), "update popup", 10f, server, client);
+            Assert.False(VersionPassed());
+        }
+
+        [Fact]
+        public void ServerAnswersTheTypedNameWithItsTags()
+        {
+            Join("1.0");
+            World.RunUntil(VersionPassed, "connect", 10f, server, client);
+            client.Do("type Name riley");
+            World.RunUntil(() => client.Ui().Contains("Tags: {Developer, DoubleJump}"), "riley's tags", 10f, server, client);
+            client.Do("type Name bob");
+            World.RunUntil(() => client.Ui().Contains("Tags: {Rando}"), "a rando's tags", 10f, server, client);
+        }
+    }
+}
