@@ -15,7 +15,7 @@ namespace Example
     {
         public const float FrameTime = 1f / 60f;
 
-        /// <summary>Builds the scene that the arguments ask for: server [--port N] or client [--server HOST:PORT].</summary>
+        /// <summary>Builds the scene that the arguments ask for: server [--port N] or client [--web HOST:PORT].</summary>
         public static bool Start(string[] args)
         {
             var settings = Settings.Parse(args);
@@ -111,7 +111,7 @@ namespace Example
     {
         public string Role = "";
         public int Port = 7777;
-        public string Server = "";
+        public string Web = "127.0.0.1:8080";
 
         public static Settings Parse(string[] args)
         {
@@ -119,7 +119,7 @@ namespace Example
             for (var i = 1; i + 1 < args.Length; i += 2)
             {
                 if (args[i] == "--port") s.Port = int.Parse(args[i + 1]);
-                else if (args[i] == "--server") s.Server = args[i + 1];
+                else if (args[i] == "--web") s.Web = args[i + 1];
             }
             return s;
         }

@@ -14,7 +14,7 @@ namespace Example
         {
             if (args.Length == 0 || !Host.Start(args))
             {
-                Console.Error.WriteLine("usage: example server [--port N] | client [--server HOST:PORT]");
+                Console.Error.WriteLine("usage: example server [--port N] | client [--web HOST:PORT]");
                 return 2;
             }
             var lines = new BlockingCollection<string>();

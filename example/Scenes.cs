@@ -17,6 +17,7 @@ namespace Example
             Engine.Set(dedicated.AddComponent<Server>(), "manager", manager);
             Engine.Set(dedicated.AddComponent<DedicatedServer>(), "manager", manager);
             new GameObject("PlayerTags").AddComponent<PlayerTagServer>();
+            Operations.Server(settings, manager);
         }
 
         public static void Client(Settings settings)
@@ -44,7 +45,14 @@ namespace Example
             Engine.Set(joiner, "address", Ui.Input(joinMenu.transform, "Address"));
             Engine.Set(joiner, "status", status);
             Engine.Set(joiner, "connectTimeout", 10f);
+            // The matchmaker and its server list are the game's web servers: the stand-in in stubs/GameWeb.
+            Engine.Set(joiner, "mmServerList", "http://" + settings.Web + "/matchmakers");
+            Engine.Set(joiner, "amazonServer", settings.Web.Split(':')[0]);
+            Engine.Set(joiner, "mmPort", settings.Web.Contains(":") ? ":" + settings.Web.Split(':')[1] : "");
+            Engine.Set(joiner, "standardServerPath", "/server");
             Ui.Button(joinMenu.transform, "JoinButton", joiner.Join, () => startMenu.SetActive(true), () => tags.SetActive(true));
+            DebugMenu.Client(settings, canvas, joiner);
+            Operations.Client(settings, canvas);
         }
 
         private static HotNetworkManager Manager(Settings settings)
