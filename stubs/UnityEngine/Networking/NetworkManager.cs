@@ -337,7 +337,23 @@ namespace UnityEngine.Networking
             {
                 ClientScene.Ready(conn);
                 if (m_AutoCreatePlayer) ClientScene.AddPlayer(0);
+                return;
             }
+            // The online scene loads first (UNET: the server's scene message), then the client is ready.
+            UnityEngine.Events.UnityAction<SceneManagement.Scene, SceneManagement.LoadSceneMode> loaded = null;
+            loaded = (scene, mode) =>
+            {
+                SceneManagement.SceneManager.sceneLoaded -= loaded;
+                OnClientSceneChanged(conn);
+            };
+            SceneManagement.SceneManager.sceneLoaded += loaded;
+            SceneManagement.SceneManager.LoadScene(m_OnlineScene);
+        }
+
+        public virtual void OnClientSceneChanged(NetworkConnection conn)
+        {
+            ClientScene.Ready(conn);
+            if (m_AutoCreatePlayer) ClientScene.AddPlayer(0);
         }
 
         public virtual void OnClientDisconnect(NetworkConnection conn)

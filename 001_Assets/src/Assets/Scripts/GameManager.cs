@@ -197,6 +197,24 @@ public class GameManager : NetworkBehaviour
 
     public static void CreatePlayer(AddPlayerData data, int points)
     {
+        var player = (GameObject)Instantiate(data.PlayerPrefab, data.StartPosition, data.StartRotation);
+        var uuid = data.Msg.Uuid == Guid.Empty ? Guid.NewGuid() : data.Msg.Uuid;
+        var playerManager = new PlayerManager
+        {
+            m_Instance = player,
+            m_PlayerName = data.Name,
+            connectionId = data.Connection.connectionId,
+            uuid = uuid
+        };
+        playerManager.Setup();
+        playerManager.experienceManager.ExpUuid = uuid;
+        m_Players.Add(playerManager);
+
+        NetworkServer.AddPlayerForConnection(data.Connection, player, data.ControllerId);
+        if (data.Msg.Uuid == Guid.Empty)
+            data.Connection.Send(62, new ExpUuidMessage(uuid));
+        ApplyEquipmentToConnection(data.Connection);
+        HotNetworkManager.Instance.RaiseOnServerAddedPlayerEvent(player);
 	}
 
     public int GetRespawnXp(int xp)
@@ -217,6 +235,7 @@ public class GameManager : NetworkBehaviour
 
 	public static void AddPlayer(AddPlayerData data)
     {
+        CreatePlayer(data, 0);
 	}
 
 	public int CalculateXPOnRespawn(GameObject player){

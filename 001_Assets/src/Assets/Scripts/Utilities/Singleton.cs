@@ -19,5 +19,10 @@ namespace Assets.Scripts.Utilities
         {
             mInstance = this as T;
         }
+
+        protected void OnEnable()
+        {
+            if (mInstance == null) mInstance = this as T;
+        }
     }
 }

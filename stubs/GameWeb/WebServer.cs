@@ -1,0 +1,53 @@
+// Stands in for the game's web servers, on 127.0.0.1 only: the matchmaker that ServerJoiner asks
+// (/matchmakers: its hosts, one a line; /server: the game server's ServerData) and the debug
+// menu's server list (/servers: an array of them, behind Basic auth when a user:password is set).
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Text;
+using System.Threading;
+
+namespace GameWeb
+{
+    public sealed class WebServer : IDisposable
+    {
+        private readonly HttpListener listener = new HttpListener();
+        public readonly ConcurrentDictionary<string, Func<string>> Pages = new ConcurrentDictionary<string, Func<string>>();
+        public string Auth;
+
+        public static WebServer Start(int port, string gameAddress, int gamePort, string auth = null)
+        {
+            var web = new WebServer { Auth = auth };
+            var server = "{\"ip\":\"" + gameAddress + "\",\"gamePort\":" + gamePort + ",\"playerCount\":0,\"maxPlayerCount\":0,\"name\":\"local\",\"port\":" + gamePort + ",\"version\":\"\"}";
+            web.Pages["/matchmakers"] = () => "127.0.0.1";
+            web.Pages["/server"] = () => server;
+            web.Pages["/servers"] = () => "[" + server + "]";
+            web.listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            web.listener.Start();
+            new Thread(web.Serve) { IsBackground = true }.Start();
+            return web;
+        }
+
+        private void Serve()
+        {
+            while (true)
+            {
+                HttpListenerContext context;
+                try { context = listener.GetContext(); }
+                catch (Exception) { return; }
+                var path = context.Request.Url.AbsolutePath;
+                var status = Pages.TryGetValue(path, out var page) ? 200 : 404;
+                if (status == 200 && path == "/servers" && Auth != null && context.Request.Headers["Authorization"] != "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(Auth))) status = 401;
+                var body = Encoding.UTF8.GetBytes(status == 200 ? page() : status == 401 ? "Unauthorized" : "Not found");
+                context.Response.StatusCode = status;
+                try { context.Response.OutputStream.Write(body, 0, body.Length); context.Response.Close(); }
+                catch (Exception) { }
+            }
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+        }
+    }
+}

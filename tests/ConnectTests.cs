@@ -1,0 +1,74 @@
+using System;
+using GameWeb;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary> A client finds the server through the matchmaker stand-in (GameWeb), or fails to connect, or picks it from the debug server list. </summary>
+    public class ConnectTests : IDisposable
+    {
+        private readonly int port = World.FreePort();
+        private readonly int webPort = World.FreePort();
+        private readonly WebServer web;
+        private World server, client;
+
+        public ConnectTests()
+        {
+            web = WebServer.Start(webPort, "127.0.0.1", port, "dev:secret");
+        }
+
+        public void Dispose()
+        {
+            client?.Dispose();
+            server?.Dispose();
+            web.Dispose();
+            Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", null);
+        }
+
+        private bool VersionPassed()
+        {
+            return (bool)client.Type("Assets.Scripts.Vallelio.VersionChecker").GetProperty("VersionPassed").GetValue(null);
+        }
+
+        [Fact]
+        public void ReleaseClientConnectsThroughTheMatchmaker()
+        {
+            server = World.Server(port);
+            client = World.Client("--web", "127.0.0.1:" + webPort);
+            World.RunUntil(VersionPassed, "connect through the matchmaker", 10f, server, client);
+            Assert.DoesNotContain("PopupText", client.Ui());
+        }
+
+        [Fact]
+        public void WithNoServerTheUnableToConnectPopupShowsAfterTheTimeout()
+        {
+            client = World.Client("--web", "127.0.0.1:" + webPort);
+            World.Run(540, client);
+            Assert.DoesNotContain("PopupText", client.Ui());
+            World.RunUntil(() => client.Ui().Contains("PopupText: Unable to connect to server! You may need to update the game"), "unable to connect popup", 10f, client);
+            Assert.False(VersionPassed());
+        }
+
+        [Fact]
+        public void DebugServerListConnectsToTheSelectedListing()
+        {
+            Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", "1");
+            server = World.Server(port);
+            client = World.Client();
+            client.Frame();
+            var address = "http://127.0.0.1:" + webPort + "/servers";
+            Assert.Equal("", client.Do("type ServerList " + address));
+            Assert.Equal("", client.Do("type Username dev"));
+            Assert.Equal("", client.Do("type Password secret"));
+            Assert.Equal("", client.Do("click SearchButton"));
+            World.RunUntil(() => client.Ui().Contains("Member(Clone): " + address), "server listing", 10f, client);
+            Assert.Contains("Member(Clone): " + port, client.Ui());
+            client.Frame();
+            Assert.DoesNotContain("Selected:", client.Ui());
+            Assert.Equal("", client.Do("click Listing(Clone)"));
+            Assert.Contains("Selected: *", client.Ui());
+            Assert.Equal("", client.Do("click ConnectButton"));
+            World.RunUntil(VersionPassed, "connect to the listing", 10f, server, client);
+        }
+    }
+}
