@@ -183,6 +183,8 @@ namespace Example
             Engine.Set(setup, "nameCanvas", nameCanvas);
             Engine.Set(setup, "mouseIndicator", mouseIndicator);
             Engine.Set(setup, "damageIndicator", damage);
+            Movement.Player(this, player);
+            Store.Player(this, player);
             return player;
         }
     }

@@ -36,6 +36,8 @@ namespace Example
             new GameObject("PlayerTags").AddComponent<PlayerTagServer>();
             Game();
             Operations.Server(settings, manager);
+            Movement.Server(settings);
+            Store.Server(settings);
         }
 
         public static void Client(Settings settings)
@@ -112,6 +114,8 @@ namespace Example
 
             DebugMenu.Client(settings, canvas, joiner);
             Operations.Client(settings, canvas);
+            Movement.Client(settings, canvas);
+            Store.Client(settings, canvas);
         }
 
         private static HotNetworkManager Manager(Settings settings)
@@ -216,6 +220,8 @@ namespace Example
             foreach (var curve in new[] { "menuFadeInCurve", "notificationTextFadeInCurve" })
                 Engine.Set(death, curve, AnimationCurve.Linear(0f, 0f, 0.5f, 1f));
             Engine.Set(death, "notificationTextFadeOutCurve", AnimationCurve.Linear(0f, 1f, 0.5f, 0f));
+            Movement.ClientGame(settings, hud.transform);
+            Store.ClientGame(settings, hud.transform);
         }
     }
 

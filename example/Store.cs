@@ -1,0 +1,24 @@
+// The store (products, purchases, equipment on players, emotes and chat) in the prefabs and scenes.
+using UnityEngine;
+
+namespace Example
+{
+    public static class Store
+    {
+        public static void Player(Prefabs assets, GameObject player)
+        {
+        }
+
+        public static void Server(Settings settings)
+        {
+        }
+
+        public static void Client(Settings settings, Transform canvas)
+        {
+        }
+
+        public static void ClientGame(Settings settings, Transform hud)
+        {
+        }
+    }
+}
