@@ -183,6 +183,7 @@ namespace Example
             Engine.Set(setup, "nameCanvas", nameCanvas);
             Engine.Set(setup, "mouseIndicator", mouseIndicator);
             Engine.Set(setup, "damageIndicator", damage);
+            Operations.Player(this, player);
             Movement.Player(this, player);
             Store.Player(this, player);
             return player;

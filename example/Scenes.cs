@@ -113,7 +113,6 @@ namespace Example
             Engine.Set(nameInput.gameObject.AddComponent<InputSubmitHandler>(), "button", play);
 
             DebugMenu.Client(settings, canvas, joiner);
-            Operations.Client(settings, canvas);
             Movement.Client(settings, canvas);
             Store.Client(settings, canvas);
         }
@@ -220,6 +219,7 @@ namespace Example
             foreach (var curve in new[] { "menuFadeInCurve", "notificationTextFadeInCurve" })
                 Engine.Set(death, curve, AnimationCurve.Linear(0f, 0f, 0.5f, 1f));
             Engine.Set(death, "notificationTextFadeOutCurve", AnimationCurve.Linear(0f, 1f, 0.5f, 0f));
+            Operations.ClientGame(settings, hud.transform);
             Movement.ClientGame(settings, hud.transform);
             Store.ClientGame(settings, hud.transform);
         }

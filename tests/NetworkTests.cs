@@ -20,11 +20,13 @@ namespace Tests
             client?.Dispose();
             server.Dispose();
             Environment.SetEnvironmentVariable("UNITY_APP_VERSION", null);
+            Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", null);
         }
 
         private void Join(string version)
         {
             Environment.SetEnvironmentVariable("UNITY_APP_VERSION", version);
+            Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", "1");
             client = World.Client();
             client.Frame();
             Assert.Equal("", client.Do("type Address 127.0.0.1:" + port));

@@ -1,14 +1,26 @@
+using Assets.Scripts.Announcement;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace Assets.Scripts.Developer.RequestProcessors
 {
     public class AnnouncementProcessor : MonoBehaviour, RequestProcessor
     {
+        private const short AnnouncementMsgType = 50;
+
         public string Key { get { return "announcement";} }
 
         public string Process(System.Net.HttpListenerRequest request)
         {
+            float seconds;
+            float.TryParse(request.QueryString["seconds"], out seconds);
+            Announce(request.QueryString["text"], seconds);
             return "OK";
+        }
+
+        public static void Announce(string text, float seconds)
+        {
+            NetworkServer.SendToAll(AnnouncementMsgType, new AnnouncementMessage(text, seconds));
         }
     }
 }

@@ -1,3 +1,4 @@
+using Assets.Scripts.Vallelio;
 using UnityEngine;
 
 // ReSharper disable once CheckNamespace
@@ -9,7 +10,7 @@ namespace Assets.Scripts.Developer.RequestProcessors
 
         public string Process(System.Net.HttpListenerRequest request)
         {
-            return null;
+            return HotNetworkManager.GetNumPlayers().ToString();
         }
     }
 }

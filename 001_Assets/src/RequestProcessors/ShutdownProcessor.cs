@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 
 namespace Assets.Scripts.Developer.RequestProcessors
@@ -15,7 +16,23 @@ namespace Assets.Scripts.Developer.RequestProcessors
 
         public string Process(System.Net.HttpListenerRequest request)
         {
+            float seconds;
+            float.TryParse(request.QueryString["seconds"], out seconds);
+            StartCoroutine(ShutDown(seconds));
             return "OK";
+        }
+
+        private IEnumerator ShutDown(float seconds)
+        {
+            while (seconds > 0f)
+            {
+                float wait = Mathf.Min(announcementInterval, seconds);
+                AnnouncementProcessor.Announce(announcement.Replace("{time}", Mathf.CeilToInt(seconds).ToString()), wait);
+                yield return new WaitForSeconds(wait);
+                seconds -= wait;
+            }
+            shuttingDown = true;
+            Application.Quit();
         }
 
         void OnApplicationQuit()

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.Networking;
 using Assets.Scripts.Utilities;
+using Assets.Scripts.Vallelio;
 
 namespace Assets.Scripts.Developer
 {
@@ -16,6 +17,8 @@ namespace Assets.Scripts.Developer
         [SerializeField] private float pingTimeout;
 
         public event Action<float> OnAveragePing;
+
+        public static event Action<short> OnClientRtt;
 
         [SerializeField] private float analyticsInterval;
         private float analyticsNext;
@@ -63,6 +66,9 @@ namespace Assets.Scripts.Developer
         [Command]
         private void CmdPing(int id, short latestRttMs)
         {
+            if (OnClientRtt != null)
+                OnClientRtt(latestRttMs);
+            RpcPing(id, HotNetworkManager.GetNumPlayers());
         }
 
         [ClientRpc]

@@ -10,6 +10,8 @@ namespace Assets.Scripts.Utilities
 
         public override void OnStartServer()
         {
+            Debug.Log("Setting server frame rate " + serverFrameRate);
+            Application.targetFrameRate = serverFrameRate;
         }
 
         public override void OnStartClient()

@@ -29,6 +29,7 @@ namespace Assets.Scripts.Vallelio
 
         private void KeepAlive(NetworkMessage netMsg)
         {
+            KickAfkConnections.Instance.KeepAlive(netMsg.conn);
         }
 
         [ClientCallback]

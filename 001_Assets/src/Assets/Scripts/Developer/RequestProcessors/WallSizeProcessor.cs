@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Net;
 using Assets.Scripts.PlayerRelated.Control;
+using Assets.Scripts.SceneElements.LevelSize;
 
 namespace Assets.Scripts.Developer.RequestProcessors
 {
@@ -16,7 +17,12 @@ namespace Assets.Scripts.Developer.RequestProcessors
 
         public string Process(HttpListenerRequest request)
         {
-            return "Invalid message. Must provide float.";
+            float size;
+            if (!float.TryParse(request.QueryString["size"], out size))
+                return "Invalid message. Must provide float.";
+
+            LevelSizeManager.Instance.SetTargetMultiplier(size);
+            return "OK";
         }
     }
 }

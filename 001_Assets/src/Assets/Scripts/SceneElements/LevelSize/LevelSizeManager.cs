@@ -51,6 +51,11 @@ namespace Assets.Scripts.SceneElements.LevelSize
             targetVector = new Vector2(targetMultiplier, targetMultiplier);
         }
 
+        public void SetTargetMultiplier(float multiplier)
+        {
+            TargetMultiplierChanged(multiplier);
+        }
+
         private void TargetMultiplierChanged(float newTarget)
         {
             targetMultiplier = newTarget;
