@@ -27,6 +27,8 @@ namespace Example
         public ExperienceChart Chart;
         public GameObject Player;
         public readonly List<GameObject> Weapons = new List<GameObject>();
+        /// <summary>The prefabs the server spawns besides the player (NetworkManager.spawnPrefabs).</summary>
+        public readonly List<GameObject> Spawnables = new List<GameObject>();
 
         public Prefabs()
         {
@@ -47,6 +49,7 @@ namespace Example
             Weapons.Add(Engine.Prefab(() => Weapon<ProjectileWeapon>("Pistol", 0.3f)));
             Weapons.Add(Engine.Prefab(() => Weapon<ProjectileWeapon>("Machine Gun", 0.1f)));
             Weapons.Add(Engine.Prefab(() => Weapon<ProjectileWeapon>("Heavy Cannon", 0.6f)));
+            Firing.Weapons(this);
             Player = Engine.Prefab(BuildPlayer);
 
             Chart = ScriptableObject.CreateInstance<ExperienceChart>();
@@ -185,6 +188,7 @@ namespace Example
             Engine.Set(setup, "damageIndicator", damage);
             Operations.Player(this, player);
             Movement.Player(this, player);
+            Firing.Player(this, player);
             Store.Player(this, player);
             return player;
         }

@@ -123,6 +123,7 @@ namespace Example
             manager.networkPort = settings.Port;
             manager.autoCreatePlayer = false;
             manager.playerPrefab = Assets.Player;
+            manager.spawnPrefabs.AddRange(Assets.Spawnables);
             Engine.Set(manager, "maxNameLength", 20);
             Engine.Set(manager, "walls", Assets.Reference("Walls"));
             Engine.Set(manager, "adjectives", new[] { "Angry", "Brave", "Eager", "Quick" });
@@ -221,6 +222,7 @@ namespace Example
             Engine.Set(death, "notificationTextFadeOutCurve", AnimationCurve.Linear(0f, 1f, 0.5f, 0f));
             Operations.ClientGame(settings, hud.transform);
             Movement.ClientGame(settings, hud.transform);
+            Firing.ClientGame(settings, hud.transform);
             Store.ClientGame(settings, hud.transform);
         }
     }
