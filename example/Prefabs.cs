@@ -50,6 +50,7 @@ namespace Example
             Weapons.Add(Engine.Prefab(() => Weapon<ProjectileWeapon>("Machine Gun", 0.1f)));
             Weapons.Add(Engine.Prefab(() => Weapon<ProjectileWeapon>("Heavy Cannon", 0.6f)));
             Firing.Weapons(this);
+            WeaponTypes.Prefabs(this);
             Player = Engine.Prefab(BuildPlayer);
 
             Chart = ScriptableObject.CreateInstance<ExperienceChart>();
@@ -189,6 +190,10 @@ namespace Example
             Operations.Player(this, player);
             Movement.Player(this, player);
             Firing.Player(this, player);
+            Death.Player(this, player);
+            Experience.Player(this, player);
+            Ranking.Player(this, player);
+            Tutorial.Player(this, player);
             Store.Player(this, player);
             return player;
         }

@@ -38,6 +38,10 @@ namespace Example
             Operations.Server(settings, manager);
             Movement.Server(settings);
             Store.Server(settings);
+            Death.Server(settings);
+            Experience.Server(settings);
+            Ranking.Server(settings);
+            Tutorial.Server(settings);
         }
 
         public static void Client(Settings settings)
@@ -115,6 +119,8 @@ namespace Example
             DebugMenu.Client(settings, canvas, joiner);
             Movement.Client(settings, canvas);
             Store.Client(settings, canvas);
+            Tutorial.Client(settings, canvas);
+            Ranking.Client(settings);
         }
 
         private static HotNetworkManager Manager(Settings settings)
@@ -210,7 +216,7 @@ namespace Example
             var notification = Ui.Add<CanvasGroup>(deathMenu.transform, "Notification");
             Engine.Set(death, "notificationField", Ui.Label(notification.transform, "NotificationText", ""));
             Engine.Set(death, "deathMessageField", Ui.Label(notification.transform, "DeathMessage", ""));
-            Engine.Set(death, "menuGroup", Object.FindObjectOfType<PlayerStartMenu>().transform.root.GetComponent<CanvasGroup>());
+            Engine.Set(death, "menuGroup", Engine.Get(Object.FindObjectOfType<PlayerStartMenu>(), "group"));
             Engine.Set(death, "subMenu", Ui.Add<CanvasGroup>(deathMenu.transform, "SubMenu").gameObject);
             Engine.Set(death, "background", Ui.Add<Image>(deathMenu.transform, "Background").gameObject);
             foreach (var slide in new[] { "oldRespawn", "oldReward", "oldMenuButton", "statsSection", "purchaseSection" })
@@ -223,6 +229,11 @@ namespace Example
             Operations.ClientGame(settings, hud.transform);
             Movement.ClientGame(settings, hud.transform);
             Firing.ClientGame(settings, hud.transform);
+            Death.ClientGame(settings, hud.transform);
+            Experience.ClientGame(settings, hud.transform);
+            Ranking.ClientGame(settings, hud.transform);
+            WeaponTypes.ClientGame(settings, hud.transform);
+            Tutorial.ClientGame(settings, hud.transform);
             Store.ClientGame(settings, hud.transform);
         }
     }

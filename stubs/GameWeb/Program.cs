@@ -25,7 +25,7 @@ namespace GameWeb
             var parts = game.Split(':');
             using (WebServer.Start(port, parts[0], int.Parse(parts[1]), auth))
             {
-                Console.WriteLine("GameWeb on http://127.0.0.1:" + port + "/ (matchmakers, server, servers) for the game server " + game);
+                Console.WriteLine("GameWeb on http://127.0.0.1:" + port + "/ (matchmakers, server, servers, iaps, bundles) for the game server " + game);
                 Thread.Sleep(Timeout.Infinite);
             }
             return 0;

@@ -1,8 +1,11 @@
 // Stands in for the game's web servers, on 127.0.0.1 only: the matchmaker that ServerJoiner asks
-// (/matchmakers: its hosts, one a line; /server: the game server's ServerData) and the debug
-// menu's server list (/servers: an array of them, behind Basic auth when a user:password is set).
+// (/matchmakers: its hosts, one a line; /server: the game server's ServerData), the debug
+// menu's server list (/servers: an array of them, behind Basic auth when a user:password is set)
+// and the store's (/iaps: the IapDataArray of the products; /bundles/PLATFORM/PRODUCT: the
+// product's asset bundle, whose bytes name the bundle for the AssetBundle stand-in).
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -14,6 +17,8 @@ namespace GameWeb
         private readonly HttpListener listener = new HttpListener();
         public readonly ConcurrentDictionary<string, Func<string>> Pages = new ConcurrentDictionary<string, Func<string>>();
         public string Auth;
+        // The store's products; each bundle, named after its product, holds its definition (example/Store.cs builds them).
+        private static readonly string[] Products = { "skin_one", "skin_two", "tag_mvp", "tag_vip", "emote_emoji", "emote_emoticons" };
 
         public static WebServer Start(int port, string gameAddress, int gamePort, string auth = null)
         {
@@ -22,6 +27,9 @@ namespace GameWeb
             web.Pages["/matchmakers"] = () => "127.0.0.1";
             web.Pages["/server"] = () => server;
             web.Pages["/servers"] = () => "[" + server + "]";
+            web.Pages["/iaps"] = () => "{\"iaps\":[" + string.Join(",", Products.Select(p => "{\"productId\":\"" + p + "\",\"crc\":0,\"version\":1}")) + "]}";
+            foreach (var platform in new[] { "StandaloneWindows64", "Android", "iOS", "WebGL" })
+                foreach (var product in Products) web.Pages["/bundles/" + platform + "/" + product] = () => product;
             web.listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             web.listener.Start();
             new Thread(web.Serve) { IsBackground = true }.Start();

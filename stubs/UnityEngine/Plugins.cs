@@ -10,17 +10,15 @@ using System.Linq;
 using System.Text;
 using UnityEngine.Host;
 
-// ---------------------------------------------------------------------------------------------
 // Unity Analytics: a plain stand-in. Events are logged to the console and recorded in
 // Host.Records.AnalyticsEvents; nothing is sent anywhere.
-// ---------------------------------------------------------------------------------------------
 namespace UnityEngine.Analytics
 {
-    public enum AnalyticsResult { Ok, NotInitialized, AnalyticsDisabled, TooManyItems, SizeLimitReached, TooManyRequests, InvalidData, UnsupportedPlatform }
+    public enum AnalyticsResult { Ok }
 
     public static class Analytics
     {
-        public static AnalyticsResult CustomEvent(string customEventName) { return CustomEvent(customEventName, null); }
+        public static AnalyticsResult CustomEvent(string customEventName) => CustomEvent(customEventName, null);
 
         public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
         {
@@ -34,41 +32,33 @@ namespace UnityEngine.Analytics
     }
 }
 
-// ---------------------------------------------------------------------------------------------
 // Unity Ads: a plain stand-in. Supported; Initialize makes it initialized and every placement
 // ready; Show completes at once: Finished when initialized (recorded in Host.Records.AdsShown),
 // Failed before Initialize.
-// ---------------------------------------------------------------------------------------------
 namespace UnityEngine.Advertisements
 {
-    public enum ShowResult { Failed, Skipped, Finished }
+    public enum ShowResult { Failed = 0, Finished = 2 }
 
     public class ShowOptions
     {
         public Action<ShowResult> resultCallback { get; set; }
-        public string gamerSid { get; set; }
     }
 
     public static class Advertisement
     {
-        static Advertisement() { Engine.Resetting += () => isInitialized = false; }
+        static Advertisement() => Engine.Resetting += () => isInitialized = false;
 
-        public static bool isSupported { get { return true; } }
+        public static bool isSupported => true;
         public static bool isInitialized { get; private set; }
 
-        public static void Initialize(string gameId) { Initialize(gameId, false); }
         public static void Initialize(string gameId, bool testMode)
         {
             isInitialized = true;
             Debug.Log("Advertisement initialized (stand-in, no ads are fetched)");
         }
 
-        public static bool IsReady() { return isInitialized; }
-        public static bool IsReady(string placementId) { return isInitialized; }
-
-        public static void Show() { Show(null, null); }
-        public static void Show(string placementId) { Show(placementId, null); }
-        public static void Show(ShowOptions showOptions) { Show(null, showOptions); }
+        public static bool IsReady(string placementId) => isInitialized;
+        public static void Show(string placementId) => Show(placementId, null);
         public static void Show(string placementId, ShowOptions showOptions)
         {
             var placement = placementId ?? "defaultZone";
@@ -80,91 +70,53 @@ namespace UnityEngine.Advertisements
     }
 }
 
-// ---------------------------------------------------------------------------------------------
 // Unity IAP: a plain billing stand-in. Initialization completes at once with OnInitialized.
 // Nothing is owned by default and nothing has a receipt. Every InitiatePurchase answers
 // OnPurchaseFailed (PaymentDeclined: unpaid) unless a test has called
 // StandardPurchasingModule.MarkPaid for that product; then the purchase goes through
 // ProcessPurchase and the product has a receipt (a bought non-consumable keeps it when the
 // store is initialized again, until Engine.Reset).
-// ---------------------------------------------------------------------------------------------
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
+    public enum ProductType { Consumable, NonConsumable }
     public enum PurchaseProcessingResult { Complete, Pending }
-    public enum PurchaseFailureReason
-    {
-        PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid,
-        UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown,
-    }
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+    public enum PurchaseFailureReason { ExistingPurchasePending = 1, ProductUnavailable = 2, PaymentDeclined = 5 }
+    public enum InitializationFailureReason { }
 
     public class ProductDefinition
     {
-        public ProductDefinition(string id, ProductType type) : this(id, id, type) { }
-        public ProductDefinition(string id, string storeSpecificId, ProductType type)
-        {
-            this.id = id;
-            this.storeSpecificId = storeSpecificId;
-            this.type = type;
-        }
-
-        public string id { get; private set; }
-        public string storeSpecificId { get; private set; }
-        public ProductType type { get; private set; }
+        public ProductDefinition(string id, ProductType type) { this.id = id; this.type = type; }
+        public string id { get; }
+        public ProductType type { get; }
     }
 
     public class ProductMetadata
     {
-        public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
-        {
-            localizedPriceString = priceString;
-            localizedTitle = title;
-            localizedDescription = description;
-            isoCurrencyCode = currencyCode;
-            this.localizedPrice = localizedPrice;
-        }
-
-        public string localizedPriceString { get; private set; }
-        public string localizedTitle { get; private set; }
-        public string localizedDescription { get; private set; }
-        public string isoCurrencyCode { get; private set; }
-        public decimal localizedPrice { get; private set; }
+        public string localizedPriceString { get; } = "$0.99";
     }
 
     public class Product
     {
-        internal Product(ProductDefinition definition, bool available)
-        {
-            this.definition = definition;
-            availableToPurchase = available;
-            metadata = new ProductMetadata("$0.99", definition.id, "", "USD", 0.99m);
-        }
-
-        public ProductDefinition definition { get; private set; }
-        public ProductMetadata metadata { get; private set; }
-        public bool availableToPurchase { get; private set; }
+        internal Product(ProductDefinition definition, bool available) { this.definition = definition; availableToPurchase = available; }
+        public ProductDefinition definition { get; }
+        public ProductMetadata metadata { get; } = new ProductMetadata();
+        public bool availableToPurchase { get; }
         public string transactionID { get; internal set; }
         public string receipt { get; internal set; }
-        public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }
+        public bool hasReceipt => !string.IsNullOrEmpty(receipt);
     }
 
     public class ProductCollection
     {
-        private readonly Product[] products;
-
-        internal ProductCollection(Product[] products) { this.products = products; }
-
-        public Product[] all { get { return products; } }
-        public HashSet<Product> set { get { return new HashSet<Product>(products); } }
-        public Product WithID(string id) { return products.FirstOrDefault(p => p.definition.id == id); }
-        public Product WithStoreSpecificID(string id) { return products.FirstOrDefault(p => p.definition.storeSpecificId == id); }
+        internal ProductCollection(Product[] products) => all = products;
+        public Product[] all { get; }
+        public Product WithID(string id) => all.FirstOrDefault(p => p.definition.id == id);
     }
 
     public class PurchaseEventArgs
     {
-        internal PurchaseEventArgs(Product purchasedProduct) { this.purchasedProduct = purchasedProduct; }
-        public Product purchasedProduct { get; private set; }
+        internal PurchaseEventArgs(Product purchasedProduct) => this.purchasedProduct = purchasedProduct;
+        public Product purchasedProduct { get; }
     }
 
     public interface IStoreListener
@@ -178,24 +130,13 @@ namespace UnityEngine.Purchasing
     public interface IStoreController
     {
         ProductCollection products { get; }
-        void InitiatePurchase(Product product);
         void InitiatePurchase(string productId);
-        void ConfirmPendingPurchase(Product product);
     }
 
     public interface IStoreExtension { }
-
-    public interface IExtensionProvider
-    {
-        T GetExtension<T>() where T : IStoreExtension;
-    }
-
-    public interface IAppleExtensions : IStoreExtension
-    {
-        /// <summary>Answers true at once; nothing is delivered again.</summary>
-        void RestoreTransactions(Action<bool> callback);
-    }
-
+    public interface IExtensionProvider { T GetExtension<T>() where T : IStoreExtension; }
+    // RestoreTransactions answers true at once; nothing is delivered again.
+    public interface IAppleExtensions : IStoreExtension { void RestoreTransactions(Action<bool> callback); }
     public interface IPurchasingModule { }
 
     public class StandardPurchasingModule : IPurchasingModule
@@ -204,35 +145,21 @@ namespace UnityEngine.Purchasing
         internal static readonly HashSet<string> paid = new HashSet<string>();
         internal static readonly HashSet<string> owned = new HashSet<string>();
 
-        static StandardPurchasingModule()
-        {
-            Engine.Resetting += () =>
-            {
-                paid.Clear();
-                owned.Clear();
-            };
-        }
+        static StandardPurchasingModule() => Engine.Resetting += () => { paid.Clear(); owned.Clear(); };
 
-        public static StandardPurchasingModule Instance() { return instance; }
+        public static StandardPurchasingModule Instance() => instance;
 
-        /// <summary>
-        /// FOR TESTS ONLY (not Unity API; no game code may call it): the store will take payment
-        /// for this product, so its next purchases go through ProcessPurchase with a receipt.
-        /// Cleared by Engine.Reset.
-        /// </summary>
-        public static void MarkPaid(string productId) { paid.Add(productId); }
+        // FOR TESTS ONLY (not Unity API; no game code may call it): the store will take payment
+        // for this product, so its next purchases go through ProcessPurchase with a receipt.
+        // Cleared by Engine.Reset.
+        public static void MarkPaid(string productId) => paid.Add(productId);
     }
 
     public class ConfigurationBuilder
     {
         private ConfigurationBuilder() { }
-
         public HashSet<ProductDefinition> products { get; } = new HashSet<ProductDefinition>();
-
-        public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest)
-        {
-            return new ConfigurationBuilder();
-        }
+        public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest) => new ConfigurationBuilder();
 
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
@@ -243,7 +170,7 @@ namespace UnityEngine.Purchasing
 
     public static class UnityPurchasing
     {
-        /// <summary>Completes at once: listener.OnInitialized with the configured products.</summary>
+        // Completes at once: listener.OnInitialized with the configured products.
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
             var products = builder.products.Select(d => new Product(d, true)).ToArray();
@@ -264,7 +191,7 @@ namespace UnityEngine.Purchasing
             this.products = products;
         }
 
-        public ProductCollection products { get; private set; }
+        public ProductCollection products { get; }
 
         public void InitiatePurchase(string productId)
         {
@@ -298,36 +225,25 @@ namespace UnityEngine.Purchasing
             if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Pending) pending.Add(product);
         }
 
-        public void ConfirmPendingPurchase(Product product) { pending.Remove(product); }
-
         internal static void GiveReceipt(Product product)
         {
             product.transactionID = Guid.NewGuid().ToString("N");
-            product.receipt = "{\"Store\":\"StandIn\",\"TransactionID\":\"" + product.transactionID +
-                              "\",\"Payload\":\"paid:" + product.definition.id + "\"}";
+            product.receipt = "{\"Store\":\"StandIn\",\"TransactionID\":\"" + product.transactionID + "\",\"Payload\":\"paid:" + product.definition.id + "\"}";
         }
     }
 
     internal sealed class Extensions : IExtensionProvider, IAppleExtensions
     {
-        public T GetExtension<T>() where T : IStoreExtension { return this is T t ? t : default(T); }
-        public void RestoreTransactions(Action<bool> callback) { callback?.Invoke(true); }
+        public T GetExtension<T>() where T : IStoreExtension => this is T t ? t : default(T);
+        public void RestoreTransactions(Action<bool> callback) => callback?.Invoke(true);
     }
 }
 
-// ---------------------------------------------------------------------------------------------
 // UnityEngine.SocialPlatforms and UnityEngine.Social: a plain sign-in stand-in. Nobody is ever
 // signed in: Authenticate answers false at once, reports answer false, the UIs show nothing.
-// ---------------------------------------------------------------------------------------------
 namespace UnityEngine.SocialPlatforms
 {
-    public interface IUserProfile
-    {
-        string userName { get; }
-        string id { get; }
-    }
-
-    public interface ILocalUser : IUserProfile
+    public interface ILocalUser
     {
         void Authenticate(Action<bool> callback);
         bool authenticated { get; }
@@ -342,16 +258,12 @@ namespace UnityEngine.SocialPlatforms
         void ShowLeaderboardUI();
     }
 
-    /// <summary>A local user that never signs in.</summary>
+    // A local user that never signs in.
     internal sealed class SignedOutUser : ILocalUser
     {
         private readonly string platform;
-
-        internal SignedOutUser(string platform) { this.platform = platform; }
-
-        public string userName { get { return ""; } }
-        public string id { get { return "0"; } }
-        public bool authenticated { get { return false; } }
+        internal SignedOutUser(string platform) => this.platform = platform;
+        public bool authenticated => false;
 
         public void Authenticate(Action<bool> callback)
         {
@@ -360,16 +272,13 @@ namespace UnityEngine.SocialPlatforms
         }
     }
 
-    /// <summary>Unity's default social platform, with nobody signed in.</summary>
+    // Unity's default social platform, with nobody signed in.
     internal class SignedOutPlatform : ISocialPlatform
     {
-        private readonly ILocalUser user;
-
-        internal SignedOutPlatform(string name) { user = new SignedOutUser(name); }
-
-        public ILocalUser localUser { get { return user; } }
-        public void ReportProgress(string achievementID, double progress, Action<bool> callback) { callback?.Invoke(false); }
-        public void ReportScore(long score, string board, Action<bool> callback) { callback?.Invoke(false); }
+        internal SignedOutPlatform(string name) => localUser = new SignedOutUser(name);
+        public ILocalUser localUser { get; }
+        public void ReportProgress(string achievementID, double progress, Action<bool> callback) => callback?.Invoke(false);
+        public void ReportScore(long score, string board, Action<bool> callback) => callback?.Invoke(false);
         public void ShowAchievementsUI() { }
         public void ShowLeaderboardUI() { }
     }
@@ -382,26 +291,17 @@ namespace UnityEngine
     public static class Social
     {
         private static ISocialPlatform active;
-
-        static Social() { Engine.Resetting += () => active = null; }
-
-        public static ISocialPlatform Active
-        {
-            get { return active ?? (active = new SignedOutPlatform("Social")); }
-            set { active = value; }
-        }
-
-        public static ILocalUser localUser { get { return Active.localUser; } }
-        public static void ReportProgress(string achievementID, double progress, Action<bool> callback) { Active.ReportProgress(achievementID, progress, callback); }
-        public static void ReportScore(long score, string board, Action<bool> callback) { Active.ReportScore(score, board, callback); }
-        public static void ShowAchievementsUI() { Active.ShowAchievementsUI(); }
-        public static void ShowLeaderboardUI() { Active.ShowLeaderboardUI(); }
+        static Social() => Engine.Resetting += () => active = null;
+        public static ISocialPlatform Active { get => active ?? (active = new SignedOutPlatform("Social")); set => active = value; }
+        public static ILocalUser localUser => Active.localUser;
+        public static void ReportProgress(string achievementID, double progress, Action<bool> callback) => Active.ReportProgress(achievementID, progress, callback);
+        public static void ReportScore(long score, string board, Action<bool> callback) => Active.ReportScore(score, board, callback);
+        public static void ShowAchievementsUI() => Active.ShowAchievementsUI();
+        public static void ShowLeaderboardUI() => Active.ShowLeaderboardUI();
     }
 }
 
-// ---------------------------------------------------------------------------------------------
 // Google Play Games plugin: a plain sign-in stand-in on the same terms (never signed in).
-// ---------------------------------------------------------------------------------------------
 namespace GooglePlayGames
 {
     using GooglePlayGames.BasicApi;
@@ -412,26 +312,22 @@ namespace GooglePlayGames
     {
         private static PlayGamesPlatform instance;
         private readonly ISocialPlatform signedOut = new SignedOutPlatform("Google Play Games");
-
-        static PlayGamesPlatform() { Engine.Resetting += () => instance = null; }
-
+        static PlayGamesPlatform() => Engine.Resetting += () => instance = null;
         private PlayGamesPlatform() { }
+        public static PlayGamesPlatform Instance => instance ?? (instance = new PlayGamesPlatform());
+        public static void InitializeInstance(PlayGamesClientConfiguration configuration) => instance = new PlayGamesPlatform();
 
-        public static PlayGamesPlatform Instance { get { return instance ?? (instance = new PlayGamesPlatform()); } }
-
-        public static void InitializeInstance(PlayGamesClientConfiguration configuration) { instance = new PlayGamesPlatform(); }
-
-        /// <summary>Makes Google Play Games the Social platform.</summary>
+        // Makes Google Play Games the Social platform.
         public static PlayGamesPlatform Activate()
         {
             Social.Active = Instance;
             return Instance;
         }
 
-        public ILocalUser localUser { get { return signedOut.localUser; } }
-        public void ReportProgress(string achievementID, double progress, Action<bool> callback) { callback?.Invoke(false); }
-        public void ReportScore(long score, string board, Action<bool> callback) { callback?.Invoke(false); }
-        public void IncrementAchievement(string achievementID, int steps, Action<bool> callback) { callback?.Invoke(false); }
+        public ILocalUser localUser => signedOut.localUser;
+        public void ReportProgress(string achievementID, double progress, Action<bool> callback) => callback?.Invoke(false);
+        public void ReportScore(long score, string board, Action<bool> callback) => callback?.Invoke(false);
+        public void IncrementAchievement(string achievementID, int steps, Action<bool> callback) => callback?.Invoke(false);
         public void ShowAchievementsUI() { }
         public void ShowLeaderboardUI() { }
     }
@@ -441,9 +337,6 @@ namespace GooglePlayGames.BasicApi
 {
     public struct PlayGamesClientConfiguration
     {
-        public class Builder
-        {
-            public PlayGamesClientConfiguration Build() { return new PlayGamesClientConfiguration(); }
-        }
+        public class Builder { public PlayGamesClientConfiguration Build() => new PlayGamesClientConfiguration(); }
     }
 }

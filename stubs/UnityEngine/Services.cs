@@ -579,6 +579,7 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) { lock (gate) return down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { lock (gate) return up.Contains(key); }
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static Vector3 mousePosition { get { lock (gate) return new Vector3(mouseX, mouseY, 0f); } }
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UI (the UnityEngine.UI and UnityEngine.EventSystems packages, plus
-// Canvas, CanvasGroup, Font and RectOffset from UnityEngine): components that hold their state
+// Canvas, CanvasGroup and RectOffset from UnityEngine): components that hold their state
 // (Text.text, Image.fillAmount, ...) and raise their events (Button.onClick, InputField's
 // onValueChanged/onEndEdit, ...). Nothing is drawn and there is no graphic raycasting; the
 // device stand-in drives the widgets through Button.Click and InputField.SubmitText (host API).
@@ -10,48 +10,23 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
-    public sealed class Canvas : Behaviour
-    {
-        public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
-        public int sortingOrder { get; set; }
-    }
+    public sealed class Canvas : Behaviour { }
 
     public sealed class CanvasGroup : Behaviour
     {
         private float alphaValue = 1f;
-
-        public float alpha { get { return alphaValue; } set { alphaValue = Mathf.Clamp01(value); } }
+        public float alpha { get => alphaValue; set => alphaValue = Mathf.Clamp01(value); }
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
-    }
-
-    /// <summary>A font asset: a name only (nothing is rendered).</summary>
-    public sealed class Font : Object
-    {
-        public Font() { }
-        public Font(string name) { this.name = name; }
+        public bool ignoreParentGroups { get; }
     }
 
     [Serializable]
     public class RectOffset
     {
-        public int left;
-        public int right;
-        public int top;
-        public int bottom;
-
+        public int left, right, top, bottom;
         public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom)
-        {
-            this.left = left;
-            this.right = right;
-            this.top = top;
-            this.bottom = bottom;
-        }
+        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
     }
 }
 
@@ -67,78 +42,51 @@ namespace UnityEngine.EventSystems
         protected virtual void OnRectTransformDimensionsChange() { }
         protected virtual void OnTransformParentChanged() { }
         protected virtual void OnDidApplyAnimationProperties() { }
-
-        public virtual bool IsActive() { return isActiveAndEnabled; }
-        public bool IsDestroyed() { return this == null; }
+        public virtual bool IsActive() => isActiveAndEnabled;
     }
 
     public interface IEventSystemHandler { }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
 
     public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
-
-        public bool used { get; private set; }
-        public void Use() { used = true; }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public InputButton button { get; set; }
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject { get; set; }
-        public float distance;
         public int depth;
     }
 
     public class EventSystem : UIBehaviour
     {
-        static EventSystem() { Host.Engine.Resetting += () => current = null; }
+        static EventSystem() => Host.Engine.Resetting += () => current = null;
 
         public static EventSystem current { get; set; }
 
         [NonSerialized] private GameObject selected;
         [NonSerialized] private bool selecting;
+        public bool alreadySelecting => selecting;
 
-        public GameObject currentSelectedGameObject { get { return selected; } }
-        public bool alreadySelecting { get { return selecting; } }
+        protected override void OnEnable() => current = this;
+        protected override void OnDisable() { if (current == this) current = null; }
 
-        protected override void OnEnable()
-        {
-            current = this;
-        }
+        public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
 
-        protected override void OnDisable()
-        {
-            if (current == this) current = null;
-        }
-
-        public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
-
-        /// <summary>Deselects the old object and selects the new one (OnDeselect/OnSelect on their handlers).</summary>
+        // Deselects the old object and selects the new one (OnDeselect/OnSelect on their handlers).
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
-            if (selecting) return;
-            if (selected == this.selected) return;
+            if (selecting || selected == this.selected) return;
             selecting = true;
             try
             {
@@ -151,77 +99,56 @@ namespace UnityEngine.EventSystems
             finally { selecting = false; }
         }
 
-        /// <summary>No graphic raycasting in the stand-in: the pointer is never over a UI object.</summary>
-        public bool IsPointerOverGameObject() { return false; }
-        public bool IsPointerOverGameObject(int pointerId) { return false; }
-
-        /// <summary>No graphic raycasting in the stand-in: the result list is emptied.</summary>
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { raycastResults.Clear(); }
+        // No graphic raycasting: the result list is emptied.
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
     }
 }
 
 namespace UnityEngine.UI
 {
-    public enum CanvasUpdate { Prelayout = 0, Layout = 1, PostLayout = 2, PreRender = 3, LatePreRender = 4, MaxUpdateValue = 5 }
+    public enum CanvasUpdate { }
 
-    /// <summary>Receives a graphic's vertices (none are kept: nothing is drawn).</summary>
+    // Receives a graphic's vertices (none are kept: nothing is drawn).
     public class VertexHelper : IDisposable
     {
         public void Clear() { }
         public void Dispose() { }
     }
 
-    /// <summary>Base of the UI graphics: a colour (nothing is drawn, so the rebuild steps do nothing).</summary>
+    // Base of the UI graphics: a colour (nothing is drawn, so the rebuild steps do nothing).
     public abstract class Graphic : UIBehaviour
     {
         private Color colorValue = Color.white;
-
-        public virtual Color color { get { return colorValue; } set { colorValue = value; } }
+        public virtual Color color { get => colorValue; set => colorValue = value; }
         public bool raycastTarget { get; set; } = true;
-        public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-
         public virtual void SetVerticesDirty() { }
         public virtual void SetMaterialDirty() { }
         public virtual void Rebuild(CanvasUpdate update) { }
         protected virtual void UpdateGeometry() { }
-        protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
+        protected virtual void OnPopulateMesh(VertexHelper vh) => vh.Clear();
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        public bool maskable { get; set; } = true;
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Text : MaskableGraphic
     {
         private string textValue = "";
-
-        public virtual string text { get { return textValue; } set { textValue = value ?? ""; } }
-        public Font font { get; set; }
+        public virtual string text { get => textValue; set => textValue = value ?? ""; }
         public int fontSize { get; set; } = 14;
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         private float fillAmountValue = 1f;
-
         public Sprite sprite { get; set; }
-        public Type type { get; set; }
-        public float fillAmount { get { return fillAmountValue; } set { fillAmountValue = Mathf.Clamp01(value); } }
+        public float fillAmount { get => fillAmountValue; set => fillAmountValue = Mathf.Clamp01(value); }
     }
 
     public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
     {
-        private bool interactableValue = true;
-
-        public bool interactable { get { return interactableValue; } set { interactableValue = value; } }
-
-        /// <summary>Interactable, and no parent CanvasGroup (up to one that ignores its parents) forbids interaction.</summary>
+        // No enabled parent CanvasGroup (up to one that ignores its parents) forbids interaction.
         public virtual bool IsInteractable()
         {
-            if (!interactableValue) return false;
             for (var t = transform; t != null; t = t.parent)
             {
                 var stop = false;
@@ -246,28 +173,21 @@ namespace UnityEngine.UI
         public virtual void OnDeselect(BaseEventData eventData) { }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
 
         [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick => m_OnClick;
 
-        public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
-
-        /// <summary>Host API (not Unity): clicks the button as the pointer would. Invokes onClick and
-        /// returns true when the button is active, enabled and interactable; otherwise does nothing.</summary>
+        // Host API (not Unity): clicks the button as the pointer would. Invokes onClick and returns
+        // true when the button is active, enabled and interactable; otherwise does nothing.
         public bool Click()
         {
             if (!IsActive() || !IsInteractable()) return false;
             m_OnClick.Invoke();
             return true;
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            Click();
         }
     }
 
@@ -277,13 +197,12 @@ namespace UnityEngine.UI
         public class ToggleEvent : UnityEvent<bool> { }
 
         [SerializeField] private bool m_IsOn;
-
         public ToggleEvent onValueChanged = new ToggleEvent();
 
-        /// <summary>Setting a different value raises onValueChanged.</summary>
+        // Setting a different value raises onValueChanged.
         public bool isOn
         {
-            get { return m_IsOn; }
+            get => m_IsOn;
             set
             {
                 if (m_IsOn == value) return;
@@ -303,29 +222,27 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_WholeNumbers;
         [SerializeField] private float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
+        public SliderEvent onValueChanged => m_OnValueChanged;
 
-        public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
-        public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, true); } }
-
-        /// <summary>Clamped to [minValue, maxValue] (rounded when wholeNumbers); a change raises onValueChanged.</summary>
-        public virtual float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value, true); } }
-
-        private void Set(float input, bool sendCallback)
+        // Clamped to [minValue, maxValue] (rounded when wholeNumbers); a change raises onValueChanged.
+        public virtual float value
         {
-            var v = Mathf.Clamp(input, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
-            if (m_WholeNumbers) v = Mathf.Round(v);
-            if (m_Value == v) return;
-            m_Value = v;
-            if (sendCallback) m_OnValueChanged.Invoke(v);
+            get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
+            set
+            {
+                var v = Mathf.Clamp(value, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
+                if (m_WholeNumbers) v = Mathf.Round(v);
+                if (m_Value == v) return;
+                m_Value = v;
+                m_OnValueChanged.Invoke(v);
+            }
         }
     }
 
     public class InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+        public enum ContentType { Password = 7, Pin = 8 }
+        public enum LineType { SingleLine }
 
         [Serializable]
         public class SubmitEvent : UnityEvent<string> { }
@@ -342,28 +259,16 @@ namespace UnityEngine.UI
         [SerializeField] private string m_Text = "";
         [NonSerialized] private bool focused;
 
-        public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
-        public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        /// <summary>The Text showing the input (kept equal to text; asterisks for Password and Pin).</summary>
-        public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
-        /// <summary>Enabled only while the text is empty.</summary>
-        public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
-        public ContentType contentType { get { return m_ContentType; } set { m_ContentType = value; UpdateLabel(); } }
-        public LineType lineType { get { return m_LineType; } set { m_LineType = value; } }
-        public bool isFocused { get { return focused; } }
+        public SubmitEvent onEndEdit => m_OnEndEdit;
+        public OnChangeEvent onValueChanged => m_OnValueChanged;
+        public bool isFocused => focused;
 
-        /// <summary>0 means no limit; a new limit cuts the current text.</summary>
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set { m_CharacterLimit = Math.Max(0, value); text = m_Text; }
-        }
-
-        /// <summary>Setting a different text (cut to characterLimit, one line when single-line)
-        /// updates the label and raises onValueChanged, as Unity 5/2017 does.</summary>
+        // Setting a different text (cut to characterLimit, one line when single-line) updates the
+        // label (m_TextComponent; asterisks for Password and Pin; m_Placeholder enabled only while
+        // empty) and raises onValueChanged, as Unity 5/2017 does.
         public string text
         {
-            get { return m_Text; }
+            get => m_Text;
             set
             {
                 var v = (value ?? "").Replace("\0", "");
@@ -376,14 +281,13 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>Starts editing (focus), when the field is active and interactable.</summary>
+        // Starts editing (focus), when the field is active and interactable.
         public void ActivateInputField()
         {
-            if (!IsActive() || !IsInteractable()) return;
-            focused = true;
+            if (IsActive() && IsInteractable()) focused = true;
         }
 
-        /// <summary>Ends editing: when it was focused, raises onEndEdit with the text.</summary>
+        // Ends editing: when it was focused, raises onEndEdit with the text.
         public void DeactivateInputField()
         {
             if (!focused) return;
@@ -391,9 +295,9 @@ namespace UnityEngine.UI
             if (IsInteractable()) m_OnEndEdit.Invoke(m_Text);
         }
 
-        /// <summary>Host API (not Unity): the user selects the field, types the whole text and ends
-        /// editing. Raises onValueChanged (when the text changes) then onEndEdit. Returns false (and
-        /// does nothing) when the field is inactive, disabled or not interactable.</summary>
+        // Host API (not Unity): the user selects the field, types the whole text and ends editing.
+        // Raises onValueChanged (when the text changes) then onEndEdit. Returns false (and does
+        // nothing) when the field is inactive, disabled or not interactable.
         public bool SubmitText(string value)
         {
             if (!IsActive() || !IsInteractable()) return false;
@@ -404,20 +308,18 @@ namespace UnityEngine.UI
             return true;
         }
 
-        /// <summary>There is no caret in the stand-in: nothing to move.</summary>
+        // There is no caret: nothing to move.
         public void MoveTextEnd(bool shift) { }
 
-        public override void OnSelect(BaseEventData eventData) { ActivateInputField(); }
-        public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); }
-
-        protected override void OnEnable() { UpdateLabel(); }
-        protected override void OnDisable() { focused = false; }
+        public override void OnSelect(BaseEventData eventData) => ActivateInputField();
+        public override void OnDeselect(BaseEventData eventData) => DeactivateInputField();
+        protected override void OnEnable() => UpdateLabel();
+        protected override void OnDisable() => focused = false;
 
         private void UpdateLabel()
         {
             if (m_TextComponent != null)
-                m_TextComponent.text = m_ContentType == ContentType.Password || m_ContentType == ContentType.Pin
-                    ? new string('*', m_Text.Length) : m_Text;
+                m_TextComponent.text = m_ContentType == ContentType.Password || m_ContentType == ContentType.Pin ? new string('*', m_Text.Length) : m_Text;
             if (m_Placeholder != null) m_Placeholder.enabled = m_Text.Length == 0;
         }
     }
@@ -428,42 +330,15 @@ namespace UnityEngine.UI
         public class OptionData
         {
             [SerializeField] private string m_Text;
-            [SerializeField] private Sprite m_Image;
-
             public OptionData() { }
-            public OptionData(string text) { m_Text = text; }
-            public OptionData(Sprite image) { m_Image = image; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
-
-            public string text { get { return m_Text; } set { m_Text = value; } }
-            public Sprite image { get { return m_Image; } set { m_Image = value; } }
+            public OptionData(string text) => m_Text = text;
+            public string text { get => m_Text; set => m_Text = value; }
         }
-
-        [Serializable]
-        public class DropdownEvent : UnityEvent<int> { }
 
         [SerializeField] private Text m_CaptionText;
         [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] private int m_Value;
-        [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
-
-        public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
-        public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
-        public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-
-        /// <summary>Clamped to the options; a change shows the option and raises onValueChanged.</summary>
-        public int value
-        {
-            get { return m_Value; }
-            set
-            {
-                var v = Mathf.Clamp(value, 0, Math.Max(0, m_Options.Count - 1));
-                if (v == m_Value) return;
-                m_Value = v;
-                RefreshShownValue();
-                m_OnValueChanged.Invoke(v);
-            }
-        }
+        public List<OptionData> options => m_Options;
 
         public void RefreshShownValue()
         {
@@ -471,7 +346,6 @@ namespace UnityEngine.UI
             if (m_CaptionText != null) m_CaptionText.text = data == null || data.text == null ? "" : data.text;
         }
 
-        public void AddOptions(List<OptionData> options) { m_Options.AddRange(options); RefreshShownValue(); }
         public void AddOptions(List<string> options)
         {
             foreach (var s in options) m_Options.Add(new OptionData(s));
@@ -484,7 +358,6 @@ namespace UnityEngine.UI
             m_Value = 0;
             RefreshShownValue();
         }
-
     }
 
     public class ScrollRect : UIBehaviour
@@ -493,27 +366,13 @@ namespace UnityEngine.UI
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         [SerializeField] private Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
-
-        public RectTransform content { get; set; }
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 
-        /// <summary>0 = bottom, 1 = top. Stored (there is no layout to scroll); a change raises onValueChanged.</summary>
-        public float verticalNormalizedPosition
-        {
-            get { return m_NormalizedPosition.y; }
-            set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
-        }
-
-        /// <summary>0 = left, 1 = right.</summary>
-        public float horizontalNormalizedPosition
-        {
-            get { return m_NormalizedPosition.x; }
-            set { normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
-        }
+        // 0 = bottom, 1 = top. Stored (there is no layout to scroll); a change raises onValueChanged.
+        public float verticalNormalizedPosition { set => normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
 
         public Vector2 normalizedPosition
         {
-            get { return m_NormalizedPosition; }
             set
             {
                 if (m_NormalizedPosition == value) return;
@@ -526,23 +385,20 @@ namespace UnityEngine.UI
     public abstract class LayoutGroup : UIBehaviour
     {
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
-
-        public RectOffset padding { get { return m_Padding; } set { m_Padding = value; } }
+        public RectOffset padding { set => m_Padding = value; }
     }
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
-
-        private int constraintCountValue = 2;
+        public enum Constraint { FixedColumnCount = 1 }
 
         public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
         public Vector2 spacing { get; set; }
-        public Constraint constraint { get; set; }
-        public int constraintCount { get { return constraintCountValue; } set { constraintCountValue = Math.Max(1, value); } }
+        public Constraint constraint { get; }
+        public int constraintCount { get; } = 2;
     }
 
-    /// <summary>Layout is not computed in the stand-in: rebuilding does nothing.</summary>
+    // Layout is not computed: rebuilding does nothing.
     public static class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }

@@ -2,291 +2,171 @@
 using System;
 using System.Text;
 
-namespace UnityEngine.Networking
+namespace UnityEngine.Networking;
+
+// Writes values into a growing byte buffer: little-endian integers, floats as their bits,
+// UNET's packed (variable-length) integers, strings as a ushort byte count and UTF-8 bytes,
+// networked objects as their netId. StartMessage/FinishMessage frame a message with a
+// 2-byte size (of the payload) and a 2-byte message type.
+public class NetworkWriter
 {
-    /// <summary>
-    /// Writes values into a growing byte buffer: little-endian integers, floats as their bits,
-    /// UNET's packed (variable-length) integers, strings as a ushort byte count and UTF-8 bytes,
-    /// networked objects as their netId. StartMessage/FinishMessage frame a message with a
-    /// 2-byte size (of the payload) and a 2-byte message type.
-    /// </summary>
-    public class NetworkWriter
+    private const int MaxStringLength = 1024 * 32;
+    private static readonly UTF8Encoding Encoding = new UTF8Encoding();
+
+    private byte[] m_Buffer;
+    private int m_Pos;
+
+    public NetworkWriter() => m_Buffer = new byte[64];
+
+    // Stand-in helper: the count of bytes written, as an int (Position is a short in UNET).
+    internal int Length => m_Pos;
+
+    // A copy of the bytes written.
+    public byte[] ToArray()
     {
-        private const int MaxStringLength = 1024 * 32;
-        private static readonly UTF8Encoding Encoding = new UTF8Encoding();
+        var result = new byte[m_Pos];
+        Buffer.BlockCopy(m_Buffer, 0, result, 0, m_Pos);
+        return result;
+    }
 
-        private byte[] m_Buffer;
-        private int m_Pos;
+    // The internal buffer (may be longer than Position).
+    public byte[] AsArray() => m_Buffer;
 
-        public NetworkWriter() { m_Buffer = new byte[64]; }
-        public NetworkWriter(byte[] buffer) { m_Buffer = buffer ?? new byte[64]; }
+    public void SeekZero() => m_Pos = 0;
 
-        /// <summary>The write position, which is also the count of bytes written.</summary>
-        public short Position { get { return (short)m_Pos; } }
+    public void StartMessage(short msgType)
+    {
+        SeekZero();
+        Write((ushort)0);
+        Write(msgType);
+    }
 
-        /// <summary>Stand-in helper: the count of bytes written, as an int (Position is a short in UNET).</summary>
-        internal int Length { get { return m_Pos; } }
+    // Writes the payload size (everything after the 4-byte header) into the first two bytes.
+    public void FinishMessage()
+    {
+        var size = m_Pos - 4;
+        if (size < 0) size = 0;
+        if (m_Buffer.Length < 2) Grow(2 - m_Pos);
+        m_Buffer[0] = (byte)(size & 0xff);
+        m_Buffer[1] = (byte)((size >> 8) & 0xff);
+    }
 
-        /// <summary>A copy of the bytes written.</summary>
-        public byte[] ToArray()
+    private void Grow(int count)
+    {
+        var needed = m_Pos + count;
+        if (needed <= m_Buffer.Length) return;
+        var size = Math.Max(m_Buffer.Length * 2, 64);
+        while (size < needed) size *= 2;
+        Array.Resize(ref m_Buffer, size);
+    }
+
+    private void WriteByteRaw(byte value)
+    {
+        Grow(1);
+        m_Buffer[m_Pos++] = value;
+    }
+
+    private void WriteRaw(byte[] buffer, int offset, int count)
+    {
+        if (count <= 0) return;
+        Grow(count);
+        Buffer.BlockCopy(buffer, offset, m_Buffer, m_Pos, count);
+        m_Pos += count;
+    }
+
+    private void WriteLittleEndian(ulong value, int bytes)
+    {
+        Grow(bytes);
+        for (var i = 0; i < bytes; i++) m_Buffer[m_Pos++] = (byte)((value >> (8 * i)) & 0xff);
+    }
+
+    // UNET's variable-length encoding: 0..240 in one byte; 241..2287 as (241 + (v-240)/256, (v-240)%256);
+    // 2288..67823 as (249, (v-2288)/256, (v-2288)%256); then 250 + little-endian 3 bytes, 251 + 4 bytes.
+    public void WritePackedUInt32(uint value) => WritePackedUInt64(value);
+
+    // As WritePackedUInt32, continuing with 252..255 for 5..8 little-endian bytes.
+    public void WritePackedUInt64(ulong value)
+    {
+        if (value <= 240) WriteByteRaw((byte)value);
+        else if (value <= 2287)
         {
-            var result = new byte[m_Pos];
-            Buffer.BlockCopy(m_Buffer, 0, result, 0, m_Pos);
-            return result;
+            WriteByteRaw((byte)((value - 240) / 256 + 241));
+            WriteByteRaw((byte)((value - 240) % 256));
         }
-
-        /// <summary>The internal buffer (may be longer than Position).</summary>
-        public byte[] AsArray() { return m_Buffer; }
-
-        internal ArraySegment<byte> AsArraySegment() { return new ArraySegment<byte>(m_Buffer, 0, m_Pos); }
-
-        public void SeekZero() { m_Pos = 0; }
-
-        public void StartMessage(short msgType)
+        else if (value <= 67823)
         {
-            SeekZero();
+            WriteByteRaw(249);
+            WriteByteRaw((byte)((value - 2288) / 256));
+            WriteByteRaw((byte)((value - 2288) % 256));
+        }
+        else
+        {
+            var bytes = 3;
+            while (bytes < 8 && value >> (8 * bytes) != 0) bytes++;
+            WriteByteRaw((byte)(250 + bytes - 3));
+            WriteLittleEndian(value, bytes);
+        }
+    }
+
+    public void Write(byte value) => WriteByteRaw(value);
+    public void Write(sbyte value) => WriteByteRaw((byte)value);
+    public void Write(bool value) => WriteByteRaw(value ? (byte)1 : (byte)0);
+    public void Write(short value) => WriteLittleEndian((ushort)value, 2);
+    public void Write(ushort value) => WriteLittleEndian(value, 2);
+    public void Write(int value) => WriteLittleEndian((uint)value, 4);
+    public void Write(uint value) => WriteLittleEndian(value, 4);
+    public void Write(ulong value) => WriteLittleEndian(value, 8);
+    public void Write(float value) => Write(BitConverter.SingleToUInt32Bits(value));
+    public void Write(double value) => Write(BitConverter.DoubleToUInt64Bits(value));
+
+    public void Write(decimal value) { foreach (var b in decimal.GetBits(value)) Write(b); }
+
+    // A ushort byte count then the UTF-8 bytes; null is written as "" (count 0).
+    public void Write(string value)
+    {
+        var bytes = Encoding.GetBytes(value ?? "");
+        if (bytes.Length >= MaxStringLength) throw new IndexOutOfRangeException("Serialize(string) too long: " + value.Length);
+        Write((ushort)bytes.Length);
+        WriteRaw(bytes, 0, bytes.Length);
+    }
+
+    public void Write(byte[] buffer, int count)
+    {
+        if (count > ushort.MaxValue) throw new ArgumentOutOfRangeException(nameof(count), "NetworkWriter Write: buffer is too large (" + count + ") bytes. The maximum buffer size is 64K bytes.");
+        WriteRaw(buffer, 0, count);
+    }
+
+    // A ushort count then the first count bytes (null or 0 writes count 0).
+    public void WriteBytesAndSize(byte[] buffer, int count)
+    {
+        if (buffer == null || count == 0)
+        {
             Write((ushort)0);
-            Write(msgType);
+            return;
         }
+        if (count > ushort.MaxValue) throw new ArgumentOutOfRangeException(nameof(count), "NetworkWriter WriteBytesAndSize: buffer is too large (" + count + ") bytes. The maximum buffer size is 64K bytes.");
+        Write((ushort)count);
+        WriteRaw(buffer, 0, count);
+    }
 
-        /// <summary>Writes the payload size (everything after the 4-byte header) into the first two bytes.</summary>
-        public void FinishMessage()
-        {
-            var size = m_Pos - 4;
-            if (size < 0) size = 0;
-            if (m_Buffer.Length < 2) Grow(2 - m_Pos);
-            m_Buffer[0] = (byte)(size & 0xff);
-            m_Buffer[1] = (byte)((size >> 8) & 0xff);
-        }
+    public void Write(Vector2 value) { Write(value.x); Write(value.y); }
+    public void Write(Vector3 value) { Write(value.x); Write(value.y); Write(value.z); }
+    public void Write(Vector4 value) { Write(value.x); Write(value.y); Write(value.z); Write(value.w); }
+    public void Write(Color value) { Write(value.r); Write(value.g); Write(value.b); Write(value.a); }
+    public void Write(Color32 value) { Write(value.r); Write(value.g); Write(value.b); Write(value.a); }
+    public void Write(Quaternion value) { Write(value.x); Write(value.y); Write(value.z); Write(value.w); }
+    public void Write(Rect value) { Write(value.xMin); Write(value.yMin); Write(value.width); Write(value.height); }
 
-        private void Grow(int count)
-        {
-            var needed = m_Pos + count;
-            if (needed <= m_Buffer.Length) return;
-            var size = Math.Max(m_Buffer.Length * 2, 64);
-            while (size < needed) size *= 2;
-            Array.Resize(ref m_Buffer, size);
-        }
+    public void Write(NetworkInstanceId value) => WritePackedUInt32(value.Value);
+    public void Write(NetworkSceneId value) => WritePackedUInt32(value.Value);
 
-        private void WriteByteRaw(byte value)
-        {
-            Grow(1);
-            m_Buffer[m_Pos++] = value;
-        }
+    public void Write(NetworkHash128 value) { for (var i = 0; i < 16; i++) WriteByteRaw(value[i]); }
 
-        private void WriteRaw(byte[] buffer, int offset, int count)
-        {
-            if (count <= 0) return;
-            Grow(count);
-            Buffer.BlockCopy(buffer, offset, m_Buffer, m_Pos, count);
-            m_Pos += count;
-        }
-
-        private void WriteLittleEndian(ulong value, int bytes)
-        {
-            Grow(bytes);
-            for (var i = 0; i < bytes; i++) m_Buffer[m_Pos++] = (byte)((value >> (8 * i)) & 0xff);
-        }
-
-        #region Packed integers
-
-        /// <summary>
-        /// UNET's variable-length encoding: 0..240 in one byte; 241..2287 as (241 + (v-240)/256, (v-240)%256);
-        /// 2288..67823 as (249, (v-2288)/256, (v-2288)%256); then 250 + little-endian 3 bytes, 251 + 4 bytes.
-        /// </summary>
-        public void WritePackedUInt32(uint value)
-        {
-            WritePackedUInt64(value);
-        }
-
-        /// <summary>As WritePackedUInt32, continuing with 252..255 for 5..8 little-endian bytes.</summary>
-        public void WritePackedUInt64(ulong value)
-        {
-            if (value <= 240)
-            {
-                WriteByteRaw((byte)value);
-            }
-            else if (value <= 2287)
-            {
-                WriteByteRaw((byte)((value - 240) / 256 + 241));
-                WriteByteRaw((byte)((value - 240) % 256));
-            }
-            else if (value <= 67823)
-            {
-                WriteByteRaw(249);
-                WriteByteRaw((byte)((value - 2288) / 256));
-                WriteByteRaw((byte)((value - 2288) % 256));
-            }
-            else
-            {
-                var bytes = 3;
-                while (bytes < 8 && value >> (8 * bytes) != 0) bytes++;
-                WriteByteRaw((byte)(250 + bytes - 3));
-                WriteLittleEndian(value, bytes);
-            }
-        }
-
-        #endregion
-
-        #region Primitives
-
-        public void Write(byte value) { WriteByteRaw(value); }
-        public void Write(sbyte value) { WriteByteRaw((byte)value); }
-        /// <summary>UNET writes a char as one byte.</summary>
-        public void Write(char value) { WriteByteRaw((byte)value); }
-        public void Write(bool value) { WriteByteRaw(value ? (byte)1 : (byte)0); }
-        public void Write(short value) { WriteLittleEndian((ushort)value, 2); }
-        public void Write(ushort value) { WriteLittleEndian(value, 2); }
-        public void Write(int value) { WriteLittleEndian((uint)value, 4); }
-        public void Write(uint value) { WriteLittleEndian(value, 4); }
-        public void Write(long value) { WriteLittleEndian((ulong)value, 8); }
-        public void Write(ulong value) { WriteLittleEndian(value, 8); }
-        public void Write(float value) { Write(BitConverter.SingleToUInt32Bits(value)); }
-        public void Write(double value) { Write(BitConverter.DoubleToUInt64Bits(value)); }
-
-        public void Write(decimal value)
-        {
-            var bits = decimal.GetBits(value);
-            Write(bits[0]);
-            Write(bits[1]);
-            Write(bits[2]);
-            Write(bits[3]);
-        }
-
-        /// <summary>A ushort byte count then the UTF-8 bytes; null is written as "" (count 0).</summary>
-        public void Write(string value)
-        {
-            if (value == null)
-            {
-                Write((ushort)0);
-                return;
-            }
-            var bytes = Encoding.GetBytes(value);
-            if (bytes.Length >= MaxStringLength)
-                throw new IndexOutOfRangeException("Serialize(string) too long: " + value.Length);
-            Write((ushort)bytes.Length);
-            WriteRaw(bytes, 0, bytes.Length);
-        }
-
-        #endregion
-
-        #region Byte arrays
-
-        public void Write(byte[] buffer, int count)
-        {
-            if (count > ushort.MaxValue) throw new ArgumentOutOfRangeException(nameof(count), "NetworkWriter Write: buffer is too large (" + count + ") bytes. The maximum buffer size is 64K bytes.");
-            WriteRaw(buffer, 0, count);
-        }
-
-        public void Write(byte[] buffer, int offset, int count)
-        {
-            if (count > ushort.MaxValue) throw new ArgumentOutOfRangeException(nameof(count), "NetworkWriter Write: buffer is too large (" + count + ") bytes. The maximum buffer size is 64K bytes.");
-            WriteRaw(buffer, offset, count);
-        }
-
-        /// <summary>A ushort count then the first count bytes (null or 0 writes count 0).</summary>
-        public void WriteBytesAndSize(byte[] buffer, int count)
-        {
-            if (buffer == null || count == 0)
-            {
-                Write((ushort)0);
-                return;
-            }
-            if (count > ushort.MaxValue) throw new ArgumentOutOfRangeException(nameof(count), "NetworkWriter WriteBytesAndSize: buffer is too large (" + count + ") bytes. The maximum buffer size is 64K bytes.");
-            Write((ushort)count);
-            WriteRaw(buffer, 0, count);
-        }
-
-        /// <summary>A ushort count then the whole array (null writes count 0).</summary>
-        public void WriteBytesFull(byte[] buffer)
-        {
-            if (buffer == null)
-            {
-                Write((ushort)0);
-                return;
-            }
-            if (buffer.Length > ushort.MaxValue) throw new ArgumentOutOfRangeException(nameof(buffer), "NetworkWriter WriteBytes: buffer is too large (" + buffer.Length + ") bytes. The maximum buffer size is 64K bytes.");
-            Write((ushort)buffer.Length);
-            WriteRaw(buffer, 0, buffer.Length);
-        }
-
-        #endregion
-
-        #region Unity types
-
-        public void Write(Vector2 value) { Write(value.x); Write(value.y); }
-        public void Write(Vector3 value) { Write(value.x); Write(value.y); Write(value.z); }
-        public void Write(Vector4 value) { Write(value.x); Write(value.y); Write(value.z); Write(value.w); }
-        public void Write(Color value) { Write(value.r); Write(value.g); Write(value.b); Write(value.a); }
-        public void Write(Color32 value) { Write(value.r); Write(value.g); Write(value.b); Write(value.a); }
-        public void Write(Quaternion value) { Write(value.x); Write(value.y); Write(value.z); Write(value.w); }
-        public void Write(Rect value) { Write(value.xMin); Write(value.yMin); Write(value.width); Write(value.height); }
-
-        #endregion
-
-        #region Network types
-
-        public void Write(NetworkInstanceId value) { WritePackedUInt32(value.Value); }
-        public void Write(NetworkSceneId value) { WritePackedUInt32(value.Value); }
-
-        public void Write(NetworkHash128 value)
-        {
-            for (var i = 0; i < 16; i++) WriteByteRaw(value[i]);
-        }
-
-        /// <summary>Written as its netId (0 for null).</summary>
-        public void Write(NetworkIdentity value)
-        {
-            if (value == null)
-            {
-                WritePackedUInt32(0);
-                return;
-            }
-            Write(value.netId);
-        }
-
-        /// <summary>Written as the netId of its NetworkIdentity (0 for null or no NetworkIdentity).</summary>
-        public void Write(Transform value)
-        {
-            if (value == null || value.gameObject == null)
-            {
-                WritePackedUInt32(0);
-                return;
-            }
-            var uv = value.gameObject.GetComponent<NetworkIdentity>();
-            if (uv != null)
-            {
-                Write(uv.netId);
-            }
-            else
-            {
-                Debug.LogWarning("NetworkWriter " + value + " has no NetworkIdentity");
-                WritePackedUInt32(0);
-            }
-        }
-
-        /// <summary>Written as the netId of its NetworkIdentity (0 for null or no NetworkIdentity).</summary>
-        public void Write(GameObject value)
-        {
-            if (value == null)
-            {
-                WritePackedUInt32(0);
-                return;
-            }
-            var uv = value.GetComponent<NetworkIdentity>();
-            if (uv != null)
-            {
-                Write(uv.netId);
-            }
-            else
-            {
-                Debug.LogWarning("NetworkWriter " + value + " has no NetworkIdentity");
-                WritePackedUInt32(0);
-            }
-        }
-
-        public void Write(MessageBase msg) { msg.Serialize(this); }
-
-        #endregion
+    // Written as the netId of its NetworkIdentity (0 for null or no NetworkIdentity).
+    public void Write(GameObject value)
+    {
+        var uv = value == null ? null : value.GetComponent<NetworkIdentity>();
+        if (value != null && uv == null) Debug.LogWarning("NetworkWriter " + value + " has no NetworkIdentity");
+        WritePackedUInt32(uv != null ? uv.netId.Value : 0);
     }
 }

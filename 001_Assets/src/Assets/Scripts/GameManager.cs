@@ -1,6 +1,10 @@
 using Assets.Scripts.Vallelio;
 using Assets.Scripts.PlayerRelated;
 using Assets.Scripts.PlayerRelated.Equipment;
+using Assets.Scripts.PlayerRelated.Points;
+using Assets.Scripts.Proximity;
+using Assets.Scripts.SessionPoints;
+using Assets.Scripts.Stats;
 using Assets.Scripts.Stats.Data;
 using Assets.Scripts.Tutorial;
 using System;
@@ -8,6 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
+using UnityEngine.Networking.NetworkSystem;
 using UnityEngine.UI;
 using UnityEngine.Analytics;
 using Assets.Scripts.Purchasing;
@@ -211,6 +216,13 @@ public class GameManager : NetworkBehaviour
         m_Players.Add(playerManager);
 
         NetworkServer.AddPlayerForConnection(data.Connection, player, data.ControllerId);
+        int xp, deaths;
+        if (Instance.previousScores.TryGetValue(data.Connection, out xp))
+            playerManager.experienceManager.IntakeExperience(data.Msg.WatchedReward ? Instance.GetRewardXp(xp) : Instance.GetRespawnXp(xp));
+        if (Instance.previousDeaths.TryGetValue(data.Connection, out deaths))
+            player.GetComponent<PlayerDeathCounter>().IntersitialDeathCounter = deaths;
+        player.GetComponent<PlayerPointsManager>().SessionId = data.Msg.SessionId;
+        player.GetComponent<StatLoader>().SetStatTier(data.Msg.SessionId, points, data.Msg.Purchase);
         if (data.Msg.Uuid == Guid.Empty)
             data.Connection.Send(62, new ExpUuidMessage(uuid));
         ApplyEquipmentToConnection(data.Connection);
@@ -231,11 +243,47 @@ public class GameManager : NetworkBehaviour
 
     public void KillPlayer(GameObject player)
     {
+        var conn = player.GetComponent<NetworkIdentity>().connectionToClient;
+        previousScores[conn] = player.GetComponent<PlayerExperienceManager>().GetCurrentExperience();
+        previousDeaths[conn] = GetNumberOfTimesPlayerDied(player);
+        if (OnKillPlayer != null)
+            OnKillPlayer(conn);
+        var ghost = (GameObject)Instantiate(playerGhost, player.transform.position, Quaternion.identity);
+        ghost.GetComponent<PlayerGhost>().Connection = conn;
+        NetworkServer.Spawn(ghost);
+        OnGhostSpawned(conn);
+        conn.Send(65, new GameObjectMessage(ghost));
+        NetworkServer.Destroy(player);
 	}
+
+    public override void OnStartServer()
+    {
+        NetworkServer.RegisterHandler(67, OnBackToMenu);
+    }
+
+    //The dead player went back to the menu: its next spawn starts afresh
+    private void OnBackToMenu(NetworkMessage netMsg)
+    {
+        previousScores.Remove(netMsg.conn);
+        previousDeaths.Remove(netMsg.conn);
+        netMsg.conn.Send(66, new EmptyMessage());
+    }
 
 	public static void AddPlayer(AddPlayerData data)
     {
-        CreatePlayer(data, 0);
+        TutorialScript tutorial = null;
+        if (!data.Msg.DoneTutorial)
+        {
+            tutorial = Instance.SpawnTutorial();
+            data.Connection.Send(63, new Vector3Message(tutorial.transform.position));
+            data.StartPosition = tutorial.SpawnPosition;
+        }
+        CreatePlayer(data, ServerSessionPointsManager.Instance.GetPoints(data.Msg.SessionId));
+        if (tutorial != null)
+        {
+            tutorial.Player = data.Connection.playerControllers[0].gameObject;
+            tutorial.Player.GetComponent<TutorialPlayerController>().SetTutorial(tutorial);
+        }
 	}
 
 	public int CalculateXPOnRespawn(GameObject player){
@@ -253,6 +301,37 @@ public class GameManager : NetworkBehaviour
     {
 		LocalPlayer = player;
 		OnNewLocalPlayer(player);
+	}
+
+	//Every sampleTime the server ranks the players and sends the top ones to the clients
+	[ServerCallback]
+	void Update()
+    {
+		if (!NetworkServer.active)
+			return;
+
+		time += Time.deltaTime;
+		if (time < sampleTime)
+			return;
+		time = 0.0f;
+
+		if (!ArePlayersSorted())
+			m_Players.Sort();
+		SetRanks();
+
+		topPlayerDataList.Clear();
+		for (int i = 0; i < m_Players.Count && i < names.Length - 1; i++)
+        {
+			PlayerSelfRankingHandler rank = m_Players[i].rankDisplay;
+			topPlayerDataList.Add(new topPlayerData {
+				playerName = rank.Name,
+				weaponName = rank.WeaponName,
+				numKills = rank.Kills,
+				percentDone = rank.Percent,
+				playerColour = rank.PlayerColor
+			});
+		}
+		RpcUpdateTopPlayerFromStruct(topPlayerDataList.ToArray());
 	}
 
 	private void SetRanks()

@@ -3,6 +3,7 @@ namespace Assets.Scripts
     public enum MsgGroup : short
     {
         VersionCheck = 52,
-        TopPlayer = 55
+        TopPlayer = 55,
+        OpponentPositionUpdate = 57
     }
 }

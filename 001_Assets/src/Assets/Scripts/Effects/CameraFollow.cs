@@ -81,6 +81,7 @@ namespace Assets.Scripts.Effects
         private void ResetCamera(NetworkMessage netMsg)
         {
             transform.position = Vector3.forward * distance;
+            target = null;
         }
 
         /// <summary>

@@ -46,6 +46,7 @@ namespace Assets.Scripts.Effects
 
         private void ResetTrail(Vector2 dir)
         {
+            clearTrail = true;
         }
 
         private IEnumerator EnableParticle()

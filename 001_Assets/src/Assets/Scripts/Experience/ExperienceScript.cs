@@ -103,6 +103,14 @@ namespace Assets.Scripts.Experience
             reciever.UpdateDesiredPosition(position, speed);
         }
 
+        //Moves the experience to a random spot around it, clients lerp it there
+        public void Scatter()
+        {
+            Vector2 position = (Vector2)transform.position + UnityEngine.Random.insideUnitCircle * maxDistance;
+            transform.position = position;
+            RpcUpdateDesiredPosition(position, lerpSpeed);
+        }
+
         public void DestroyOverTime()
         {
             if (!deathAlreadySet)

@@ -6,6 +6,7 @@ namespace Assets.Scripts.PlayerRelated {
     public class AchievementManager : NetworkBehaviour {
 
         public void IncrementAchievement(string ID, int increment, int max) {
+            RpcIncrementAchievement(ID, increment, max);
         }
 
         [ClientRpc]
@@ -16,6 +17,7 @@ namespace Assets.Scripts.PlayerRelated {
         }
 
         public void UnlockAchievement(string ID) {
+            RpcUnlock(ID);
         }
 
         [ClientRpc]

@@ -1,4 +1,5 @@
 using Assets.Scripts.AdRelated;
+using Assets.Scripts.Experience;
 using Assets.Scripts.Vallelio;
 using Assets.Scripts.PlayerRelated.Control;
 using Assets.Scripts.PortalRelated;
@@ -101,6 +102,109 @@ namespace Assets.Scripts.PlayerRelated
 
         #endregion
 
-       
+        private void Start()
+        {
+            if (!NetworkServer.active)
+            {
+                return;
+            }
+
+            InvokeRepeating("Vacuume", updateInterval, updateInterval);
+        }
+
+        private void Update()
+        {
+            if (!hasShield)
+            {
+                return;
+            }
+
+            currentShieldTime -= Time.deltaTime;
+            if (currentShieldTime <= 0)
+            {
+                SetShield(false);
+            }
+        }
+
+        //Pulls in the experience ahead of the player
+        private void Vacuume()
+        {
+            if (!allowVacuume)
+            {
+                return;
+            }
+
+            var center = (Vector2)transform.position + movementRef.MoveDirection * vacuumeForwardOffset;
+            foreach (var hit in Physics2D.OverlapCircleAll(center, vacuumeRadius, mask))
+            {
+                var experience = hit.GetComponent<ExperienceScript>();
+                if (hit.tag == experienceTag && experience.CanBeSucked)
+                {
+                    experience.CanBeSucked = false;
+                    experience.StartVaccume(gameObject);
+                }
+            }
+        }
+
+        private void OnTriggerEnter2D(Collider2D other)
+        {
+            if (!NetworkServer.active)
+            {
+                return;
+            }
+
+            if (other.tag == healthTag)
+            {
+                healthManagerRef.Heal(healthPickUpRefillAmount);
+                NetworkServer.Destroy(other.gameObject);
+            }
+            else if (other.tag == shieldTag)
+            {
+                currentShieldTime = shieldLifetime;
+                SetShield(true);
+                NetworkServer.Destroy(other.gameObject);
+            }
+            else if (other.tag == speedTag)
+            {
+                speedHandler.Boost(speedLifetime);
+                NetworkServer.Destroy(other.gameObject);
+            }
+            else if (other.tag == portalTag && portalAvailability.CanTravel)
+            {
+                var portal = other.GetComponent<PortalScript>();
+                portalAvailability.CanTravel = false;
+                movementRef.PortalJumpToPosition(portal.ExitPortal.transform.position);
+                portal.Use(gameObject);
+            }
+            else if (other.tag == wallTag)
+            {
+                if (!hasShield && healthManagerRef.GetCurrentHealth() <= wallFlatDamage)
+                {
+                    healthManagerRef.ForceDeath(wallTag, hitWall: true);
+                    return;
+                }
+
+                healthManagerRef.TakeDamage(null, wallTag, wallFlatDamage, false);
+                BumpBack(wallBumpVelocity);
+            }
+            else if (other.tag == greenWallTag)
+            {
+                BumpBack(greenWallBumpVelocity);
+            }
+        }
+
+        //Sends the player back the way it came
+        private void BumpBack(float velocity)
+        {
+            movementRef.AddBump(-movementRef.GetResultVelocity().normalized * velocity, true);
+            movementRef.KillVelocity();
+        }
+
+        private void SetShield(bool truth)
+        {
+            hasShield = truth;
+            shieldIndicator.SetShield(truth);
+            shieldIndicator.RpcSetShield(truth);
+        }
     }
 }

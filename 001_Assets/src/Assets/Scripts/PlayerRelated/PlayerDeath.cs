@@ -238,8 +238,7 @@ namespace Assets.Scripts.PlayerRelated
             {
                 if (msg != null && msg.ShowAd)
                 {
-
-
+                    adManager.ShowIntersitialAd();
                 }
             }
             #endregion
@@ -418,6 +417,7 @@ namespace Assets.Scripts.PlayerRelated
                     { "playerDecision", "watchedAd" }
                 });
             }
+            adManager.ShowRewardAd();
         }
     }
 }

@@ -39,6 +39,16 @@ namespace Assets.Scripts.PlayerRelated
 
         public void EmittExperience(int amount, bool death)
         {
+            var amountLost = CheckOnEmmisionLossAmount(amount);
+            expManager.LoseExperience(amountLost);
+
+            int ones = 0, fives = 0, tens = 0, hundreds = 0, thousands = 0;
+            EmissionTypeDistributor(ref ones, ref fives, ref tens, ref hundreds, ref thousands, amountLost);
+            EmmitPositionBased(spawnableResource, ones);
+            EmmitPositionBased(spawnableResource5, fives);
+            EmmitPositionBased(spawnableRsource10, tens);
+            EmmitPositionBased(spawnableResource100, hundreds);
+            EmmitPositionBased(spawnableResource1000, thousands);
         }
         private void EmmitPositionBased(GameObject type, int amount)
         {
@@ -50,6 +60,7 @@ namespace Assets.Scripts.PlayerRelated
                 script.SetLifeTime();
                 NetworkServer.Spawn(spawnedObject);
                 script.CanBeSucked = false;
+                script.Scatter();
             }
         }
         public void EmissionTypeDistributor(ref int ones, ref int fives, ref int tens, ref int hundreds, ref int thousands, int amountLost)

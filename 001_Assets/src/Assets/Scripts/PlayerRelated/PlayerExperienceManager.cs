@@ -93,6 +93,37 @@ namespace Assets.Scripts.PlayerRelated
 
         public void IntakeExperience(int amount)
         {
+            currentExperience += amount;
+
+            if (currentExperience < currentLevelCap)
+            {
+                return;
+            }
+
+            if (isPassedLastLevel)
+            {
+                //Every further interval gives a random weapon
+                gunManager.GenerateRandomGunIndex();
+            }
+            else
+            {
+                currentRank = experienceChart.GetRank(currentExperience);
+                gunManager.IncrementGun(currentRank);
+
+                if (!shouldMysteryBox || !experienceChart.IsAtMysteryBoxStage(currentRank))
+                {
+                    currentLevelCap = experienceChart.GetLevelCap(currentRank);
+                    return;
+                }
+
+                isPassedLastLevel = true;
+                currentLevelCap = experienceChart.GetTopGunLevelCap();
+            }
+
+            while (currentLevelCap <= currentExperience)
+            {
+                currentLevelCap += nextBoxInterval;
+            }
         }
 
         /// <summary>
@@ -134,6 +165,7 @@ namespace Assets.Scripts.PlayerRelated
 
         public void LoseExperience(int amount)
         {
+            currentExperience -= CheckOnEmmisionLossAmount(amount);
         }
 
         public void LoseAllExperience()

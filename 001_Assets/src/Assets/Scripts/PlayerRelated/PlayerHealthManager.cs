@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Effects;
+using Assets.Scripts.PlayerRelated.Points;
 using Assets.Scripts.Vallelio;
 using Assets.Scripts.SceneElements;
 using Assets.Scripts.Stats;
@@ -10,6 +11,7 @@ using Assets.Scripts.Weapons;
 using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.Networking;
+using UnityEngine.Networking.NetworkSystem;
 using UnityEngine.UI;
 
 namespace Assets.Scripts.PlayerRelated
@@ -143,6 +145,14 @@ namespace Assets.Scripts.PlayerRelated
             HotNetworkManager.Instance.OnServerDisconnectEvent += DestroyOnDisconnect;
         }
 
+        public override void OnStartServer()
+        {
+            NetworkcurrentMaxHealth = statLoader.GetValue(maxHealthStat);
+            NetworkcurrentHealth = statLoader.GetValue(startingHealthStat);
+            invincible = true;
+            Invoke("DisableInvincibility", collisionDetection.SpawnInvulnerableTime);
+        }
+
         private void Start()
         {
             if (!isAi) InvokeRepeating("RefillHealth", 0f, statLoader.GetValue(healRateStat));
@@ -214,6 +224,14 @@ namespace Assets.Scripts.PlayerRelated
         public void TakeDamage(GameObject sourcePlayer, string sourceName, float amount, bool shouldEmitt)
         {
             if (!NetworkServer.active) return;
+            if (invincible || collisionDetection.HasShield) return;
+            NetworkcurrentHealth = currentHealth - amount;
+            TouchPlayer(sourcePlayer, sourceName);
+            CallRpcFlashDamage();
+            CallRpcScreenShake(amount);
+            if (shouldEmitt && experienceManager.IsLoseOnDamage())
+                experienceEmitter.EmittExperience(experienceManager.PercentLostOnHit, false);
+            if (currentHealth <= 0) Die(sourcePlayer, sourceName);
         }
 
         public void TouchPlayer(GameObject source, string name)
@@ -233,10 +251,36 @@ namespace Assets.Scripts.PlayerRelated
 
         private void Die(GameObject sourcePlayer, string sourceName)
         {
+            if (Dead) return;
+            Dead = true;
+            experienceEmitter.EmittExperience(experienceManager.PercentLostOnDeath, true);
+            var victimName = GetComponent<PlayerNetworkSetup>().PlayerName;
+            if (sourcePlayer != null)
+            {
+                sourcePlayer.GetComponent<PlayerKillManager>().AddKill();
+                var killer = sourcePlayer.GetComponent<PlayerHealthManager>();
+                killer.NetworkcurrentHealth = Mathf.Min(killer.currentHealth + killer.statLoader.GetValue(killer.killHealStat), killer.currentMaxHealth);
+                killer.UpdateMaxHealth();
+                killer.healthIncreaseScript.StartAnimation();
+                sourcePlayer.GetComponent<NetworkIdentity>().connectionToClient.Send(49, new StringMessage(victimName));
+            }
+            var deathCounter = GetComponent<PlayerDeathCounter>();
+            deathCounter.Deaths++;
+            deathCounter.IntersitialDeathCounter++;
+            var showAd = deathCounter.IntersitialDeathCounter % numDeathsBeforeAd == 0;
+            connectionToClient.Send(48, new PlayerDeathMessage(sourceName, experienceManager.GetCurrentExperience(), showAd,
+                GetComponent<PlayerPointsManager>().Points));
+            CallRpcDeathAnalytics(gunManager.CurrentWeapon.WeaponName, killManager.Kills, Time.time - timeAlive);
+            CallRpcCameraZoomReset();
+            OnPlayerDeath(sourcePlayer, sourceName);
+            GameManager.Instance.KillPlayer(gameObject);
         }
 
         public void ForceDeath(string sourceName, bool hitWall = false)
         {
+            this.hitWall = hitWall;
+            if (Time.time < touchTimeoutTime) Die(lastPlayerHitUs, lastPlayerHitUsName);
+            else Die(null, sourceName);
         }
 
         [ClientRpc]
@@ -269,6 +313,14 @@ namespace Assets.Scripts.PlayerRelated
         private void RefillHealth()
         {
             if (!NetworkServer.active) return;
+            NetworkcurrentHealth = Mathf.Min(currentHealth + statLoader.GetValue(healthPerSecondStat), currentMaxHealth);
+        }
+
+        [ServerCallback]
+        public void Heal(float amount)
+        {
+            if (!NetworkServer.active) return;
+            NetworkcurrentHealth = Mathf.Min(currentHealth + amount, currentMaxHealth);
         }
 
         private void OnMaxHealthChange(float _maxHealth)

@@ -25,6 +25,13 @@ namespace Assets.Scripts.PlayerRelated
 
         public int Kills { get { return kills; } }
 
+        public void AddKill()
+        {
+            kills++;
+            if (OnKill != null) OnKill();
+            CallRpcAddKill(kills);
+        }
+
         [ClientRpc]
         public void RpcAddKill(int kills)
         {

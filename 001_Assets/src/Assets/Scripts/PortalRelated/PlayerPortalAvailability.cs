@@ -16,7 +16,7 @@ namespace Assets.Scripts.PortalRelated
         public bool CanTravel
         {
             get { return canTravel; }
-            set { canTravel = false; }
+            set { canTravel = value; }
         }
 
     	private void Awake() {

@@ -58,6 +58,9 @@ namespace Assets.Scripts.PortalRelated
 
         void Start()
         {
+            manager = this;
+            portalList.AddRange(GameObject.FindGameObjectsWithTag(portalTag));
+            InvokeRepeating("ShufflePortals", 0f, shuffleTime);
         }
 
         void ShufflePortals()

@@ -51,6 +51,15 @@ namespace Assets.Scripts.PortalRelated
         /// </summary>
         public event Action<GameObject> OnUseEvent;
 
+        //Raised when the user is sent through this portal
+        public void Use(GameObject user)
+        {
+            if (OnUseEvent != null)
+            {
+                OnUseEvent(user);
+            }
+        }
+
         private void OnDrawGizmos()
         {
             //Specificaly indicative of player pickup radius

@@ -28,6 +28,28 @@ namespace Assets.Scripts.PowerUpRelated
 
         private ResourceSpawnManager resourceManager;
 
+        private void Start()
+        {
+            boundary = SceneElements.SceneElements.Get(walls).GetComponent<WallBoundaries>();
+            resourceManager = ResourceSpawnManager.spawnManagerInstance;
+        }
+
+        [ServerCallback]
+        private void Update()
+        {
+            if (!NetworkServer.active || Time.time < nextUpdate)
+                return;
+
+            nextUpdate = Time.time + updateInterval;
+
+            //Powerups left outside the walls are removed so the spawner can replace them
+            if (!CheckInBounds())
+            {
+                resourceManager.RemovePowerUp(gameObject);
+                NetworkServer.Destroy(gameObject);
+            }
+        }
+
         bool CheckInBounds()
         {
             //If its off of valid bounds return false

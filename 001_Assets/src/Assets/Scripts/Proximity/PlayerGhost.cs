@@ -24,6 +24,8 @@ namespace Assets.Scripts.Proximity
 
         void Start()
         {
+            //The server removes the ghost once its lifetime is over
+            if (NetworkServer.active) Destroy(gameObject, lifetime);
         }
 
         private void LateUpdate()

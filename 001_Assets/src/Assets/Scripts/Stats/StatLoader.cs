@@ -1,4 +1,5 @@
 using System.Linq;
+using Assets.Scripts.SessionPoints;
 using Assets.Scripts.Stats.Data;
 using Assets.Scripts.Vallelio;
 using UnityEngine;
@@ -11,6 +12,16 @@ namespace Assets.Scripts.Stats
     {
         public void SetStatTier(string sessionId, int points, string statModifier)
         {
+            foreach (var stat in masterList.List)
+            {
+                for (var tier = 0; tier < stat.Tiers.Count; tier++)
+                {
+                    if (stat.ToString(stat.Tiers[tier]) != statModifier || stat.GetCost(tier) > points) continue;
+                    ServerSessionPointsManager.Instance.AddPoints(sessionId, -stat.GetCost(tier));
+                    stats[stat] = tier;
+                    RpcSetStatTier(stat.name, tier);
+                }
+            }
         }
 
         public float GetValue(Stat stat)

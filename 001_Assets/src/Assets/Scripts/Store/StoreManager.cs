@@ -119,7 +119,7 @@ namespace Assets.Scripts.Store
                 StoreItem itemScript = item.GetComponent<StoreItem>();
 
                 itemScript.ItemName = defaultName;
-                itemScript.Id = defaultName + ":" + category;
+                itemScript.Id = "default:" + category;
                 itemScript.Icon = defaultIcon;
                 itemScript.Category = category;
                 itemScript.Owned = true;

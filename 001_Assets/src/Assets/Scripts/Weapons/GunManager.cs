@@ -229,6 +229,11 @@ namespace Assets.Scripts.Weapons
 
         void Update()
         {
+            if (isServer)
+            {
+                ServerFireTick();
+                return;
+            }
             if (isLocalPlayer)
             {
                 if (CurrentWeapon.IsCharge && firing && !startedChargeParticle)
@@ -258,6 +263,25 @@ namespace Assets.Scripts.Weapons
         [Command]
         void CmdStartFire(float rotation)
         {
+            playersBody.eulerAngles = new Vector3(0, 0, rotation);
+            firing = true;
+        }
+
+        /// <summary>
+        /// Fires the weapon while firing and not overheated (charge weapons every frame), then drains the heat.
+        /// </summary>
+        void ServerFireTick()
+        {
+            if (firing && !overheated && (CurrentWeapon.IsCharge || Time.time >= nextFireTime))
+            {
+                CurrentWeapon.Fire(GetPlayerMoveDirection());
+                IncrementCurrentHeat();
+                lastFireTime = Time.time;
+                nextFireTime = Time.time + CurrentWeapon.FireInterval * statLoader.GetValue(attackSpeedStat);
+                playerMovement.AddBump(-playersBody.up * CurrentWeapon.Recoil * statLoader.GetValue(recoilStat), false);
+                RpcFired(currentHeat, overheated, curDrainDelay);
+            }
+            DecrementCurrentHeat();
         }
 
         [ClientRpc]
@@ -290,6 +314,9 @@ namespace Assets.Scripts.Weapons
         [Command]
         void CmdEndFire()
         {
+            firing = false;
+            CurrentWeapon.FireEnd(GetPlayerMoveDirection());
+            RpcFireEnd(currentHeat, overheated, curDrainDelay);
         }
 
         [ClientRpc]
@@ -417,6 +444,11 @@ namespace Assets.Scripts.Weapons
 
         public override void OnStartServer()
         {
+            Spawn(weapons.List[currentWeaponIndex]);
+            gunIndexArray = new int[weapons.List.Count];
+            for(int i = 0; i < weapons.List.Count; i++) {
+                gunIndexArray[i] = i;
+            }
         }
 
         [ClientRpc]

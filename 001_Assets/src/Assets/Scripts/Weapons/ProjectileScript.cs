@@ -4,6 +4,7 @@ using UnityEngine.Networking;
 using System.Collections.Generic;
 
 using Assets.Scripts.PlayerRelated;
+using Assets.Scripts.PlayerRelated.Control;
 using Assets.Scripts.Developer.RequestProcessors;
 
 namespace Assets.Scripts.Weapons
@@ -149,6 +150,63 @@ namespace Assets.Scripts.Weapons
             lifeTime = lifetime;
             if (!DisableDestruction)
                 Destroy(gameObject, lifeTime);
+        }
+
+        [ServerCallback]
+        void Update()
+        {
+            if (!NetworkServer.active || disabled)
+                return;
+
+            curLifeTime += Time.deltaTime;
+            previousPosition = currentPosition;
+            currentPosition = transform.position;
+            if (!isActive || curLifeTime < timeUntilActive)
+                return;
+
+            // Sweep the radius from the previous to the current position in steps of at most one radius
+            int steps = Mathf.Max(1, Mathf.CeilToInt(Vector2.Distance(previousPosition, currentPosition) / radius));
+            for (int i = 1; i <= steps; i++)
+            {
+                foreach (Collider2D hit in Physics2D.OverlapCircleAll(Vector2.Lerp(previousPosition, currentPosition, (float)i / steps), radius, mask))
+                {
+                    GameObject player = hit.transform.root.gameObject;
+                    float lastHit;
+                    if (player.tag != "Player" || contactedPlayers.Contains(player) ||
+                        previousHits.TryGetValue(player, out lastHit) && Time.time < lastHit + timeBetweenHits)
+                        continue;
+                    previousHits[player] = Time.time;
+                    HitPlayer(player);
+                    if (disabled)
+                        return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Damages and pushes the player, then runs the projectile's on hit behaviours
+        /// </summary>
+        void HitPlayer(GameObject player)
+        {
+            int amount = useDamageFalloff ? Mathf.RoundToInt(trueDamage * damageFalloffCurve.Evaluate(curLifeTime / lifeTime)) : damage;
+            player.GetComponent<PlayerHealthManager>().TakeDamage(AssociatedPlayer, DamageSourceName, amount, true);
+            player.GetComponent<PlayerMovement>().AddBump(transform.up * appliedKnockBack, false);
+            if (OnHitPlayer != null)
+                OnHitPlayer(player);
+
+            if (shouldRicochet)
+                CreateRicochets(player, AssociatedPlayer);
+            if (shouldSpawnCluster)
+                CreateChildClusters(player, AssociatedPlayer);
+            if (shouldCalculateChainTarget)
+                CheckOnChainTargets(player, gameObject);
+            if (shouldCalculateAOEExplosion)
+                CalculateAOE();
+            if (destroyOnContact)
+            {
+                disabled = true;
+                Destroy(gameObject);
+            }
         }
 
         void MakeActive()

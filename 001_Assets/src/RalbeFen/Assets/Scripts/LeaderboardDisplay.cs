@@ -99,6 +99,7 @@ namespace Assets.Scripts {
 
             playerGameStatus.Show();
             playerGameStatus.PlayerName.text = " #" + playerRank + "     " + playerName;
+            playerGameStatus.WeaponName.text = weaponName;
             playerGameStatus.setProgress(progress);
             playerGameStatus.weaponFillImg.color = playerColor;
             playerGameStatus.NumKills.text = numKills + (numKills == 1 ? " KILL " : " KILLS ");

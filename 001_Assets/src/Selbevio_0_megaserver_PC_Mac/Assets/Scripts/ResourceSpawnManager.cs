@@ -108,6 +108,39 @@ namespace Assets.Scripts
 
 		#endregion PowerUps
 
+		private void Start()
+		{
+			if (!NetworkServer.active)
+			{
+				return;
+			}
+
+			spawnManagerInstance = this;
+			experienceListSmall = new HashSet<GameObject>();
+			shields = new HashSet<GameObject>();
+			healths = new HashSet<GameObject>();
+			speeds = new HashSet<GameObject>();
+
+			InvokeRepeating("GenerateExperienceSmall", regenerationTimeSmall, regenerationTimeSmall);
+			InvokeRepeating("GenerateShield", regenerationTimeShield, regenerationTimeShield);
+			InvokeRepeating("GenerateHealth", regenerationTimeHealth, regenerationTimeHealth);
+			InvokeRepeating("GenerateSpeed", regenerationTimeSpeed, regenerationTimeSpeed);
+			InvokeRepeating("CleanUpExperience", xpCleanUpTime, xpCleanUpTime);
+			InvokeRepeating("CleanUpPowerUps", powerUpCleanTime, powerUpCleanTime);
+		}
+
+		private void CleanUpExperience()
+		{
+			experienceListSmall.RemoveWhere(xp => xp == null);
+		}
+
+		private void CleanUpPowerUps()
+		{
+			shields.RemoveWhere(powerup => powerup == null);
+			healths.RemoveWhere(powerup => powerup == null);
+			speeds.RemoveWhere(powerup => powerup == null);
+		}
+
 		#region Experience
 		public void GenerateExperienceSmall()
 		{
@@ -167,6 +200,13 @@ namespace Assets.Scripts
 			Destroy(powerup, lifeTime);
 			list.Add(powerup);
 			powerup.transform.parent = container.transform;
+		}
+
+		public void RemovePowerUp(GameObject powerup)
+		{
+			shields.Remove(powerup);
+			healths.Remove(powerup);
+			speeds.Remove(powerup);
 		}
 
 		private void GenerateShield()

@@ -57,6 +57,8 @@ namespace Assets.Scripts.PlayerRelated.Control
 
 		public override void OnStartServer()
 		{
+			stats = GetComponent<PlayerStats>();
+			GetComponent<NetworkPlayerInput>().OnInputReceived += InputReceived;
 		}
 
 		public override void OnStartClient()
@@ -72,6 +74,10 @@ namespace Assets.Scripts.PlayerRelated.Control
 
 		public void PortalJumpToPosition(Vector3 pos)
 		{
+			Vector2 delta = pos - transform.position;
+			transform.position += (Vector3)delta;
+			RpcTeleport(delta);
+			OnTeleport(delta);
 		}
 
 		[ClientRpc]
@@ -95,10 +101,18 @@ namespace Assets.Scripts.PlayerRelated.Control
 			{
 				return;
 			}
+
+			CurrentInput = Vector2.Lerp(CurrentInput, targetInput, Time.deltaTime * speedLerp);
+			MoveDirection = CurrentInput.normalized;
+			transform.position += (Vector3)(GetResultVelocity() * Time.deltaTime);
+
+			bump = Vector2.Lerp(bump, Vector2.zero, Time.deltaTime * bumpRecovery);
 		}
 
 		public void AddBump(Vector2 add, bool reset)
 		{
+			bump = reset ? add : bump + add;
+			RpcAddBump(add, reset);
 		}
 
 		[ClientRpc]

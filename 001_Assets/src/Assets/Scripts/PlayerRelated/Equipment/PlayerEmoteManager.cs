@@ -19,6 +19,12 @@ namespace Assets.Scripts.PlayerRelated.Equipment
 			SetPlayerChat();
 			if (chat != null)
 			{
+				if (string.IsNullOrEmpty(newEquip))
+				{
+					SetEmotes(defaultEmotes);
+					yield break;
+				}
+
 				var endTime = Time.time + 5f;
 				while (!ProductDataLoader.ProductToBundleMap.ContainsKey(newEquip))
 				{

@@ -16,9 +16,18 @@ namespace Assets.Scripts.PlayerRelated.Equipment
 		private Dictionary<ProductCategory, Action<string>> registry;
 
 		public void Register(ProductCategory category, Action<string> onEquipped)
-		{}
+		{
+			if (registry == null)
+				registry = new Dictionary<ProductCategory, Action<string>>();
+
+			registry[category] = onEquipped;
+		}
 
 		public void OnEquipmentChange(ProductCategory category, string productId)
-		{}
+		{
+			Action<string> onEquipped;
+			if (registry.TryGetValue(category, out onEquipped))
+				onEquipped(productId);
+		}
 	}
 }

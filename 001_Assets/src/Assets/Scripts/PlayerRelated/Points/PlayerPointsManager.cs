@@ -1,3 +1,4 @@
+using Assets.Scripts.SessionPoints;
 using Assets.Scripts.SessionPoints.Data;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -9,5 +10,22 @@ namespace Assets.Scripts.PlayerRelated.Points
     {
         [SerializeField]
         private PointsRegistryEntry killEntry;
+
+        public string SessionId { get; set; }
+
+        public int Points
+        {
+            get { return ServerSessionPointsManager.Instance.GetPoints(SessionId); }
+        }
+
+        private void Awake()
+        {
+            GetComponent<PlayerKillManager>().OnKill += OnKill;
+        }
+
+        private void OnKill()
+        {
+            ServerSessionPointsManager.Instance.AddPoints(SessionId, killEntry.Points);
+        }
     }
 }

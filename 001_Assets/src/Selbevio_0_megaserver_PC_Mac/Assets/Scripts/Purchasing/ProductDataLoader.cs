@@ -155,7 +155,7 @@ namespace Assets.Scripts.Purchasing
 			if (bundle != null)
 			{
 				// Make sure we can get the store to continue to the next step.
-				while (products == null || productId.Length == 0)
+				while (products == null || products.Count == 0)
 				{
 					yield return 0;
 				}

@@ -34,6 +34,7 @@ namespace Assets.Scripts.Weapons
         [Command]
         void CmdRotate(Vector2 rot)
         {
+            gunRotation = new Vector3(0, 0, Mathf.Atan2(rot.y, rot.x) * Mathf.Rad2Deg - 90f);
         }
 
         public void UpdateRot(Vector3 rot)
