@@ -22,14 +22,15 @@ namespace Tests
 
         public World[] Worlds { get { return new[] { Server }.Concat(Clients).ToArray(); } }
 
-        /// <summary>Starts a client, types the name and presses play; returns once its player is its local player.</summary>
-        public World Join(string name)
+        /// <summary>Starts a client, types the name and presses the button (a player past the tutorial unless ownPrefs); returns once its player is its local player.</summary>
+        public World Join(string name, bool ownPrefs = false, string button = "PlayButton")
         {
             var client = World.Client("--web", "127.0.0.1:" + webPort);
             Clients.Add(client);
             client.Frame();
+            if (!ownPrefs) client.Call("UnityEngine.PlayerPrefs", "SetInt", "done-tutorial", 1);
             client.Do("type Name " + name);
-            client.Do("click PlayButton");
+            client.Do("click " + button);
             RunUntil(() => client.Static("Assets.Scripts.GameManager", "LocalPlayer") != null, "join of " + name);
             return client;
         }

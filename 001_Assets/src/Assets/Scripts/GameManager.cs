@@ -271,7 +271,19 @@ public class GameManager : NetworkBehaviour
 
 	public static void AddPlayer(AddPlayerData data)
     {
+        TutorialScript tutorial = null;
+        if (!data.Msg.DoneTutorial)
+        {
+            tutorial = Instance.SpawnTutorial();
+            data.Connection.Send(63, new Vector3Message(tutorial.transform.position));
+            data.StartPosition = tutorial.SpawnPosition;
+        }
         CreatePlayer(data, ServerSessionPointsManager.Instance.GetPoints(data.Msg.SessionId));
+        if (tutorial != null)
+        {
+            tutorial.Player = data.Connection.playerControllers[0].gameObject;
+            tutorial.Player.GetComponent<TutorialPlayerController>().SetTutorial(tutorial);
+        }
 	}
 
 	public int CalculateXPOnRespawn(GameObject player){

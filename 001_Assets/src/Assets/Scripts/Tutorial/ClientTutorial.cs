@@ -20,6 +20,10 @@ namespace Assets.Scripts.Tutorial
 
         private void Register(NetworkConnection conn)
         {
+            if (HotNetworkManager.Instance.client == null)
+            {
+                return;
+            }
             HotNetworkManager.Instance.client.RegisterHandler(SpawnTutorialMsgType, SpawnTutorial);
         }
 

@@ -8,5 +8,10 @@ namespace Assets.Scripts.Tutorial
     {
         [SerializeField] private UnityEvent OnKilledEvent;
         [SerializeField] private PrefabSpawnPoint spawner;
+
+        private void Awake()
+        {
+            spawner.OnSpawn += spawned => spawned.GetComponent<PlayerHealthManager>().OnDeath += OnKilledEvent.Invoke;
+        }
     }
 }

@@ -5,6 +5,7 @@ using Assets.Scripts.Tutorial.Data;
 using Assets.Scripts.Utilities;
 using BetterUtil;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Assets.Scripts.Tutorial
 {
@@ -34,9 +35,44 @@ namespace Assets.Scripts.Tutorial
             toCleanup.Add(go);
         }
 
+        //Server side: plays the action on the tutorial's player, the objects go to its client by their index
+        public void Run(Actions action, GameObject[] parameters)
+        {
+            enumToMethod[action](Player, parameters);
+        }
+
+        private int IndexOf(GameObject go)
+        {
+            return Array.IndexOf(objectIndex, go);
+        }
+
+        private static TutorialPlayerController Controller(GameObject player)
+        {
+            return player.GetComponent<TutorialPlayerController>();
+        }
+
         private void Awake()
         {
             toCleanup = new List<GameObject>();
+            enumToMethod = new Dictionary<Actions, Action<GameObject, GameObject[]>>
+            {
+                { Actions.BlackBars, (player, objects) => Controller(player).RpcBlackBars() },
+                { Actions.UnBlackBars, (player, objects) => Controller(player).RpcUnBlackBars() },
+                { Actions.Freeze, (player, objects) => Controller(player).RpcFreeze() },
+                { Actions.Unfreeze, (player, objects) => Controller(player).RpcUnfreeze() },
+                { Actions.ShowText, (player, objects) => Controller(player).RpcShowText(IndexOf(objects[0])) },
+                //The first object's text goes into the second
+                { Actions.SetText, (player, objects) => Controller(player).RpcSetText(objects[0].GetComponent<Text>().text, IndexOf(objects[1])) },
+                { Actions.DestroyObject, (player, objects) => Controller(player).RpcDestroyObject(IndexOf(objects[0])) },
+                //Flips the object from its state in the prefab
+                { Actions.SetActive, (player, objects) => Controller(player).RpcSetActive(IndexOf(objects[0]), !objects[0].activeSelf) },
+                { Actions.EndTutorial, (player, objects) =>
+                    {
+                        Controller(player).RpcEndTutorial();
+                        Destroy(gameObject);
+                    }
+                }
+            };
         }
 
         private void OnDestroy()

@@ -17,5 +17,29 @@ namespace Assets.Scripts.Tutorial
         string collectMessage;
         [SerializeField]
         XpSpawnPoint[] xpSpawns;
+
+        int collected;
+
+        void Awake()
+        {
+            foreach (XpSpawnPoint spawn in xpSpawns)
+            {
+                spawn.OnSpawn += xp => xp.GetComponent<ExperienceScript>().OnCollected += Collected;
+            }
+        }
+
+        void Collected(GameObject player)
+        {
+            collected++;
+            text.text = string.Format(collectMessage, collected, xpSpawns.Length);
+            if (OnCollectedXp != null)
+            {
+                OnCollectedXp();
+            }
+            if (collected == xpSpawns.Length)
+            {
+                OnAllCollected.Invoke();
+            }
+        }
     }
 }
