@@ -190,6 +190,7 @@ namespace Example
             Operations.Player(this, player);
             Movement.Player(this, player);
             Firing.Player(this, player);
+            WeaponTypes.Player(this, player);
             Death.Player(this, player);
             Experience.Player(this, player);
             Ranking.Player(this, player);

@@ -163,20 +163,20 @@ namespace Tests
             Assert.Equal(1, (int)experience.GetCurrentRank());
             experience.IntakeExperience(20);
             Assert.Equal(2, (int)experience.GetCurrentRank());
-            Assert.Equal(333, (int)World.Field(experience, "currentLevelCap"));
+            Assert.Equal(221, (int)World.Field(experience, "currentLevelCap"));
             Assert.Equal("Machine Gun", (string)guns.CurrentWeapon.WeaponName);
             experience.LoseExperience(50);
             Assert.Equal(100, (int)experience.GetCurrentExperience());
 
-            experience.IntakeExperience(1000);
-            Assert.Equal(3, (int)experience.GetCurrentRank());
-            Assert.Equal("Heavy Cannon", (string)guns.CurrentWeapon.WeaponName);
+            experience.IntakeExperience(5000);
+            Assert.Equal(19, (int)experience.GetCurrentRank());
+            Assert.Equal("Spike", (string)guns.CurrentWeapon.WeaponName);
             Assert.True(World.Field(experience, "isPassedLastLevel"));
-            Assert.Equal(1333, (int)World.Field(experience, "currentLevelCap"));
-            experience.IntakeExperience(300);
-            Assert.Equal(1833, (int)World.Field(experience, "currentLevelCap"));
+            Assert.Equal(5513, (int)World.Field(experience, "currentLevelCap"));
+            experience.IntakeExperience(500);
+            Assert.Equal(6013, (int)World.Field(experience, "currentLevelCap"));
             experience.LoseExperience(1000);
-            Assert.Equal(1333, (int)experience.GetCurrentExperience());
+            Assert.Equal(5513, (int)experience.GetCurrentExperience());
         }
 
         [Fact]

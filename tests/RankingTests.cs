@@ -46,7 +46,7 @@ namespace Tests
         {
             var names = new[] { "sam", "alex", "riley" };
             var clients = names.Select(Join).ToArray();
-            OnServer("sam", "PlayerRelated.PlayerExperienceManager").IntakeExperience(1200);
+            OnServer("sam", "PlayerRelated.PlayerExperienceManager").IntakeExperience(300);
             OnServer("alex", "PlayerRelated.PlayerExperienceManager").IntakeExperience(150);
             var board = Rank(1, "sam", "Heavy Cannon", "0 KILLS") + Rank(2, "alex", "Machine Gun", "0 KILLS") + Rank(3, "riley", "Pistol", "0 KILLS");
             var leader = OnServer("sam", null).transform.position;

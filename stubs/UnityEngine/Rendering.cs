@@ -66,8 +66,9 @@ public class Renderer : Component
 public class SpriteRenderer : Renderer
 {
     [SerializeField] private Color m_Color = Color.white;
+    [SerializeField] private Sprite m_Sprite;
     internal override string DefaultMaterialName => "Sprites-Default";
-    public Sprite sprite { get; }
+    public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
     public Color color { get => m_Color; set => m_Color = value; }
 }
 

@@ -304,5 +304,27 @@ namespace Assets.Scripts.PlayerRelated
 
         [SerializeField] private float frozenSpeedMultiplier = 0.1f; 
         [SerializeField] private float normalSpeedMultiplier = 1.0f; 
+
+        public void Freeze(float duration)
+        {
+            isFrozen = true;
+            freezeTime = duration;
+            stats.SetSpeedMultiplier(frozenSpeedMultiplier);
+        }
+
+        private void Update()
+        {
+            if (!isFrozen)
+            {
+                return;
+            }
+
+            freezeTime -= Time.deltaTime;
+            if (freezeTime <= 0)
+            {
+                isFrozen = false;
+                stats.SetSpeedMultiplier(normalSpeedMultiplier);
+            }
+        }
     }
 }

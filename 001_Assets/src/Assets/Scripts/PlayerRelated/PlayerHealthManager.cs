@@ -208,16 +208,31 @@ namespace Assets.Scripts.PlayerRelated
         public void ApplyPoison(GameObject sourcePlayer, string sourceName, int seconds, int appliedDamage)
         {
             if (!NetworkServer.active) return;
+            poisonSourcePlayer = sourcePlayer;
+            poisonSourceName = sourceName;
+            posionDamage = appliedDamage;
+            poisonDuration = seconds;
+            totalPoisonDuration = seconds;
+            CallRpcSetPoisonBar(poisonDuration, totalPoisonDuration);
+            CancelInvoke("ApplyPoisonDamage");
+            InvokeRepeating("ApplyPoisonDamage", 1f, 1f);
         }
 
         [ServerCallback]
         public void ApplyPoisonDamage()
         {
             if (!NetworkServer.active) return;
+            poisonDuration -= statLoader.GetValue(poisonDecreaseRateStat);
+            TakeDamage(poisonSourcePlayer, poisonSourceName, posionDamage, false);
+            if (poisonDuration <= 0) EndPoison();
+            else CallRpcSetPoisonBar(poisonDuration, totalPoisonDuration);
         }
 
         private void EndPoison()
         {
+            CancelInvoke("ApplyPoisonDamage");
+            poisonDuration = 0;
+            CallRpcSetPoisonBar(0, 0);
         }
 
         [ServerCallback]

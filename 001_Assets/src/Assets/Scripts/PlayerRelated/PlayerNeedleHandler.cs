@@ -43,5 +43,61 @@ namespace Assets.Scripts.PlayerRelated
 
         private bool allowRemovingNeedles;
         private float needleRemoveTime;
+
+        private void Awake()
+        {
+            needlesInPlayer = new List<GameObject>();
+        }
+
+        /// <summary>
+        /// Counts a needle stuck in the player (on the server); enough of them explode.
+        /// </summary>
+        public void AddNeedle(GameObject needle, GameObject source, string sourceName, Vector2 velocity)
+        {
+            needlesInPlayer.Add(needle);
+            currentNeedleCount++;
+            sourcePlayer = source;
+            weaponName = sourceName;
+            contactVelocity = velocity;
+            time = Time.time + timeBeforeNeedleDeduction;
+
+            if (currentNeedleCount >= needlesRequiredForExplosion)
+            {
+                Explode();
+            }
+        }
+
+        //Stuck needles wear off one at a time
+        private void Update()
+        {
+            if (currentNeedleCount == 0 || Time.time < time)
+            {
+                return;
+            }
+
+            time = Time.time + timeBeforeNeedleDeduction;
+            currentNeedleCount--;
+            if (needlesInPlayer[0] != null)
+            {
+                Destroy(needlesInPlayer[0]);
+            }
+            needlesInPlayer.RemoveAt(0);
+        }
+
+        private void Explode()
+        {
+            healthManager.TakeDamage(sourcePlayer, weaponName, needleExplosionDamage, true);
+            movementRef.AddBump(contactVelocity * needleExplosionForce, false);
+
+            foreach (GameObject needle in needlesInPlayer)
+            {
+                if (needle != null)
+                {
+                    Destroy(needle);
+                }
+            }
+            needlesInPlayer.Clear();
+            currentNeedleCount = 0;
+        }
     }
 }

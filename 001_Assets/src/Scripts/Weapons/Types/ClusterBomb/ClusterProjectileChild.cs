@@ -1,3 +1,4 @@
+using Assets.Scripts.PlayerRelated;
 using UnityEngine;
 
 namespace Assets.Scripts.Weapons.Types.ClusterBomb
@@ -10,6 +11,20 @@ namespace Assets.Scripts.Weapons.Types.ClusterBomb
         private int maxAOEDamage = 20;
         [SerializeField]
         private LayerMask explposionMask = -1;
+
+        protected override void CalculateAOE()
+        {
+            foreach (Collider2D hit in Physics2D.OverlapCircleAll(transform.position, blastRadius, explposionMask))
+            {
+                GameObject player = hit.transform.root.gameObject;
+                if (player.tag != "Player" || contactedPlayers.Contains(player))
+                    continue;
+
+                float distance = Vector2.Distance(transform.position, player.transform.position);
+                int damage = Mathf.RoundToInt(maxAOEDamage * (1 - Mathf.Clamp01(distance / blastRadius)));
+                player.GetComponent<PlayerHealthManager>().TakeDamage(AssociatedPlayer, DamageSourceName, damage, true);
+            }
+        }
     }
 
 }

@@ -1,3 +1,4 @@
+using Assets.Scripts.PlayerRelated;
 using UnityEngine;
 
 namespace Assets.Scripts.Weapons.Types.CrossbowWeapon
@@ -19,6 +20,18 @@ namespace Assets.Scripts.Weapons.Types.CrossbowWeapon
         {
             get { return freezeDuration; }
             set { freezeDuration = value; }
+        }
+
+        public override void OnStartServer()
+        {
+            base.OnStartServer();
+            OnHitPlayer += Freeze;
+        }
+
+        private void Freeze(GameObject player)
+        {
+            if (applyFreeze)
+                player.GetComponent<PlayerFreezeHandler>().Freeze(freezeDuration);
         }
     }
 

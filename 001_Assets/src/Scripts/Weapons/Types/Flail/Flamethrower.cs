@@ -71,10 +71,17 @@ namespace Assets.Scripts.Weapons.Types.Flail
 
         public override void OnStartServer()
         {
+            hits = new Collider2D[hitNonAllocSize];
+            previousHits = new Dictionary<GameObject, float>();
+            player.GetComponent<PlayerMovement>().OnTeleport += Teleport;
         }
 
         private void Teleport(Vector2 delta)
         {
+            if (this == null || gameObject == null)
+                return;
+            transform.position += (Vector3) delta;
+            RpcTeleport(delta);
         }
 
         // When we receive delta translations we need to move the clients too.
@@ -108,6 +115,9 @@ namespace Assets.Scripts.Weapons.Types.Flail
             // If on the client, we need to update the rope visually.
             if (NetworkClient.active)
                 UpdateRope(player == null ? fallbackPlayer : (Vector2) player.transform.position);
+            // The server strikes the players the ball reaches.
+            if (NetworkServer.active)
+                CheckCollision();
         }
 
         // Get's the player position.
@@ -165,7 +175,7 @@ namespace Assets.Scripts.Weapons.Types.Flail
         private void Strike(PlayerHealthManager target)
         {
             onHit(target);
-            previousHits[player.gameObject] = Time.time + timeBetweenHits;
+            previousHits[target.gameObject] = Time.time + timeBetweenHits;
         }
     }
 }

@@ -21,6 +21,18 @@ namespace Assets.Scripts.Weapons.Types.FreezeRay
             get { return freezeDuration; }
             set { freezeDuration = value; }
         }
+
+        public override void OnStartServer()
+        {
+            base.OnStartServer();
+            OnHitPlayer += Freeze;
+        }
+
+        private void Freeze(GameObject player)
+        {
+            if (applyFreeze)
+                player.GetComponent<PlayerFreezeHandler>().Freeze(freezeDuration);
+        }
     }
 
 }

@@ -1,6 +1,7 @@
 using UnityEngine;
 
 using Assets.Scripts.AudioRelated;
+using Assets.Scripts.PlayerRelated;
 
 namespace Assets.Scripts.Weapons
 {
@@ -24,6 +25,18 @@ namespace Assets.Scripts.Weapons
         public int PoisonDamage
         {
             get { return poisonDamagePerSecond; }
+        }
+
+        public override void OnStartServer()
+        {
+            base.OnStartServer();
+            OnHitPlayer += Poison;
+        }
+
+        private void Poison(GameObject player)
+        {
+            if (poisonEffect)
+                player.GetComponent<PlayerHealthManager>().ApplyPoison(AssociatedPlayer, DamageSourceName, poisonLength, poisonDamagePerSecond);
         }
     }
 }

@@ -18,6 +18,12 @@ namespace Assets.Scripts.Weapons
         private float timeBetweenStrikes;
         float nextStrike;
 
+        public override void StartWeaponServer()
+        {
+            base.StartWeaponServer();
+            movement = Player.GetComponent<PlayerMovement>();
+        }
+
         public override void StartWeaponClient()
         {
             base.StartWeaponClient();

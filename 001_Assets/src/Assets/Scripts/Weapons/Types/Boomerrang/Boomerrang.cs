@@ -75,6 +75,30 @@ namespace Assets.Scripts.Weapons.Types.Boomerrang
             transform.eulerAngles = currentAngle;
         }
 
+        [ServerCallback]
+        void Update()
+        {
+            if (!NetworkServer.active) return;
+
+            if (!isReturning)
+            {
+                time -= Time.deltaTime;
+                if (time <= 0)
+                {
+                    isReturning = true;
+                }
+            }
+            if (isReturning)
+                CalculateHeading();
+
+            Vector2 finalVelocity = transform.up * moveSpeed + playerVelocity;
+
+            //Move its position
+            transform.position += (Vector3)finalVelocity * Time.deltaTime;
+
+            CheckOnDistance();
+        }
+
         void CheckOnDistance()
         {
             float dist = Vector2.Distance(owner.transform.position, transform.position);

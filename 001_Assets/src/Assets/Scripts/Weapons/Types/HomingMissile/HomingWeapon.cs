@@ -41,12 +41,12 @@ namespace Assets.Scripts.Weapons.Types.HomingMissile
             HomingMissileProjectile projectileScript = newMissle.GetComponent<HomingMissileProjectile>();
             projectileScript.AssociatedPlayer = Player;
             projectileScript.SearchRadius = searchRadius;
-            projectileScript.TimeBeforeSearch = timeBeforeSearch;
 
             ProjectileScript projectile = SetupProjectile(newMissle);
             projectile.SetLifeTime(lifeTime);
 
             NetworkServer.Spawn(newMissle);
+            projectileScript.TimeBeforeSearch = timeBeforeSearch;
 
             HomingMissileReciever recieverScript = newMissle.gameObject.GetComponent<HomingMissileReciever>();
             recieverScript.Angle = rotationDegree;

@@ -53,7 +53,8 @@ namespace Assets.Scripts.Weapons.Types.Mine
             Mine projectile = mine.GetComponent<Mine>();
             projectile.AssociatedPlayer = this.Player;
             projectile.SearchRadius = this.searchRadius;
-            SetupProjectile(mine);
+            ProjectileScript script = SetupProjectile(mine);
+            script.SetLifeTime(this.lifeTime);
 
             NetworkServer.Spawn(mine);
             this.mineList.Add(mine);

@@ -1,4 +1,5 @@
 using Assets.Scripts.PlayerRelated;
+using Assets.Scripts.PlayerRelated.Control;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -97,11 +98,41 @@ namespace Assets.Scripts.Weapons.Types.Pulse
         {
             if (NetworkServer.active)
             {
+                this.UpdateServer();
             }
             else if (NetworkClient.active)
             {
                 this.UpdateClient();
             }
+        }
+
+        void UpdateServer()
+        {
+            float delta = (Time.time - startTime) * this.speed;
+            this.curRange = this.range * this.pulseSize.Evaluate(delta);
+
+            if (Time.time > this.nextUpdatePhysicsInterval)
+            {
+                this.nextUpdatePhysicsInterval = Time.time + this.updatePhysicsInterval;
+                foreach (Collider2D hit in Physics2D.OverlapCircleAll(transform.position, this.curRange, this.mask))
+                {
+                    GameObject target = hit.transform.root.gameObject;
+                    if (target.tag != this.playerTag || target == this.player || this.playersHit.Contains(target))
+                        continue;
+
+                    this.playersHit.Add(target);
+                    Vector2 away = target.transform.position - transform.position;
+                    int amount = Mathf.RoundToInt(this.damage * this.damageFalloff.Evaluate(away.magnitude / this.range));
+                    target.GetComponent<PlayerHealthManager>().TakeDamage(this.player, this.damageSource, amount, true);
+                    target.GetComponent<PlayerMovement>().AddBump(away.normalized * this.knockback, false);
+                    if (this.OnHitPlayer != null)
+                        this.OnHitPlayer(target);
+                }
+            }
+
+            // The ring is gone once it has grown to its full range
+            if (delta >= this.pulseSize[this.pulseSize.length - 1].time)
+                Destroy(gameObject);
         }
 
         void UpdateClient()

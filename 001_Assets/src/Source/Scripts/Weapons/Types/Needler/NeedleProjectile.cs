@@ -29,6 +29,35 @@ namespace Assets.Scripts.Weapons.Types.Needler
         }
 
         /// <summary>
+        /// Sticks the needle to the player it hits on the server.
+        /// </summary>
+        public override void OnStartServer()
+        {
+            base.OnStartServer();
+            OnHitPlayer += Stick;
+        }
+
+        /// <summary>
+        /// Stops the needle where it hit, parents it to the player's body and hands it to the player's needle handler.
+        /// </summary>
+        private void Stick(GameObject player)
+        {
+            Transform body = player.GetComponent<GetPlayerVisualTransform>().GetPlayersBodyTransform();
+            Vector2 velocity = this.send.Velocity;
+            this.disabled = true;
+            this.IsAttachedToPlayer = true;
+            this.send.ResetVelocity();
+            this.offset = this.transform.position - body.position;
+            this.parent = player;
+            this.transform.parent = body;
+
+            if (this.IsNeedle)
+            {
+                player.GetComponent<PlayerNeedleHandler>().AddNeedle(this.gameObject, this.AssociatedPlayer, this.DamageSourceName, velocity);
+            }
+        }
+
+        /// <summary>
         /// Handles getting the transform if the client.
         /// </summary>
         public override void OnStartClient()
