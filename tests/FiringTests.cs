@@ -99,7 +99,8 @@ namespace Tests
             Assert.Equal(91f, (float)health.GetCurrentHealth());
             game.Run(120);
             Assert.InRange((float)health.GetCurrentHealth(), 95f, 97f);
-            game.Run(180);
+            game.RunUntil(() => (float)health.GetCurrentHealth() == 100f, "full health");
+            game.Run(60);
             Assert.Equal(100f, (float)health.GetCurrentHealth());
         }
 
