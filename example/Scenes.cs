@@ -73,7 +73,7 @@ namespace Example
             var tagClient = tags.AddComponent<PlayerTagClient>();
             tags.AddComponent<Dropdown>();
             Engine.Set(tagClient, "input", nameInput);
-            nameInput.onEndEdit.AddListener(text => tagClient.InputChanged());
+            nameInput.onEndEdit.AddListener(text => { if (tags.activeInHierarchy) tagClient.InputChanged(); });
 
             // The scripts that outlive the menu's fade sit under their own root.
             var menus = new GameObject("Menus").transform;
