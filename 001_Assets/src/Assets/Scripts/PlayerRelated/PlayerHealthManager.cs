@@ -274,7 +274,7 @@ namespace Assets.Scripts.PlayerRelated
             {
                 sourcePlayer.GetComponent<PlayerKillManager>().AddKill();
                 var killer = sourcePlayer.GetComponent<PlayerHealthManager>();
-                killer.NetworkcurrentHealth = Mathf.Min(killer.currentHealth + killer.statLoader.GetValue(killer.killHealStat), killer.currentMaxHealth);
+                killer.Heal(killer.statLoader.GetValue(killer.killHealStat));
                 killer.UpdateMaxHealth();
                 killer.healthIncreaseScript.StartAnimation();
                 sourcePlayer.GetComponent<NetworkIdentity>().connectionToClient.Send(49, new StringMessage(victimName));
@@ -327,8 +327,7 @@ namespace Assets.Scripts.PlayerRelated
         [ServerCallback]
         private void RefillHealth()
         {
-            if (!NetworkServer.active) return;
-            NetworkcurrentHealth = Mathf.Min(currentHealth + statLoader.GetValue(healthPerSecondStat), currentMaxHealth);
+            Heal(statLoader.GetValue(healthPerSecondStat));
         }
 
         [ServerCallback]
