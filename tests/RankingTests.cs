@@ -55,9 +55,13 @@ namespace Tests
                 var client = clients[i];
                 game.RunUntil(() => client.Ui().Contains(board) && client.Ui().Contains("crown: sam"), "leaderboard and crown on " + names[i] + "'s screen");
                 Assert.Equal(new[] { "Rank" + (i + 1) + "You" }, Regex.Matches(client.Ui(), @"(\w+): \(you\)").Select(m => m.Groups[1].Value));
-                var self = client.Static("Assets.Scripts.GameManager", "LocalPlayer").transform.position;
-                var bearing = Math.Atan2(leader.x - self.x, leader.y - self.y) * 180 / Math.PI;
-                game.RunUntil(() => i == 0 ? client.Ui().Contains("Compass: off") : Math.Abs((Compass(client) - bearing + 540) % 360 - 180) <= 1, "compass of " + names[i]);
+                // From where the player is now: it drifts a little while the camera settles on it.
+                Func<double> bearing = () =>
+                {
+                    var self = client.Static("Assets.Scripts.GameManager", "LocalPlayer").transform.position;
+                    return Math.Atan2(leader.x - self.x, leader.y - self.y) * 180 / Math.PI;
+                };
+                game.RunUntil(() => i == 0 ? client.Ui().Contains("Compass: off") : Math.Abs((Compass(client) - bearing() + 540) % 360 - 180) <= 1, "compass of " + names[i]);
             }
         }
 

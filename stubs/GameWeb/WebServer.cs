@@ -1,12 +1,13 @@
 // Stands in for the game's web servers, on 127.0.0.1 only: the matchmaker that ServerJoiner asks
 // (/matchmakers: its hosts, one a line; /server: the game server's ServerData), the debug
-// menu's server list (/servers: an array of them, behind Basic auth when a user:password is set)
+// menu's server list (/servers: an array of them, each as the game server's get-status tells it, behind Basic auth when a user:password is set)
 // and the store's (/iaps: the IapDataArray of the products; /bundles/PLATFORM/PRODUCT: the
 // product's asset bundle, whose bytes name the bundle for the AssetBundle stand-in).
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Text;
 using System.Threading;
 
@@ -25,8 +26,10 @@ namespace GameWeb
             var web = new WebServer { Auth = auth };
             var server = "{\"ip\":\"" + gameAddress + "\",\"gamePort\":" + gamePort + ",\"playerCount\":0,\"maxPlayerCount\":0,\"name\":\"local\",\"port\":" + gamePort + ",\"version\":\"\"}";
             web.Pages["/matchmakers"] = () => "127.0.0.1";
-            web.Pages["/server"] = () => server;
-            web.Pages["/servers"] = () => "[" + server + "]";
+            // The game server's own figures, from its management API (get-status, on the game port plus 10); the address and port alone when it does not answer.
+            var status = "http://" + gameAddress + ":" + (gamePort + 10) + "/get-status";
+            web.Pages["/server"] = () => Status(status) ?? server;
+            web.Pages["/servers"] = () => "[" + (Status(status) ?? server) + "]";
             web.Pages["/iaps"] = () => "{\"iaps\":[" + string.Join(",", Products.Select(p => "{\"productId\":\"" + p + "\",\"crc\":0,\"version\":1}")) + "]}";
             foreach (var platform in new[] { "StandaloneWindows64", "Android", "iOS", "WebGL" })
                 foreach (var product in Products) web.Pages["/bundles/" + platform + "/" + product] = () => product;
@@ -34,6 +37,14 @@ namespace GameWeb
             web.listener.Start();
             new Thread(web.Serve) { IsBackground = true }.Start();
             return web;
+        }
+
+        private static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(2) };
+
+        private static string Status(string url)
+        {
+            try { return Http.GetStringAsync(url).Result; }
+            catch (Exception) { return null; }
         }
 
         private void Serve()

@@ -13,7 +13,7 @@ namespace UnityEngine.Networking;
 // The default NetworkBackend: UNET over TCP. Every socket is non-blocking and serviced by Pump
 // (Engine.PreUpdate): accept, connect completion, reads, and the delivery of everything to the game,
 // all on the main thread (no thread pool; only a host name other than localhost is resolved in the
-// background); sends are queued and written without blocking (also flushed after LateUpdate).
+// background); sends are queued and written together without blocking, at the end of Pump and after LateUpdate.
 // Several worlds (AssemblyLoadContexts) can run in one thread, frames interleaved.
 //
 // Framing: [int32 little-endian length][body]; body = [kind] ...; kind 0 data: [channel][UNET
@@ -70,7 +70,6 @@ internal class TcpBackend : NetworkProtocolBackend
         try
         {
             var listener = new TcpListener(IPAddress.Any, port);
-            if (!OperatingSystem.IsWindows()) listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start(64);
             m_Listener = listener;
             return true;
@@ -238,8 +237,8 @@ internal class TcpBackend : NetworkProtocolBackend
     public override bool Send(NetworkConnection conn, byte[] bytes, int numBytes, int channelId)
     {
         if (conn == null || !m_ByConn.TryGetValue(conn, out var peer) || peer.state == State.Closed) return false;
+        // Written with the rest of the frame's messages (end of Pump, after LateUpdate), as UNET does.
         Queue(peer, new[] { KindData, (byte)channelId }, 0, 2, bytes, numBytes);
-        if (peer.state == State.Open) Flush(peer);
         return true;
     }
 
