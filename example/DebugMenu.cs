@@ -25,7 +25,12 @@ namespace Example
             var connect = Ui.Add<ConnectButton>(menu, "ConnectButton");
             Engine.Set(connect, "tabMenu", listings);
             Engine.Set(connect, "joiner", joiner);
-            connect.gameObject.AddComponent<Button>().onClick.AddListener(connect.OnClick);
+            // As JoinButton: then the start menu and its tags list show.
+            var startMenu = (GameObject)Engine.Get(joiner, "startMenu");
+            var onClick = connect.gameObject.AddComponent<Button>().onClick;
+            onClick.AddListener(connect.OnClick);
+            onClick.AddListener(() => startMenu.SetActive(true));
+            onClick.AddListener(() => startMenu.transform.Find("Tags").gameObject.SetActive(true));
         }
 
         // A listing: a tab to select (its "Selected" mark shows when it is the current one) with the server's fields.

@@ -14,6 +14,9 @@ namespace Example
 {
     public static class Experience
     {
+        /// <summary>The layer of the arena's portals, which mines look for.</summary>
+        public const int PortalLayer = 9;
+
         /// <summary>The experience pickups of each worth, the power-ups, and the player's contact handling, shield, boost and portal cooldown.</summary>
         public static void Player(Prefabs assets, GameObject player)
         {
@@ -94,7 +97,7 @@ namespace Example
             var corners = new[] { new Vector2(-40f, 40f), new Vector2(40f, 40f), new Vector2(40f, -40f), new Vector2(-40f, -40f) };
             for (var i = 0; i < corners.Length; i++)
             {
-                var portal = new GameObject("Portal" + (i + 1)) { tag = "Portal" };
+                var portal = new GameObject("Portal" + (i + 1)) { tag = "Portal", layer = PortalLayer };
                 portal.transform.position = corners[i];
                 portal.transform.SetParent(portals.transform, true);
                 portal.AddComponent<CircleCollider2D>().radius = 1.5f;

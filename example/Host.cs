@@ -118,7 +118,8 @@ namespace Example
             var s = new Settings { Role = args.Length > 0 ? args[0] : "" };
             for (var i = 1; i + 1 < args.Length; i += 2)
             {
-                if (args[i] == "--port") s.Port = int.Parse(args[i + 1]);
+                // A port that is not a number is a usage error, as a missing role.
+                if (args[i] == "--port" && !int.TryParse(args[i + 1], out s.Port)) s.Role = "";
                 else if (args[i] == "--web") s.Web = args[i + 1];
             }
             return s;

@@ -2,6 +2,7 @@
 using Assets.Scripts;
 using Assets.Scripts.PlayerRelated;
 using Assets.Scripts.PlayerRelated.Compass;
+using Assets.Scripts.Utilities;
 using Assets.Scripts.Vallelio;
 using UnityEngine;
 using UnityEngine.Host;
@@ -16,6 +17,11 @@ namespace Example
         public static void Player(Prefabs assets, GameObject player)
         {
             player.AddComponent<AchievementManager>();
+            var guns = player.GetComponent<Assets.Scripts.Weapons.GunManager>();
+            Engine.Set(guns, "gattlingAchievementPrefab", assets.Weapons.Find(w => w.name == "Machine Gun"));
+            Engine.Set(guns, "homingLauncherAchievementPrefab", assets.Weapons.Find(w => w.name == "Homing Launcher"));
+            assets.Spawnables.Find(p => p.name == "Pulse").AddComponent<AchievementPulse>();
+            assets.Spawnables.Find(p => p.name == "ChainBullet").AddComponent<AchievementChainGun>();
             var crown = Ui.Add<Image>(player.transform, "Crown");
             crown.enabled = false;
             Engine.Set(player.AddComponent<TopPlayerDisplay>(), "image", crown);

@@ -127,6 +127,7 @@ namespace Example
         {
             var manager = new GameObject("NetworkManager").AddComponent<HotNetworkManager>();
             manager.networkPort = settings.Port;
+            manager.maxConnections = 100;
             manager.autoCreatePlayer = false;
             manager.playerPrefab = Assets.Player;
             manager.spawnPrefabs.AddRange(Assets.Spawnables);
@@ -185,7 +186,8 @@ namespace Example
             Ui.Label(twoLines.transform, "GunNameBottom", "");
             Assets.Element(twoLines.transform, "DoubleGunName");
             Assets.Element(Ui.Add<Image>(hud.transform, "ChatButtonBorder"), "ChatButtonBorder");
-            Assets.Element(Ui.Add<Image>(hud.transform, "ExpandedChatButtonBorder"), "ExpandedChatButtonBorder");
+            // Under its own panel: on mobile, PlayerColours hides the border's parent (the expanded chat).
+            Assets.Element(Ui.Add<Image>(Ui.Panel(hud.transform, "ExpandedChat", true).transform, "ExpandedChatButtonBorder"), "ExpandedChatButtonBorder");
             Assets.Element(Ui.Add<Image>(canvas, "RedFlash"), "RedFlash");
 
             var leaderboard = Ui.Add<LeaderboardDisplay>(hud.transform, "Leaderboard");

@@ -80,9 +80,14 @@ namespace Example
             Engine.Set(loader, "bundleUrl", "http://" + settings.Web + "/bundles/%/%");
 
             // ServerJoiner clears the scene elements as it connects; IAPStore.ClientConnect looks up the play button,
-            // which here is in the menu built at start, so it registers again on connect.
+            // which here is in the menu built at start, so it registers again on connect unless the menu was shown after
+            // the clear (a debug join), which registered it already.
             var play = Scenes.Assets.Element(((PlayButton)Engine.Get(Object.FindObjectOfType<PlayerStartMenu>(), "playButton")).GetComponent<Button>(), "PlayButton");
-            Object.FindObjectOfType<HotNetworkManager>().OnClientConnectEvent += c => SceneElements.Register(Scenes.Assets.Reference("PlayButton"), play.GetComponent<SceneElement>());
+            Object.FindObjectOfType<HotNetworkManager>().OnClientConnectEvent += c =>
+            {
+                try { SceneElements.Get(Scenes.Assets.Reference("PlayButton")); }
+                catch (System.Exception) { SceneElements.Register(Scenes.Assets.Reference("PlayButton"), play.GetComponent<SceneElement>()); }
+            };
 
             // The store opens with its button: a store there from the start would make ServerJoiner connect only once it closes.
             var store = Ui.Panel(canvas, "StoreMenu", false);

@@ -221,7 +221,7 @@ namespace Example
             Engine.Set(seeking, "reciever", mine.AddComponent<MineReciever>());
             Engine.Set(mine.GetComponent<MineReciever>(), "moveSpeed", 3f);
             Engine.Set(seeking, "mask", Players);
-            Engine.Set(seeking, "portalMask", (LayerMask)0);
+            Engine.Set(seeking, "portalMask", (LayerMask)(1 << Experience.PortalLayer));
             Engine.Set(Hits(mine, 0.5f), "damage", 25);
             var layer = Weapon<MineWeapon>(assets, "Mine Layer", 1f, 0.2f);
             Engine.Set(layer, "prefab", mine);

@@ -50,6 +50,25 @@ namespace Tests
         }
 
         [Fact]
+        public void DebugJoinByTypedAddressPlaysAndShowsNoPopupAfterTheTimeout()
+        {
+            Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", "1");
+            server = World.Server(port);
+            client = World.Client();
+            client.Frame();
+            client.Call("UnityEngine.PlayerPrefs", "SetInt", "done-tutorial", 1);
+            Assert.Equal("", client.Do("type Address 127.0.0.1:" + port));
+            Assert.Equal("", client.Do("click JoinButton"));
+            World.RunUntil(VersionPassed, "connect to the typed address", 10f, server, client);
+            Assert.Equal("", client.Do("type Name riley"));
+            Assert.Equal("", client.Do("click PlayButton"));
+            World.RunUntil(() => client.Static("Assets.Scripts.GameManager", "LocalPlayer") != null, "join of riley", 10f, server, client);
+            float connected = client.Static("UnityEngine.Time", "time");
+            World.RunUntil(() => client.Static("UnityEngine.Time", "time") > connected + 11f, "the connect timeout past", 60f, server, client);
+            Assert.DoesNotContain("PopupText", client.Ui());
+        }
+
+        [Fact]
         public void DebugServerListConnectsToTheSelectedListing()
         {
             Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", "1");

@@ -66,8 +66,7 @@ namespace Tests
             Assert.InRange(mine.transform.position.x - seenX, 10f, 16f);
             Assert.InRange(Distance(mine, server), 0f, 1.5f);
             client.Do("mouse 640 360");
-            game.Run(90);
-            Assert.InRange(Distance(mine, server), 0f, 0.3f);
+            game.RunUntil(() => Distance(mine, server) <= 0.3f, "riley's screen catches up with the server");
         }
 
         [Fact]

@@ -77,7 +77,7 @@ namespace Tests
             Assert.Equal("127.0.0.1", status.GetProperty("ip").GetString());
             Assert.Equal(game.Port, status.GetProperty("gamePort").GetInt32());
             Assert.Equal(1, status.GetProperty("playerCount").GetInt32());
-            Assert.Equal(4, status.GetProperty("maxPlayerCount").GetInt32());
+            Assert.Equal(100, status.GetProperty("maxPlayerCount").GetInt32());
             Assert.Equal("1.0", status.GetProperty("version").GetString());
             Assert.InRange(status.GetProperty("ticks").GetSingle(), 0.001f, 0.1f);
             Assert.True(status.GetProperty("errors").GetSingle() > 0f);
@@ -87,8 +87,9 @@ namespace Tests
         [Fact]
         public void MaxPlayerCountRefusesTheConnectionPastIt()
         {
-            Assert.Equal("OK", Get("set-max-player-count?count=1"));
-            var first = MenuClient();
+            // Past UNET's default of 4: the scene's NetworkManager allows an arena's worth.
+            Assert.Equal("OK", Get("set-max-player-count?count=5"));
+            var first = Enumerable.Range(0, 5).Select(_ => MenuClient()).ToArray();
             Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", "1");
             var second = World.Client();
             Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", null);
@@ -97,9 +98,9 @@ namespace Tests
             second.Do("click JoinButton");
             game.RunUntil(() => !second.Static("UnityEngine.Networking.NetworkClient", "active"), "second client refused");
             game.Run(30);
-            Assert.Equal(1, Connections());
-            Assert.True(first.Static("UnityEngine.Networking.NetworkClient", "active"));
-            Assert.Equal(1, Status().GetProperty("maxPlayerCount").GetInt32());
+            Assert.Equal(5, Connections());
+            Assert.All(first, client => Assert.True(client.Static("UnityEngine.Networking.NetworkClient", "active")));
+            Assert.Equal(5, Status().GetProperty("maxPlayerCount").GetInt32());
         }
 
         [Fact]
@@ -142,8 +143,11 @@ namespace Tests
             Assert.Equal("Invalid message. Must provide number.", Get("set-max-player-count"));
             Assert.Equal("Invalid message. Must provide float.", Get("set-wall-size?size=big"));
             Assert.Equal("Invalid message. Must provide float.", Get("set-wall-size"));
+            Assert.Equal("Invalid message. Must provide float.", Get("shutdown?seconds=soon"));
+            Assert.Equal("Invalid message. Must provide float.", Get("announcement?text=Hi"));
+            Assert.False(game.Server.Static("UnityEngine.Host.Engine", "QuitRequested"));
             Get("no-such-request", HttpStatusCode.NotFound);
-            Assert.Equal(4, Status().GetProperty("maxPlayerCount").GetInt32());
+            Assert.Equal(100, Status().GetProperty("maxPlayerCount").GetInt32());
         }
 
         [Fact]
