@@ -77,7 +77,8 @@ namespace Tests
             var before = near();
             experience.IntakeExperience(200);
             OnServer("sam", "PlayerRelated.PlayerHealthManager").ForceDeath("the wall", true);
-            Assert.True(experience.GetCurrentExperience() < 200);
+            // Death costs 20 percent of the experience.
+            Assert.Equal(160, (int)experience.GetCurrentExperience());
             game.RunUntil(() => near() > before, "pickups where sam died, on riley's screen");
         }
 

@@ -80,14 +80,15 @@ namespace Tests
             dynamic riley = OnServer("riley"), samPlayer = OnServer("sam");
             dynamic experience = Component(riley, "PlayerRelated.PlayerExperienceManager");
             game.RunUntil(() => !World.Field(Component(riley, "PlayerRelated.PlayerHealthManager"), "invincible"), "invulnerability over");
-            int had = experience.GetCurrentExperience();
-            experience.IntakeExperience(50);
+            experience.IntakeExperience(200 - experience.GetCurrentExperience());
             var place = riley.transform.position;
             Component(riley, "PlayerRelated.PlayerHealthManager").TakeDamage(samPlayer, "sam", 10f, true);
-            Assert.Equal(had + 45, (int)experience.GetCurrentExperience());
+            // A hit costs 5 percent of the experience: 10 points' worth of pickups, two of 5.
+            Assert.Equal(190, (int)experience.GetCurrentExperience());
             Jump(riley, At(place, 30f, 0f));
             dynamic drop = game.Server.Call("UnityEngine.Object", "FindObjectsOfType", game.Server.Type("Assets.Scripts.Experience.ExperienceScript"));
-            dynamic dropped = ((Array)drop).Cast<dynamic>().Single(x => x.GetExperienceValue() == 5);
+            Assert.Equal(2, ((Array)drop).Cast<dynamic>().Count(x => x.GetExperienceValue() == 5));
+            dynamic dropped = ((Array)drop).Cast<dynamic>().First(x => x.GetExperienceValue() == 5);
             Assert.InRange(Distance(dropped.transform.position, place), 0.01f, 4f);
             var script = sam.Type("Assets.Scripts.Experience.ExperienceScript");
             game.RunUntil(() => ((Array)sam.Call("UnityEngine.Object", "FindObjectsOfType", script)).Cast<dynamic>()

@@ -13,7 +13,9 @@ namespace Assets.Scripts.Developer.RequestProcessors
         public string Process(System.Net.HttpListenerRequest request)
         {
             float seconds;
-            float.TryParse(request.QueryString["seconds"], out seconds);
+            if (!float.TryParse(request.QueryString["seconds"], out seconds))
+                return "Invalid message. Must provide float.";
+
             Announce(request.QueryString["text"], seconds);
             return "OK";
         }

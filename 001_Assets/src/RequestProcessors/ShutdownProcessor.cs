@@ -17,7 +17,9 @@ namespace Assets.Scripts.Developer.RequestProcessors
         public string Process(System.Net.HttpListenerRequest request)
         {
             float seconds;
-            float.TryParse(request.QueryString["seconds"], out seconds);
+            if (!float.TryParse(request.QueryString["seconds"], out seconds))
+                return "Invalid message. Must provide float.";
+
             StartCoroutine(ShutDown(seconds));
             return "OK";
         }

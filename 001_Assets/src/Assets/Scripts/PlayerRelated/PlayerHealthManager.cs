@@ -245,7 +245,7 @@ namespace Assets.Scripts.PlayerRelated
             CallRpcFlashDamage();
             CallRpcScreenShake(amount);
             if (shouldEmitt && experienceManager.IsLoseOnDamage())
-                experienceEmitter.EmittExperience(experienceManager.PercentLostOnHit, false);
+                experienceEmitter.EmittExperience(experienceManager.GetCurrentExperience() * experienceManager.PercentLostOnHit / 100, false);
             if (currentHealth <= 0) Die(sourcePlayer, sourceName);
         }
 
@@ -268,7 +268,7 @@ namespace Assets.Scripts.PlayerRelated
         {
             if (Dead) return;
             Dead = true;
-            experienceEmitter.EmittExperience(experienceManager.PercentLostOnDeath, true);
+            experienceEmitter.EmittExperience(experienceManager.GetCurrentExperience() * experienceManager.PercentLostOnDeath / 100, true);
             var victimName = GetComponent<PlayerNetworkSetup>().PlayerName;
             if (sourcePlayer != null)
             {
