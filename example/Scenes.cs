@@ -21,6 +21,7 @@ namespace Example
     public static class Scenes
     {
         public const string Online = "Game";
+        public const string Offline = "Menu";
         public const float Arena = 60f;
 
         /// <summary>The world's assets and prefabs.</summary>
@@ -49,9 +50,16 @@ namespace Example
             Assets = new Prefabs();
             var manager = Manager(settings);
             manager.onlineScene = Online;
+            manager.offlineScene = Offline;
             UnityEngine.Host.Scenes.Loading += (scene, mode) =>
             {
                 if (scene.name == Online) Engine.Scene(() => ClientGame(settings));
+                // Back to the start scene, offline: what DontDestroyOnLoad keeps stays (the store, the popup), the rest goes and the menu is built anew.
+                else if (scene.name == Offline)
+                {
+                    Engine.DestroyScene();
+                    Engine.Scene(() => Menu(settings));
+                }
             };
             var services = new GameObject("Services");
             services.AddComponent<ExperienceDatabase>();
@@ -65,7 +73,16 @@ namespace Example
             Engine.Set(status, "popup", popup);
             Engine.Set(status, "display", Ui.Label(popup.transform, "PopupText", ""));
             Engine.Set(Ui.Add<VersionChecker>(canvas, "VersionChecker"), "mobileMessage", "A new version of the game is out: tap here to update");
+            Menu(settings);
 
+            Movement.Client(settings, canvas);
+            Store.Client(settings, canvas);
+            Ranking.Client(settings);
+        }
+
+        /// <summary>The start scene's menu: the start menu, the server joiner, the debug menu.</summary>
+        private static void Menu(Settings settings)
+        {
             var menuCanvas = new GameObject("MenuCanvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup)).transform;
             var startMenu = Ui.Panel(menuCanvas, "StartMenu", false);
             var nameInput = Ui.Input(startMenu.transform, "Name");
@@ -81,7 +98,7 @@ namespace Example
             var joiner = Ui.Add<ServerJoiner>(menus, "ServerJoiner");
             Engine.Set(joiner, "startMenu", startMenu);
             Engine.Set(joiner, "address", Ui.Input(joinMenu.transform, "Address"));
-            Engine.Set(joiner, "status", status);
+            Engine.Set(joiner, "status", Object.FindObjectOfType<ConnectionStatus>());
             Engine.Set(joiner, "connectTimeout", 10f);
             // The matchmaker and its server list are the game's web servers: the stand-in in stubs/GameWeb.
             Engine.Set(joiner, "mmServerList", "http://" + settings.Web + "/matchmakers");
@@ -115,12 +132,10 @@ namespace Example
             play.onClick.AddListener(playButton.OnClick);
             play.onClick.AddListener(menu.Spawn);
             Engine.Set(nameInput.gameObject.AddComponent<InputSubmitHandler>(), "button", play);
+            Assets.Element(play, "PlayButton");
 
-            DebugMenu.Client(settings, canvas, joiner);
-            Movement.Client(settings, canvas);
-            Store.Client(settings, canvas);
-            Tutorial.Client(settings, canvas);
-            Ranking.Client(settings);
+            DebugMenu.Client(settings, menuCanvas, joiner);
+            Tutorial.Client(settings, menuCanvas);
         }
 
         private static HotNetworkManager Manager(Settings settings)

@@ -65,7 +65,9 @@ namespace Example
         public static void Client(Settings settings, Transform canvas)
         {
             foreach (var product in products) Content.AddBundle(product.name, product);
+            // Under the canvas, which the store keeps across scene loads.
             var scripts = new GameObject("Store");
+            scripts.transform.SetParent(canvas, false);
             var equipment = scripts.AddComponent<Equipment>();
             Engine.Set(equipment, "equippedKey", "equipped");
             Engine.Set(equipment, "receiptKey", "receipts");
@@ -80,20 +82,19 @@ namespace Example
             Engine.Set(loader, "bundleUrl", "http://" + settings.Web + "/bundles/%/%");
 
             // ServerJoiner clears the scene elements as it connects; IAPStore.ClientConnect looks up the play button,
-            // which here is in the menu built at start, so it registers again on connect unless the menu was shown after
+            // which here is in the start menu, so it registers again on connect unless the menu was shown after
             // the clear (a debug join), which registered it already.
-            var play = Scenes.Assets.Element(((PlayButton)Engine.Get(Object.FindObjectOfType<PlayerStartMenu>(), "playButton")).GetComponent<Button>(), "PlayButton");
             Object.FindObjectOfType<HotNetworkManager>().OnClientConnectEvent += c =>
             {
                 try { SceneElements.Get(Scenes.Assets.Reference("PlayButton")); }
-                catch (System.Exception) { SceneElements.Register(Scenes.Assets.Reference("PlayButton"), play.GetComponent<SceneElement>()); }
+                catch (System.Exception) { SceneElements.Register(Scenes.Assets.Reference("PlayButton"), ((PlayButton)Engine.Get(Object.FindObjectOfType<PlayerStartMenu>(), "playButton")).GetComponent<SceneElement>()); }
             };
 
             // The store opens with its button: a store there from the start would make ServerJoiner connect only once it closes.
             var store = Ui.Panel(canvas, "StoreMenu", false);
             Ui.Button(canvas, "StoreButton", () => store.SetActive(true));
-            Ui.Button(store.transform, "CloseStoreButton", () => store.SetActive(false));
             var manager = store.AddComponent<StoreManager>();
+            Ui.Button(store.transform, "CloseStoreButton", () => store.SetActive(false), manager.RaiseOnStoreClosed);
             var containers = store.AddComponent<StoreContainers>();
             var sidebars = store.AddComponent<StoreSidebars>();
             Engine.Set(manager, "defaultName", "Default");

@@ -70,15 +70,24 @@ namespace Tests
         }
 
         [Fact]
-        public void BuyingAnswersUnpaidAndNothingIsOwned()
+        public void BuyingFromAConnectedClientAnswersUnpaidThenItPlaysOnceConnectedAgain()
         {
-            var client = Client(offlinePort);
+            var client = Client((int)World.Field(game, "webPort"));
+            game.RunUntil(() => client.Call("UnityEngine.GameObject", "Find", "ChatOptions") != null, "connected");
             OpenStore(client);
+            int errors = client.Static("UnityEngine.Host.Records", "ErrorCount");
             Assert.Equal("", client.Do("click Red"));
-            game.Run(5);
+            // It buys offline: the billing stand-in's unpaid answer is logged as an error (IAPStore.OnPurchaseFailed).
+            game.RunUntil(() => client.Static("UnityEngine.Host.Records", "ErrorCount") > errors, "the unpaid answer");
             Assert.False(Item(client, "Red").Owned);
             Assert.True(World.Field(Item(client, "Red"), "buyUi").activeSelf);
             Assert.DoesNotContain("skin_one", client.Call("UnityEngine.PlayerPrefs", "GetString", "receipts"));
+            Assert.Equal("", client.Do("click CloseStoreButton"));
+            game.RunUntil(() => client.Call("UnityEngine.GameObject", "Find", "ChatOptions") != null, "connected again");
+            client.Call("UnityEngine.PlayerPrefs", "SetInt", "done-tutorial", 1);
+            client.Do("type Name riley");
+            client.Do("click PlayButton");
+            game.RunUntil(() => client.Static("Assets.Scripts.GameManager", "LocalPlayer") != null, "join of riley");
         }
 
         [Fact]

@@ -15,6 +15,7 @@ public class NetworkManager : MonoBehaviour
     [SerializeField] private GameObject m_PlayerPrefab;
     [SerializeField] private bool m_AutoCreatePlayer = true;
     [SerializeField] private string m_OnlineScene = "";
+    [SerializeField] private string m_OfflineScene = "";
     [SerializeField] private List<GameObject> m_SpawnPrefabs = new List<GameObject>();
     [SerializeField] private int m_MaxConnections = 4;
 
@@ -29,6 +30,7 @@ public class NetworkManager : MonoBehaviour
     public GameObject playerPrefab { get => m_PlayerPrefab; set => m_PlayerPrefab = value; }
     public bool autoCreatePlayer { set => m_AutoCreatePlayer = value; }
     public string onlineScene { set => m_OnlineScene = value; }
+    public string offlineScene { set => m_OfflineScene = value; }
     public List<GameObject> spawnPrefabs => m_SpawnPrefabs;
     public int maxConnections { get => m_MaxConnections; set => m_MaxConnections = value; }
 
@@ -123,6 +125,12 @@ public class NetworkManager : MonoBehaviour
             client = null;
         }
         if (!NetworkServer.active) isNetworkActive = false;
+        // The client leaves the online scene for the offline one (not when it never got online).
+        if (!string.IsNullOrEmpty(m_OfflineScene) && networkSceneName != "" && networkSceneName != m_OfflineScene)
+        {
+            SceneManagement.SceneManager.LoadScene(m_OfflineScene);
+            networkSceneName = m_OfflineScene;
+        }
     }
 
     public bool IsClientConnected() => client != null && client.isConnected;
@@ -165,6 +173,7 @@ public class NetworkManager : MonoBehaviour
         };
         SceneManagement.SceneManager.sceneLoaded += loaded;
         SceneManagement.SceneManager.LoadScene(m_OnlineScene);
+        networkSceneName = m_OnlineScene;
     }
     private void OnClientDisconnectInternal(NetworkMessage netMsg) => OnClientDisconnect(netMsg.conn);
 

@@ -60,6 +60,7 @@ internal class TcpBackend : NetworkProtocolBackend
     private readonly List<Peer> m_Peers = new List<Peer>();
     private readonly Dictionary<NetworkConnection, Peer> m_ByConn = new Dictionary<NetworkConnection, Peer>(ReferenceEqualityComparer.Instance);
     private readonly List<NetworkConnection> m_LocalDisconnects = new List<NetworkConnection>();
+    private readonly Dictionary<NetworkConnection, NetworkClient> m_LocalClients = new Dictionary<NetworkConnection, NetworkClient>(ReferenceEqualityComparer.Instance);
     private int m_Generation;
 
     // On every address.
@@ -246,8 +247,9 @@ internal class TcpBackend : NetworkProtocolBackend
     {
         if (conn == null || !m_ByConn.TryGetValue(conn, out var peer)) return;
         Close(peer, true);
-        // UNET reports a connection the server closed itself as a Disconnect event on the server too.
-        if (peer.serverSide) m_LocalDisconnects.Add(conn);
+        // UNET reports a connection that a side closed itself as a Disconnect event on that side too.
+        m_LocalDisconnects.Add(conn);
+        if (!peer.serverSide) m_LocalClients[conn] = peer.client;
     }
 
     public override int RemotePort(NetworkConnection conn) =>
@@ -368,6 +370,12 @@ internal class TcpBackend : NetworkProtocolBackend
         m_LocalDisconnects.Clear();
         foreach (var conn in list)
         {
+            // A client's own: unless it was stopped meanwhile (StopClient drops its connection).
+            if (m_LocalClients.Remove(conn, out var client))
+            {
+                if (client != null && client.connection == conn) Safe(() => client.TransportDisconnected(NetworkError.Ok));
+                continue;
+            }
             if (!NetworkServer.active) continue;
             if (conn.connectionId < 0 || conn.connectionId >= NetworkServer.connections.Count || NetworkServer.connections[conn.connectionId] != conn) continue;
             Safe(() => NetworkServer.TransportDisconnected(conn, NetworkError.Ok));
@@ -484,6 +492,7 @@ internal class TcpBackend : NetworkProtocolBackend
         m_Peers.Clear();
         m_ByConn.Clear();
         m_LocalDisconnects.Clear();
+        m_LocalClients.Clear();
         base.Reset();
     }
 }
