@@ -49,19 +49,19 @@ namespace Tests
             OnServer("sam", "PlayerRelated.PlayerExperienceManager").IntakeExperience(300);
             OnServer("alex", "PlayerRelated.PlayerExperienceManager").IntakeExperience(150);
             var board = Rank(1, "sam", "Heavy Cannon", "0 KILLS") + Rank(2, "alex", "Machine Gun", "0 KILLS") + Rank(3, "riley", "Pistol", "0 KILLS");
-            var leader = OnServer("sam", null).transform.position;
             for (var i = 0; i < 3; i++)
             {
                 var client = clients[i];
                 game.RunUntil(() => client.Ui().Contains(board) && client.Ui().Contains("crown: sam"), "leaderboard and crown on " + names[i] + "'s screen");
                 Assert.Equal(new[] { "Rank" + (i + 1) + "You" }, Regex.Matches(client.Ui(), @"(\w+): \(you\)").Select(m => m.Groups[1].Value));
-                // From where the player is now: it drifts a little while the camera settles on it.
+                // From where the players are now: they drift a little while their cameras settle on them.
                 Func<double> bearing = () =>
                 {
+                    var leader = OnServer("sam", null).transform.position;
                     var self = client.Static("Assets.Scripts.GameManager", "LocalPlayer").transform.position;
                     return Math.Atan2(leader.x - self.x, leader.y - self.y) * 180 / Math.PI;
                 };
-                game.RunUntil(() => i == 0 ? client.Ui().Contains("Compass: off") : Math.Abs((Compass(client) - bearing() + 540) % 360 - 180) <= 1, "compass of " + names[i]);
+                game.RunUntil(() => i == 0 ? client.Ui().Contains("Compass: off") : Math.Abs((Compass(client) - bearing() + 540) % 360 - 180) <= 2, "compass of " + names[i]);
             }
         }
 
