@@ -1,5 +1,7 @@
 // The tutorial in the prefabs and scenes: the tutorial prefab and its scripted sequence.
 using Assets.Scripts;
+using Assets.Scripts.Experience;
+using Assets.Scripts.PlayerRelated;
 using Assets.Scripts.PlayerRelated.Control;
 using Assets.Scripts.PortalRelated;
 using Assets.Scripts.Tutorial;
@@ -46,14 +48,42 @@ namespace Example
             var messages = Ui.Panel(root.transform, "Messages", false);
             var welcome = Ui.Label(messages.transform, "Welcome", "Welcome! Hold on a moment...");
             var portalText = Ui.Label(messages.transform, "Go", "Now fly into the portal to join the game.");
+            var collectText = Ui.Label(messages.transform, "Collect", "Fly over the experience to collect it.");
+            var count = Ui.Label(messages.transform, "Count", "");
+            var shootText = Ui.Label(messages.transform, "Shoot", "Now shoot the target!");
             Engine.Set(script, "objectIndex", new[] { text.gameObject, arrow });
 
             var spawn = Volume(root.transform, "Spawn", Vector3.zero,
                 Event(0f, Actions.BlackBars), Event(0f, Actions.Freeze), Event(0f, Actions.SetText, welcome.gameObject, text.gameObject),
                 Event(0f, Actions.ShowText, text.gameObject), Event(2f, Actions.UnBlackBars), Event(0f, Actions.Unfreeze),
-                Event(0f, Actions.SetText, portalText.gameObject, text.gameObject), Event(0f, Actions.SetActive, arrow));
+                Event(0f, Actions.SetText, collectText.gameObject, text.gameObject));
             Engine.Set(script, "spawnPosition", spawn.transform);
-            var portal = Volume(root.transform, "Portal", new Vector3(12f, 0f, 0f), Event(0f, Actions.DestroyObject, arrow), Event(0f, Actions.EndTutorial));
+
+            // Collect the experience ahead: the counter counts on the server, each pickup shows its count; then the target comes.
+            var counter = root.AddComponent<XpPickupCounter>();
+            counter.OnAllCollected = new UnityEvent();
+            Engine.Set(counter, "text", count);
+            Engine.Set(counter, "collectMessage", "Experience collected: {0}/{1}");
+            var pickups = new XpSpawnPoint[3];
+            for (var i = 0; i < pickups.Length; i++)
+            {
+                pickups[i] = At(root.transform, "Xp" + (i + 1), new Vector3(4f + 3f * i, 0f, 0f)).AddComponent<XpSpawnPoint>();
+                Engine.Set(pickups[i], "spawnOnStart", true);
+                Engine.Set(pickups[i], "worth", 5);
+            }
+            Engine.Set(counter, "xpSpawns", pickups);
+            root.AddComponent<CollectedShown>().Shown = Played(At(root.transform, "Collected", Vector3.zero), Event(0f, Actions.SetText, count.gameObject, text.gameObject));
+            var target = At(root.transform, "Target", new Vector3(16f, 4f, 0f)).AddComponent<PrefabSpawnPoint>();
+            counter.OnAllCollected.AddListener(Played(At(root.transform, "AllCollected", Vector3.zero), Event(0f, Actions.SetText, shootText.gameObject, text.gameObject)).Trigger);
+            counter.OnAllCollected.AddListener(target.Spawn);
+
+            // Kill the target: then the portal.
+            var killed = target.gameObject.AddComponent<SpawnedPlayerKilledEvent>();
+            Engine.Set(killed, "spawner", target);
+            Engine.Set(killed, "OnKilledEvent", new UnityEvent());
+            ((UnityEvent)Engine.Get(killed, "OnKilledEvent")).AddListener(Played(At(root.transform, "Killed", Vector3.zero),
+                Event(0f, Actions.SetText, portalText.gameObject, text.gameObject), Event(0f, Actions.SetActive, arrow)).Trigger);
+            var portal = Volume(root.transform, "Portal", new Vector3(30f, 0f, 0f), Event(0f, Actions.DestroyObject, arrow), Event(0f, Actions.EndTutorial));
             portal.tag = "Portal";
             Engine.Set(script, "portalScript", portal.AddComponent<PortalScript>());
             return root;
@@ -62,17 +92,29 @@ namespace Example
         /// <summary>A volume that plays the events when the tutorial's player enters it.</summary>
         private static GameObject Volume(Transform root, string name, Vector3 at, params ScriptedEvent[] events)
         {
-            var go = new GameObject(name);
-            go.transform.SetParent(root, false);
-            go.transform.localPosition = at;
+            var go = At(root, name, at);
             go.AddComponent<CircleCollider2D>().radius = 2f;
             var volume = go.AddComponent<TriggerVolume>();
             Engine.Set(volume, "onlyTriggerOnce", true);
             Engine.Set(volume, "objectTag", "Player");
+            ((UnityEvent)Engine.Get(volume, "OnEnter")).AddListener(Played(go, events).Trigger);
+            return go;
+        }
+
+        private static GameObject At(Transform root, string name, Vector3 at)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(root, false);
+            go.transform.localPosition = at;
+            return go;
+        }
+
+        /// <summary>The events, played on the tutorial's player when triggered.</summary>
+        private static TutorialEvent Played(GameObject go, params ScriptedEvent[] events)
+        {
             var played = go.AddComponent<TutorialEvent>();
             Engine.Set(played, "events", events);
-            ((UnityEvent)Engine.Get(volume, "OnEnter")).AddListener(played.Trigger);
-            return go;
+            return played;
         }
 
         private static ScriptedEvent Event(float delay, Actions action, params GameObject[] objects)
@@ -98,6 +140,8 @@ namespace Example
         {
             Game();
             Engine.Set(prefab.transform.Find("Portal").GetComponent<PortalScript>(), "exitPortal", new GameObject("TutorialExit"));
+            // The target to shoot: a player without a client.
+            Engine.Set(prefab.transform.Find("Target").GetComponent<PrefabSpawnPoint>(), "prefab", Scenes.Assets.Player);
         }
 
         /// <summary>The start menu's tutorial button joins into the tutorial.</summary>
@@ -146,6 +190,17 @@ namespace Example
             var player = GameManager.LocalPlayer;
             var frozen = player != null && (bool)Engine.Get(player.GetComponent<PlayerInput>(), "frozen");
             Label.text = string.Format("Bars {0:F2} {1:F2}{2}", 1f - Top.anchorMin.y, Bottom.anchorMax.y, frozen ? " | frozen" : "");
+        }
+    }
+
+    /// <summary>Each pickup collected shows the counter's text on the player's screen (the counter counts on the server).</summary>
+    public class CollectedShown : MonoBehaviour
+    {
+        public TutorialEvent Shown;
+
+        private void Awake()
+        {
+            GetComponent<XpPickupCounter>().OnCollectedXp += Shown.Trigger;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using GameWeb;
 using Xunit;
 
@@ -60,9 +61,8 @@ namespace Tests
         {
             var client = game.Join("riley");
             OpenStore(client);
-            var ui = client.Ui();
-            foreach (var text in new[] { "SidebarText: Skins", "SidebarText: Tags", "SidebarText: Emotes", "ItemName: Default", "ItemName: Red", "ItemName: Blue", "ItemPrice: $0.99" })
-                Assert.Contains(text, ui);
+            var texts = new[] { "SidebarText: Skins", "SidebarText: Tags", "SidebarText: Emotes", "ItemName: Default", "ItemName: Red", "ItemName: Blue", "ItemPrice: $0.99" };
+            game.RunUntil(() => texts.All(text => client.Ui().Contains(text)), "the skins listed");
             Assert.Equal("", client.Do("click Tag"));
             client.Frame();
             Assert.Contains("ItemName: VIP", client.Ui());

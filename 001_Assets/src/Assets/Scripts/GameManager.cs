@@ -203,6 +203,8 @@ public class GameManager : NetworkBehaviour
     public static void CreatePlayer(AddPlayerData data, int points)
     {
         var player = (GameObject)Instantiate(data.PlayerPrefab, data.StartPosition, data.StartRotation);
+        //Spawned with it, so that its client hides the leaderboard from the start
+        player.GetComponent<TutorialPlayerController>().TutorialStarted = !data.Msg.DoneTutorial;
         var uuid = data.Msg.Uuid == Guid.Empty ? Guid.NewGuid() : data.Msg.Uuid;
         var playerManager = new PlayerManager
         {
@@ -244,6 +246,12 @@ public class GameManager : NetworkBehaviour
     public void KillPlayer(GameObject player)
     {
         var conn = player.GetComponent<NetworkIdentity>().connectionToClient;
+        //The tutorial's target has no client: it just goes
+        if (conn == null)
+        {
+            NetworkServer.Destroy(player);
+            return;
+        }
         previousScores[conn] = player.GetComponent<PlayerExperienceManager>().GetCurrentExperience();
         previousDeaths[conn] = GetNumberOfTimesPlayerDied(player);
         if (OnKillPlayer != null)

@@ -235,6 +235,11 @@ namespace Assets.Scripts.Experience
             return experienceWorth;
         }
 
+        public void SetExperienceValue(int worth)
+        {
+            experienceWorth = worth;
+        }
+
         [ServerCallback]
         private void OnDestroy()
         {

@@ -12,5 +12,12 @@ public class XpSpawnPoint : SpawnPoint
         private int worth;
 
         List<Action<GameObject>> callbacks;
+
+        protected override GameObject SpawnObject()
+        {
+            var xp = ResourceSpawnManager.spawnManagerInstance.SpawnXp(transform.position, false);
+            xp.GetComponent<ExperienceScript>().SetExperienceValue(worth);
+            return xp;
+        }
     }
 }

@@ -283,8 +283,10 @@ namespace Assets.Scripts.PlayerRelated
             deathCounter.Deaths++;
             deathCounter.IntersitialDeathCounter++;
             var showAd = deathCounter.IntersitialDeathCounter % numDeathsBeforeAd == 0;
-            connectionToClient.Send(48, new PlayerDeathMessage(sourceName, experienceManager.GetCurrentExperience(), showAd,
-                GetComponent<PlayerPointsManager>().Points));
+            //The tutorial's target has no client
+            if (connectionToClient != null)
+                connectionToClient.Send(48, new PlayerDeathMessage(sourceName, experienceManager.GetCurrentExperience(), showAd,
+                    GetComponent<PlayerPointsManager>().Points));
             CallRpcDeathAnalytics(gunManager.CurrentWeapon.WeaponName, killManager.Kills, Time.time - timeAlive);
             CallRpcCameraZoomReset();
             OnPlayerDeath(sourcePlayer, sourceName);

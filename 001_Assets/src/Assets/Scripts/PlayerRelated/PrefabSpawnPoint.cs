@@ -9,5 +9,12 @@ namespace Assets.Scripts.PlayerRelated
     {
         [SerializeField]
         protected GameObject prefab;
+
+        protected override GameObject SpawnObject()
+        {
+            var spawned = (GameObject)Instantiate(prefab, transform.position, transform.rotation);
+            NetworkServer.Spawn(spawned);
+            return spawned;
+        }
     }
 }

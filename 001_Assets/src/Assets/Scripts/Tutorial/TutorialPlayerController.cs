@@ -172,5 +172,15 @@ namespace Assets.Scripts.Tutorial
             input = GetComponent<PlayerInput>();
             tutorial = ClientTutorial.Tutorial;
         }
+
+        //Server side: the tutorial stops and goes with its player (and its cleanup list with it)
+        private void OnDestroy()
+        {
+            if (NetworkServer.active && tutorial != null)
+            {
+                tutorial.gameObject.SetActive(false);
+                Destroy(tutorial.gameObject);
+            }
+        }
     }
 }
