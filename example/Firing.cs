@@ -5,7 +5,6 @@ using Assets.Scripts.Weapons;
 using Assets.Scripts.Weapons.Types;
 using UnityEngine;
 using UnityEngine.Host;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 
 namespace Example
@@ -15,40 +14,19 @@ namespace Example
         /// <summary>The layer of the players' hitboxes, which projectiles look for.</summary>
         public const int PlayerLayer = 8;
 
-        /// <summary>Called with the weapon prefabs built (assets.Weapons), before the player.</summary>
+        /// <summary>The first weapons of the ranks (assets.Weapons), before the others and the player.</summary>
         public static void Weapons(Prefabs assets)
         {
-            // projectile name and radius; bullet force, damage, lifetime; knockback, recoil
-            Weapon(assets, assets.Weapons[0], "PistolBullet", 0.3f, 25f, 10, 1.2f, 5f, 1f);
-            Weapon(assets, assets.Weapons[1], "MachineGunBullet", 0.25f, 30f, 4, 1f, 2f, 0.5f);
-            Weapon(assets, assets.Weapons[2], "CannonBall", 0.6f, 15f, 30, 1.5f, 15f, 6f);
+            // name and fire interval; projectile name and radius; bullet force, damage, lifetime; knockback, recoil
+            Weapon(assets, "Pistol", 0.3f, "PistolBullet", 0.3f, 25f, 10, 1.2f, 5f, 1f);
+            Weapon(assets, "Machine Gun", 0.1f, "MachineGunBullet", 0.25f, 30f, 4, 1f, 2f, 0.5f);
+            Weapon(assets, "Heavy Cannon", 0.6f, "CannonBall", 0.6f, 15f, 30, 1.5f, 15f, 6f);
         }
 
-        private static void Weapon(Prefabs assets, GameObject weapon, string projectileName, float radius, float force, int damage, float lifetime, float knockback, float recoil)
+        private static void Weapon(Prefabs assets, string name, float fireInterval, string projectileName, float radius, float force, int damage, float lifetime, float knockback, float recoil)
         {
-            var projectile = Engine.Prefab(() =>
-            {
-                var go = new GameObject(projectileName, typeof(NetworkIdentity), typeof(BulletPositionSend));
-                var script = go.AddComponent<ProjectileScript>();
-                Engine.Set(script, "radius", radius);
-                Engine.Set(script, "timeUntilActive", 0f);
-                Engine.Set(script, "mask", (LayerMask)(1 << PlayerLayer));
-                return go;
-            });
-            assets.Spawnables.Add(projectile);
-            var barrel = Engine.Prefab(() => new GameObject("Barrel"));
-            barrel.transform.SetParent(weapon.transform, false);
-            barrel.transform.localPosition = new Vector3(0f, 1f, 0f);
-            var gun = weapon.GetComponent<ProjectileWeapon>();
-            Engine.Set(gun, "projectile", projectile);
-            Engine.Set(gun, "barrels", new[] { barrel.transform });
-            Engine.Set(gun, "bulletForce", force);
-            Engine.Set(gun, "bulletDamage", damage);
-            Engine.Set(gun, "bulletLifeTime", lifetime);
-            Engine.Set(gun, "roundsPerFire", 1);
-            Engine.Set(gun, "knockBackApplier", knockback);
-            Engine.Set(gun, "recoilApplier", recoil);
-            Engine.Set(gun, "destroyOnContact", true);
+            var projectile = WeaponTypes.Projectile<ProjectileScript>(assets, projectileName, radius);
+            Engine.Set(WeaponTypes.Gun<ProjectileWeapon>(assets, name, fireInterval, projectile, force, damage, lifetime, knockback), "recoilApplier", recoil);
         }
 
         /// <summary>The player's hitbox, body for the weapons, spawn invulnerability and experience emitter.</summary>

@@ -79,14 +79,6 @@ namespace Example
             Engine.Set(player.GetComponent<PlayerNetworkSetup>(), "playerTrail", trail);
         }
 
-        public static void Server(Settings settings)
-        {
-        }
-
-        public static void Client(Settings settings, Transform canvas)
-        {
-        }
-
         /// <summary>The camera follows the local player; a label shows the players' places (nothing is drawn).</summary>
         public static void ClientGame(Settings settings, Transform hud)
         {

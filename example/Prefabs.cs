@@ -11,7 +11,6 @@ using Assets.Scripts.Stats;
 using Assets.Scripts.Stats.Data;
 using Assets.Scripts.Utilities;
 using Assets.Scripts.Weapons;
-using Assets.Scripts.Weapons.Types;
 using UnityEngine;
 using UnityEngine.Host;
 using UnityEngine.Networking;
@@ -46,9 +45,6 @@ namespace Example
             Stat("recoil", 1f);
             Stat("attackSpeed", 1f);
 
-            Weapons.Add(Engine.Prefab(() => Weapon<ProjectileWeapon>("Pistol", 0.3f)));
-            Weapons.Add(Engine.Prefab(() => Weapon<ProjectileWeapon>("Machine Gun", 0.1f)));
-            Weapons.Add(Engine.Prefab(() => Weapon<ProjectileWeapon>("Heavy Cannon", 0.6f)));
             Firing.Weapons(this);
             WeaponTypes.Prefabs(this);
             Player = Engine.Prefab(BuildPlayer);
@@ -90,18 +86,6 @@ namespace Example
             Engine.Set(stat, "tiers", new List<StatTier> { tier });
             Stats[name] = stat;
             StatList.List.Add(stat);
-        }
-
-        private static GameObject Weapon<T>(string name, float fireInterval) where T : Weapon
-        {
-            var go = new GameObject(name);
-            var weapon = go.AddComponent<T>();
-            Engine.Set(weapon, "weaponName", name);
-            Engine.Set(weapon, "fireInterval", fireInterval);
-            Engine.Set(weapon, "heatUpRate", 0.1f);
-            Engine.Set(weapon, "heatDrainRate", 0.5f);
-            Engine.Set(weapon, "cameraMultiplier", 1f);
-            return go;
         }
 
         private GameObject BuildPlayer()

@@ -37,7 +37,6 @@ namespace Example
             new GameObject("PlayerTags").AddComponent<PlayerTagServer>();
             Game();
             Operations.Server(settings, manager);
-            Movement.Server(settings);
             Store.Server(settings);
             Death.Server(settings);
             Experience.Server(settings);
@@ -75,7 +74,6 @@ namespace Example
             Engine.Set(Ui.Add<VersionChecker>(canvas, "VersionChecker"), "mobileMessage", "A new version of the game is out: tap here to update");
             Menu(settings);
 
-            Movement.Client(settings, canvas);
             Store.Client(settings, canvas);
             Ranking.Client(settings);
         }

@@ -251,9 +251,9 @@ namespace Example
         }
 
         /// <summary>A ProjectileWeapon of type T firing the projectile from a barrel ahead.</summary>
-        private static T Gun<T>(Prefabs assets, string name, float fireInterval, ProjectileScript projectile, float force, int damage, float lifetime) where T : ProjectileWeapon
+        public static T Gun<T>(Prefabs assets, string name, float fireInterval, ProjectileScript projectile, float force, int damage, float lifetime, float knockback = 2f) where T : ProjectileWeapon
         {
-            var gun = Weapon<T>(assets, name, fireInterval, 0.1f);
+            var gun = Weapon<T>(assets, name, fireInterval, 0.1f, knockback);
             Engine.Set(gun, "projectile", projectile.gameObject);
             Engine.Set(gun, "barrels", new[] { Child(gun, "Barrel", Vector3.up) });
             Engine.Set(gun, "bulletForce", force);
@@ -273,7 +273,7 @@ namespace Example
         }
 
         /// <summary>A projectile that BulletPositionSend moves and its ProjectileScript (of type T) lands.</summary>
-        private static T Projectile<T>(Prefabs assets, string name, float radius) where T : ProjectileScript
+        public static T Projectile<T>(Prefabs assets, string name, float radius) where T : ProjectileScript
         {
             var go = Networked(assets, name);
             go.AddComponent<BulletPositionSend>();
