@@ -25,9 +25,13 @@ namespace Tests
             Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", null);
         }
 
-        private bool VersionPassed()
+        /// <summary>Starts the server and a debug-build client, whose menu joins by a typed address or from a server list.</summary>
+        private void StartDebug()
         {
-            return (bool)client.Type("Assets.Scripts.Vallelio.VersionChecker").GetProperty("VersionPassed").GetValue(null);
+            Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", "1");
+            server = World.Server(port);
+            client = World.Client();
+            client.Frame();
         }
 
         [Fact]
@@ -35,7 +39,7 @@ namespace Tests
         {
             server = World.Server(port);
             client = World.Client("--web", "127.0.0.1:" + webPort);
-            World.RunUntil(VersionPassed, "connect through the matchmaker", 10f, server, client);
+            World.RunUntil(() => Game.VersionPassed(client), "connect through the matchmaker", 10f, server, client);
             Assert.DoesNotContain("PopupText", client.Ui());
         }
 
@@ -46,23 +50,20 @@ namespace Tests
             World.Run(540, client);
             Assert.DoesNotContain("PopupText", client.Ui());
             World.RunUntil(() => client.Ui().Contains("PopupText: Unable to connect to server! You may need to update the game"), "unable to connect popup", 10f, client);
-            Assert.False(VersionPassed());
+            Assert.False(Game.VersionPassed(client));
         }
 
         [Fact]
         public void DebugJoinByTypedAddressPlaysAndShowsNoPopupAfterTheTimeout()
         {
-            Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", "1");
-            server = World.Server(port);
-            client = World.Client();
-            client.Frame();
+            StartDebug();
             client.Call("UnityEngine.PlayerPrefs", "SetInt", "done-tutorial", 1);
             Assert.Equal("", client.Do("type Address 127.0.0.1:" + port));
             Assert.Equal("", client.Do("click JoinButton"));
-            World.RunUntil(VersionPassed, "connect to the typed address", 10f, server, client);
+            World.RunUntil(() => Game.VersionPassed(client), "connect to the typed address", 10f, server, client);
             Assert.Equal("", client.Do("type Name riley"));
             Assert.Equal("", client.Do("click PlayButton"));
-            World.RunUntil(() => client.Static("Assets.Scripts.GameManager", "LocalPlayer") != null, "join of riley", 10f, server, client);
+            World.RunUntil(() => Game.Local(client) != null, "join of riley", 10f, server, client);
             float connected = client.Static("UnityEngine.Time", "time");
             World.RunUntil(() => client.Static("UnityEngine.Time", "time") > connected + 11f, "the connect timeout past", 60f, server, client);
             Assert.DoesNotContain("PopupText", client.Ui());
@@ -71,10 +72,7 @@ namespace Tests
         [Fact]
         public void DebugServerListConnectsToTheSelectedListing()
         {
-            Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", "1");
-            server = World.Server(port);
-            client = World.Client();
-            client.Frame();
+            StartDebug();
             var address = "http://127.0.0.1:" + webPort + "/servers";
             Assert.Equal("", client.Do("type ServerList " + address));
             Assert.Equal("", client.Do("type Username dev"));
@@ -87,7 +85,7 @@ namespace Tests
             Assert.Equal("", client.Do("click Listing(Clone)"));
             Assert.Contains("Selected: *", client.Ui());
             Assert.Equal("", client.Do("click ConnectButton"));
-            World.RunUntil(VersionPassed, "connect to the listing", 10f, server, client);
+            World.RunUntil(() => Game.VersionPassed(client), "connect to the listing", 10f, server, client);
         }
     }
 }

@@ -14,22 +14,6 @@ namespace Tests
             game.Dispose();
         }
 
-        private dynamic OnServer(string name, string type)
-        {
-            dynamic player = game.Players().Single(p => p.m_PlayerName == name).m_Instance;
-            return player.GetComponent(game.Server.Type("Assets.Scripts." + type));
-        }
-
-        /// <summary>Joins the player with the pointer on it (standing still) and waits out its spawn invulnerability.</summary>
-        private World Join(string name)
-        {
-            var client = game.Join(name);
-            client.Do("mouse 640 360");
-            var health = OnServer(name, "PlayerRelated.PlayerHealthManager");
-            game.RunUntil(() => !World.Field(health, "invincible"), "invulnerability of " + name + " over");
-            return client;
-        }
-
         private void RunUntilDeathScreen(World client, string killer)
         {
             game.RunUntil(() => client.Ui().Contains("DeathMessage: You were killed by <color=#FF0096>" + killer + "</color>!"), "death screen naming " + killer);
@@ -38,45 +22,44 @@ namespace Tests
         /// <summary>Kills the player by the wall and presses the death screen's button; returns the experience it died with and the one it respawned with.</summary>
         private Tuple<int, int> DieAndPress(World client, string name, string button)
         {
-            OnServer(name, "PlayerRelated.PlayerHealthManager").ForceDeath("the wall", true);
-            int kept = OnServer(name, "PlayerRelated.PlayerExperienceManager").GetCurrentExperience();
-            game.RunUntil(() => client.Static("Assets.Scripts.GameManager", "LocalPlayer") == null, "death of " + name);
+            game.OnServer(name, "PlayerRelated.PlayerHealthManager").ForceDeath("the wall", true);
+            int kept = game.OnServer(name, "PlayerRelated.PlayerExperienceManager").GetCurrentExperience();
+            game.RunUntil(() => Game.Local(client) == null, "death of " + name);
             client.Do("click " + button);
-            game.RunUntil(() => client.Static("Assets.Scripts.GameManager", "LocalPlayer") != null, "respawn of " + name);
-            return Tuple.Create(kept, (int)OnServer(name, "PlayerRelated.PlayerExperienceManager").GetCurrentExperience());
+            game.RunUntil(() => Game.Local(client) != null, "respawn of " + name);
+            return Tuple.Create(kept, (int)game.OnServer(name, "PlayerRelated.PlayerExperienceManager").GetCurrentExperience());
         }
 
         [Fact]
         public void PlayerShotDeadSeesItsKillerWhoSeesTheKillAndCountsIt()
         {
-            var riley = Join("riley");
-            var sam = Join("sam");
-            dynamic shooter = game.Players().Single(p => p.m_PlayerName == "riley").m_Instance;
-            dynamic target = game.Players().Single(p => p.m_PlayerName == "sam").m_Instance;
-            OnServer("sam", "PlayerRelated.PlayerHealthManager").TakeDamage(null, "test", 95f, false);
+            var riley = game.JoinStill("riley", vulnerable: true);
+            var sam = game.JoinStill("sam", vulnerable: true);
+            dynamic shooter = game.OnServer("riley");
+            dynamic target = game.OnServer("sam");
+            game.OnServer("sam", "PlayerRelated.PlayerHealthManager").TakeDamage(null, "test", 95f, false);
             target.transform.position = shooter.transform.position + shooter.transform.Find("Body").up * 5f;
             riley.Do("hold Mouse0");
             RunUntilDeathScreen(sam, "riley's Pistol");
             riley.Do("release Mouse0");
             game.RunUntil(() => riley.Ui().Contains("KillMessage: You killed sam!"), "kill message");
-            Assert.Equal(1, (int)OnServer("riley", "PlayerRelated.PlayerKillManager").Kills);
-            dynamic local = riley.Static("Assets.Scripts.GameManager", "LocalPlayer");
+            Assert.Equal(1, (int)game.OnServer("riley", "PlayerRelated.PlayerKillManager").Kills);
+            dynamic local = Game.Local(riley);
             game.RunUntil(() => local.GetComponent(riley.Type("Assets.Scripts.PlayerRelated.PlayerKillManager")).Kills == 1, "kill count on riley's screen");
         }
 
         [Fact]
         public void DeadPlayersExperienceDropsOnTheFloorAsPickups()
         {
-            var riley = Join("riley");
-            Join("sam");
-            var experience = OnServer("sam", "PlayerRelated.PlayerExperienceManager");
+            var riley = game.JoinStill("riley", vulnerable: true);
+            game.JoinStill("sam", vulnerable: true);
+            var experience = game.OnServer("sam", "PlayerRelated.PlayerExperienceManager");
             dynamic spot = experience.transform.position;
-            var pickup = riley.Type("Assets.Scripts.Experience.ExperienceScript");
-            Func<int> near = () => ((System.Collections.IEnumerable)riley.Call("UnityEngine.Object", "FindObjectsOfType", pickup)).Cast<dynamic>()
+            Func<int> near = () => Game.Find(riley, "Assets.Scripts.Experience.ExperienceScript")
                 .Count(p => (bool)(Math.Abs(p.transform.position.x - spot.x) < 5f && Math.Abs(p.transform.position.y - spot.y) < 5f));
             var before = near();
             experience.IntakeExperience(200);
-            OnServer("sam", "PlayerRelated.PlayerHealthManager").ForceDeath("the wall", true);
+            game.OnServer("sam", "PlayerRelated.PlayerHealthManager").ForceDeath("the wall", true);
             // Death costs 20 percent of the experience.
             Assert.Equal(160, (int)experience.GetCurrentExperience());
             game.RunUntil(() => near() > before, "pickups where sam died, on riley's screen");
@@ -85,8 +68,8 @@ namespace Tests
         [Fact]
         public void RespawnGivesBackTheRespawnShareOfTheExperience()
         {
-            var sam = Join("sam");
-            OnServer("sam", "PlayerRelated.PlayerExperienceManager").IntakeExperience(200);
+            var sam = game.JoinStill("sam", vulnerable: true);
+            game.OnServer("sam", "PlayerRelated.PlayerExperienceManager").IntakeExperience(200);
             var xp = DieAndPress(sam, "sam", "RespawnButton");
             Assert.Equal((int)(xp.Item1 * 0.5f), xp.Item2);
         }
@@ -94,8 +77,8 @@ namespace Tests
         [Fact]
         public void RespawnAfterTheRewardAdGivesTheRewardShare()
         {
-            var sam = Join("sam");
-            OnServer("sam", "PlayerRelated.PlayerExperienceManager").IntakeExperience(200);
+            var sam = game.JoinStill("sam", vulnerable: true);
+            game.OnServer("sam", "PlayerRelated.PlayerExperienceManager").IntakeExperience(200);
             var xp = DieAndPress(sam, "sam", "RewardButton");
             Assert.Equal((int)(xp.Item1 * 0.8f), xp.Item2);
             Assert.Contains("rewardedVideo", (string[])sam.Static("UnityEngine.Host.Records", "AdsShown"));
@@ -104,41 +87,41 @@ namespace Tests
         [Fact]
         public void DeathByTheWallCreditsTheLastAttackerOrElseNamesTheWall()
         {
-            Join("riley");
-            var sam = Join("sam");
-            var alex = Join("alex");
-            dynamic shooter = game.Players().Single(p => p.m_PlayerName == "riley").m_Instance;
-            var health = OnServer("sam", "PlayerRelated.PlayerHealthManager");
+            game.JoinStill("riley", vulnerable: true);
+            var sam = game.JoinStill("sam", vulnerable: true);
+            var alex = game.JoinStill("alex", vulnerable: true);
+            dynamic shooter = game.OnServer("riley");
+            var health = game.OnServer("sam", "PlayerRelated.PlayerHealthManager");
             health.TakeDamage(shooter, "riley", 10f, false);
             health.ForceDeath("the wall", true);
             RunUntilDeathScreen(sam, "riley");
-            OnServer("alex", "PlayerRelated.PlayerHealthManager").ForceDeath("the wall", true);
+            game.OnServer("alex", "PlayerRelated.PlayerHealthManager").ForceDeath("the wall", true);
             RunUntilDeathScreen(alex, "the wall");
-            Assert.Equal(1, (int)OnServer("riley", "PlayerRelated.PlayerKillManager").Kills);
+            Assert.Equal(1, (int)game.OnServer("riley", "PlayerRelated.PlayerKillManager").Kills);
         }
 
         [Fact]
         public void BackToTheMenuForgetsTheKeptExperienceAndResetsTheCamera()
         {
-            var sam = Join("sam");
-            OnServer("sam", "PlayerRelated.PlayerExperienceManager").IntakeExperience(200);
-            OnServer("sam", "PlayerRelated.PlayerHealthManager").ForceDeath("the wall", true);
+            var sam = game.JoinStill("sam", vulnerable: true);
+            game.OnServer("sam", "PlayerRelated.PlayerExperienceManager").IntakeExperience(200);
+            game.OnServer("sam", "PlayerRelated.PlayerHealthManager").ForceDeath("the wall", true);
             RunUntilDeathScreen(sam, "the wall");
             sam.Do("click BackButton");
             dynamic camera = sam.Call("UnityEngine.GameObject", "Find", "Main Camera").transform;
             game.RunUntil(() => camera.position.x == 0f && camera.position.y == 0f, "camera reset");
             game.Run(10);
             Assert.Equal(0f, (float)camera.position.x);
-            var old = sam.Static("Assets.Scripts.GameManager", "LocalPlayer");
+            var old = Game.Local(sam);
             sam.Do("click PlayButton");
-            game.RunUntil(() => sam.Static("Assets.Scripts.GameManager", "LocalPlayer") != old, "new player");
-            Assert.Equal(0, (int)OnServer("sam", "PlayerRelated.PlayerExperienceManager").GetCurrentExperience());
+            game.RunUntil(() => Game.Local(sam) != old, "new player");
+            Assert.Equal(0, (int)game.OnServer("sam", "PlayerRelated.PlayerExperienceManager").GetCurrentExperience());
         }
 
         [Fact]
         public void EveryThirdDeathShowsTheInterstitialAdOnAMobile()
         {
-            var sam = Join("sam");
+            var sam = game.JoinStill("sam", vulnerable: true);
             dynamic death = sam.Call("UnityEngine.Object", "FindObjectOfType", sam.Type("Assets.Scripts.PlayerRelated.PlayerDeath"));
             for (var i = 0; i < 2; i++)
             {
@@ -146,22 +129,22 @@ namespace Tests
                 Assert.False(World.Field(death, "msg").ShowAd);
             }
             sam.Type("UnityEngine.Host.Build").GetProperty("Platform").SetValue(null, Enum.Parse(sam.Type("UnityEngine.RuntimePlatform"), "Android"));
-            OnServer("sam", "PlayerRelated.PlayerHealthManager").ForceDeath("the wall", true);
+            game.OnServer("sam", "PlayerRelated.PlayerHealthManager").ForceDeath("the wall", true);
             game.RunUntil(() => ((string[])sam.Static("UnityEngine.Host.Records", "AdsShown")).Contains("video"), "interstitial on the third death");
         }
 
         [Fact]
         public void KillEarnsSessionPointsThatBuyTheNamedStatTierTheyCover()
         {
-            Join("riley");
-            Join("sam");
-            dynamic shooter = game.Players().Single(p => p.m_PlayerName == "riley").m_Instance;
-            OnServer("sam", "PlayerRelated.PlayerHealthManager").TakeDamage(shooter, "riley", 100f, false);
-            string session = OnServer("riley", "PlayerRelated.Points.PlayerPointsManager").SessionId;
+            game.JoinStill("riley", vulnerable: true);
+            game.JoinStill("sam", vulnerable: true);
+            dynamic shooter = game.OnServer("riley");
+            game.OnServer("sam", "PlayerRelated.PlayerHealthManager").TakeDamage(shooter, "riley", 100f, false);
+            string session = game.OnServer("riley", "PlayerRelated.Points.PlayerPointsManager").SessionId;
             dynamic points = game.Server.Static("Assets.Scripts.SessionPoints.ServerSessionPointsManager", "Instance");
             Assert.Equal(10, (int)points.GetPoints(session));
 
-            dynamic loader = OnServer("riley", "Stats.StatLoader");
+            dynamic loader = game.OnServer("riley", "Stats.StatLoader");
             dynamic stat = ((System.Collections.IEnumerable)World.Field(loader, "masterList").List).Cast<dynamic>().First(s => s.name == "maxHealth");
             var tier = Activator.CreateInstance(game.Server.Type("Assets.Scripts.Stats.Data.StatTier"));
             tier.GetType().GetField("pointCost", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(tier, 10);

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Xunit;
 
 namespace Tests
@@ -14,68 +13,28 @@ namespace Tests
             game.Dispose();
         }
 
-        private dynamic OnServer(string name)
-        {
-            return game.Players().Single(p => p.m_PlayerName == name).m_Instance;
-        }
-
-        private static dynamic Component(World world, dynamic player, string type)
-        {
-            return player.GetComponent(world.Type("Assets.Scripts." + type));
-        }
-
-        /// <summary>Joins the player with the pointer on it (standing still) and waits out its spawn invulnerability.</summary>
-        private World Join(string name)
-        {
-            var client = game.Join(name);
-            client.Do("mouse 640 360");
-            var health = Component(game.Server, OnServer(name), "PlayerRelated.PlayerHealthManager");
-            game.RunUntil(() => !World.Field(health, "invincible"), "invulnerability of " + name + " over");
-            return client;
-        }
-
-        private static float Distance(dynamic a, dynamic b)
-        {
-            return (float)Math.Sqrt(Math.Pow(a.x - b.x, 2) + Math.Pow(a.y - b.y, 2));
-        }
-
-        [Fact]
-        public void HoldingFireSpawnsProjectilesThatMoveOnTheClient()
-        {
-            var client = Join("riley");
-            client.Do("hold Mouse0");
-            var type = client.Type("Assets.Scripts.Weapons.BulletPositionSend");
-            dynamic bullet = null;
-            game.RunUntil(() => (bullet = client.Call("UnityEngine.Object", "FindObjectOfType", type)) != null, "projectile on the client");
-            var start = bullet.transform.position;
-            game.Run(6);
-            Assert.InRange(Distance(bullet.transform.position, start), 1.5f, 3.5f);
-        }
-
         [Fact]
         public void ShotThatReachesAnotherPlayerLowersItsHealthBarAndPushesIt()
         {
-            var riley = Join("riley");
-            var sam = Join("sam");
-            dynamic shooter = OnServer("riley"), target = OnServer("sam");
-            dynamic health = Component(game.Server, target, "PlayerRelated.PlayerHealthManager");
+            var riley = game.JoinStill("riley", vulnerable: true);
+            var sam = game.JoinStill("sam", vulnerable: true);
+            dynamic shooter = game.OnServer("riley"), target = game.OnServer("sam");
+            dynamic health = game.OnServer("sam", "PlayerRelated.PlayerHealthManager");
             target.transform.position = shooter.transform.position + shooter.transform.Find("Body").up * 5f;
             var before = target.transform.position;
-            riley.Do("hold Mouse0");
-            game.RunUntil(() => health.GetCurrentHealth() < 100f, "sam hit");
-            riley.Do("release Mouse0");
+            game.FireUntil(riley, () => health.GetCurrentHealth() < 100f, "sam hit");
             Assert.Equal(90f, (float)health.GetCurrentHealth());
-            dynamic bar = sam.Static("Assets.Scripts.GameManager", "LocalPlayer").transform.Find("HealthBars/healthBar");
+            dynamic bar = Game.Local(sam).transform.Find("HealthBars/healthBar");
             game.RunUntil(() => bar.localScale.x < 0.95f, "health bar lowered on sam's screen");
             game.Run(60);
-            Assert.True(Distance(target.transform.position, before) > 1.5f, "sam pushed");
+            Assert.True(Game.Distance(target.transform.position, before) > 1.5f, "sam pushed");
         }
 
         [Fact]
         public void HoldingFirePastTheHeatLimitOverheatsTheGunWhichStopsFiringUntilItDrains()
         {
-            var client = Join("riley");
-            var guns = Component(game.Server, OnServer("riley"), "Weapons.GunManager");
+            var client = game.JoinStill("riley", vulnerable: true);
+            var guns = game.OnServer("riley", "Weapons.GunManager");
             client.Do("hold Mouse0");
             game.RunUntil(() => World.Field(guns, "overheated"), "overheated");
             float last = World.Field(guns, "lastFireTime");
@@ -93,8 +52,8 @@ namespace Tests
         [Fact]
         public void HealthRegeneratesOverTimeUpToTheMaximum()
         {
-            Join("riley");
-            dynamic health = Component(game.Server, OnServer("riley"), "PlayerRelated.PlayerHealthManager");
+            game.JoinStill("riley", vulnerable: true);
+            dynamic health = game.OnServer("riley", "PlayerRelated.PlayerHealthManager");
             health.TakeDamage(null, "test", 9f, false);
             Assert.Equal(91f, (float)health.GetCurrentHealth());
             game.Run(120);
@@ -108,12 +67,11 @@ namespace Tests
         public void SpawnInvulnerableOrShieldedPlayersTakeNoDamage()
         {
             game.Join("riley");
-            dynamic player = OnServer("riley");
-            dynamic health = Component(game.Server, player, "PlayerRelated.PlayerHealthManager");
+            dynamic health = game.OnServer("riley", "PlayerRelated.PlayerHealthManager");
             health.TakeDamage(null, "test", 30f, false);
             Assert.Equal(100f, (float)health.GetCurrentHealth());
-            game.RunUntil(() => !World.Field(health, "invincible"), "invulnerability over");
-            Component(game.Server, player, "PlayerRelated.PlayerCollisionDetection").HasShield = true;
+            game.RunUntilVulnerable("riley");
+            game.OnServer("riley", "PlayerRelated.PlayerCollisionDetection").HasShield = true;
             health.TakeDamage(null, "test", 30f, false);
             Assert.Equal(100f, (float)health.GetCurrentHealth());
         }

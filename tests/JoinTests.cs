@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -9,13 +8,10 @@ namespace Tests
     public class JoinTests : IDisposable
     {
         private readonly Game game = new Game();
-        private readonly string prefs = Path.GetTempFileName();
 
         public void Dispose()
         {
             game.Dispose();
-            Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_FILE", null);
-            File.Delete(prefs);
         }
 
         [Fact]
@@ -41,7 +37,7 @@ namespace Tests
         [Fact]
         public void NewClientGetsAnExperienceIdAndSendsItBackOnTheNextJoin()
         {
-            Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_FILE", prefs);
+            game.KeepPrefs();
             var first = game.Join("riley");
             Guid uuid = game.Players().Single().uuid;
             Assert.NotEqual(Guid.Empty, uuid);

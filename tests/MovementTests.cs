@@ -14,16 +14,6 @@ namespace Tests
             game.Dispose();
         }
 
-        private static dynamic Local(World client)
-        {
-            return client.Static("Assets.Scripts.GameManager", "LocalPlayer");
-        }
-
-        private dynamic OnServer(string name)
-        {
-            return game.Players().Single(p => p.m_PlayerName == name).m_Instance;
-        }
-
         /// <summary>The player of that name as the client sees it.</summary>
         private static dynamic Seen(World client, string name)
         {
@@ -33,29 +23,12 @@ namespace Tests
             return null;
         }
 
-        private static dynamic Component(World world, dynamic player, string type)
-        {
-            return player.GetComponent(world.Type("Assets.Scripts." + type));
-        }
-
-        /// <summary>Moves the player there on the server, as a portal does.</summary>
-        private void Jump(dynamic player, float x, float y)
-        {
-            var to = Activator.CreateInstance(game.Server.Type("UnityEngine.Vector3"), x, y, 0f);
-            Component(game.Server, player, "PlayerRelated.Control.PlayerMovement").PortalJumpToPosition((dynamic)to);
-        }
-
-        private static float Distance(dynamic a, dynamic b)
-        {
-            return (float)Math.Sqrt(Math.Pow(a.transform.position.x - b.transform.position.x, 2) + Math.Pow(a.transform.position.y - b.transform.position.y, 2));
-        }
-
         [Fact]
         public void PointerToTheRightMovesThePlayerRightOnTheServerAndOnItsScreen()
         {
             var client = game.Join("riley");
-            dynamic mine = Local(client), server = OnServer("riley");
-            Jump(server, -10f, 0f);
+            dynamic mine = Game.Local(client), server = game.OnServer("riley");
+            game.Jump(server, game.Vector(-10f, 0f));
             client.Do("mouse 640 360");
             game.Run(90);
             float startX = server.transform.position.x, startY = server.transform.position.y, seenX = mine.transform.position.x;
@@ -64,27 +37,25 @@ namespace Tests
             Assert.InRange(server.transform.position.x - startX, 10f, 16f);
             Assert.InRange(server.transform.position.y - startY, -0.5f, 0.5f);
             Assert.InRange(mine.transform.position.x - seenX, 10f, 16f);
-            Assert.InRange(Distance(mine, server), 0f, 1.5f);
+            Assert.InRange(Game.Distance(mine.transform.position, server.transform.position), 0f, 1.5f);
             client.Do("mouse 640 360");
-            game.RunUntil(() => Distance(mine, server) <= 0.3f, "riley's screen catches up with the server");
+            game.RunUntil(() => Game.Distance(mine.transform.position, server.transform.position) <= 0.3f, "riley's screen catches up with the server");
         }
 
         [Fact]
         public void OtherClientSeesThePlayerMoveAndTurn()
         {
-            var riley = game.Join("riley");
-            riley.Do("mouse 640 360");
-            var sam = game.Join("sam");
-            sam.Do("mouse 640 360");
-            Jump(OnServer("riley"), 10f, 0f);
-            Jump(OnServer("sam"), 0f, 10f);
+            var riley = game.JoinStill("riley");
+            var sam = game.JoinStill("sam");
+            game.Jump(game.OnServer("riley"), game.Vector(10f, 0f));
+            game.Jump(game.OnServer("sam"), game.Vector(0f, 10f));
             game.Run(90);
             dynamic seen = Seen(sam, "riley");
             float startX = seen.transform.position.x;
             riley.Do("mouse 100 360");
             game.Run(90);
             Assert.True(startX - seen.transform.position.x > 8f, "riley moved left on sam's screen");
-            Assert.InRange(Distance(seen, OnServer("riley")), 0f, 2f);
+            Assert.InRange(Game.Distance(seen.transform.position, game.OnServer("riley").transform.position), 0f, 2f);
             Assert.InRange(seen.transform.Find("Body").eulerAngles.z, 85f, 95f);
         }
 
@@ -94,31 +65,31 @@ namespace Tests
             var riley = game.Join("riley");
             var sam = game.Join("sam");
             foreach (var client in new[] { riley, sam })
-                Component(client, Local(client), "PlayerRelated.Control.PlayerInput").SetFreeze(true);
+                Game.Component(client, Game.Local(client), "PlayerRelated.Control.PlayerInput").SetFreeze(true);
             game.Run(30);
-            dynamic server = OnServer("riley"), other = OnServer("sam");
-            Jump(server, 0f, 0f);
-            Jump(other, 0.5f, 0f);
+            dynamic server = game.OnServer("riley"), other = game.OnServer("sam");
+            game.Jump(server, game.Vector(0f, 0f));
+            game.Jump(other, game.Vector(0.5f, 0f));
             game.Run(60);
-            Assert.InRange(Distance(server, other), 3f, 6f);
-            Assert.InRange(Distance(Local(sam), Seen(sam, "riley")), 3f, 6f);
+            Assert.InRange(Game.Distance(server.transform.position, other.transform.position), 3f, 6f);
+            Assert.InRange(Game.Distance(Game.Local(sam).transform.position, Seen(sam, "riley").transform.position), 3f, 6f);
         }
 
         [Fact]
         public void InputIsSentWhenItChangesAtMostEveryIntervalAndFreezeHoldsItAtZero()
         {
             var client = game.Join("riley");
-            dynamic mine = Local(client);
-            dynamic history = Component(client, mine, "PlayerRelated.Control.MovementInputHistory");
-            dynamic input = Component(client, mine, "PlayerRelated.Control.PlayerInput");
-            Jump(OnServer("riley"), -20f, 0f);
+            dynamic mine = Game.Local(client);
+            dynamic history = Game.Component(client, mine, "PlayerRelated.Control.MovementInputHistory");
+            dynamic input = Game.Component(client, mine, "PlayerRelated.Control.PlayerInput");
+            game.Jump(game.OnServer("riley"), game.Vector(-20f, 0f));
             client.Do("mouse 1280 360");
             game.Run(60);
             input.SetFreeze(true);
             game.Run(60);
             uint frozen = history.Latest.id;
             Assert.Equal(0f, (float)history.Latest.inputVector.magnitude);
-            Assert.InRange((float)Component(game.Server, OnServer("riley"), "PlayerRelated.Control.PlayerMovement").CurrentInput.magnitude, 0f, 0.01f);
+            Assert.InRange((float)game.OnServer("riley", "PlayerRelated.Control.PlayerMovement").CurrentInput.magnitude, 0f, 0.01f);
             client.Do("mouse 0 0");
             game.Run(30);
             Assert.Equal(frozen, (uint)history.Latest.id);
@@ -128,7 +99,7 @@ namespace Tests
             var times = ((Array)history.GetToLatest(1u)).Cast<dynamic>().Select(i => (float)i.time).ToArray();
             Assert.All(times.Skip(1).Zip(times, (b, a) => b - a), gap => Assert.True(gap >= 0.099f));
 
-            var guns = Component(client, mine, "Weapons.GunManager");
+            var guns = Game.Component(client, mine, "Weapons.GunManager");
             client.Do("hold Mouse0");
             game.Run(2);
             Assert.True(World.Field(guns, "firing"));

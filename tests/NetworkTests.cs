@@ -33,32 +33,19 @@ namespace Tests
             Assert.Equal("", client.Do("click JoinButton"));
         }
 
-        private bool VersionPassed()
-        {
-            return (bool)client.Type("Assets.Scripts.Vallelio.VersionChecker").GetProperty("VersionPassed").GetValue(null);
-        }
-
-        [Fact]
-        public void SameMajorVersionPasses()
-        {
-            Join("1.4");
-            World.RunUntil(VersionPassed, "version check", 10f, server, client);
-            Assert.DoesNotContain("PopupText", client.Ui());
-        }
-
         [Fact]
         public void OtherMajorVersionShowsTheUpdatePopup()
         {
             Join("2.0");
             World.RunUntil(() => client.Ui().Contains("PopupText: A new version"), "update popup", 10f, server, client);
-            Assert.False(VersionPassed());
+            Assert.False(Game.VersionPassed(client));
         }
 
         [Fact]
         public void ServerAnswersTheTypedNameWithItsTags()
         {
             Join("1.0");
-            World.RunUntil(VersionPassed, "connect", 10f, server, client);
+            World.RunUntil(() => Game.VersionPassed(client), "connect", 10f, server, client);
             client.Do("type Name riley");
             World.RunUntil(() => client.Ui().Contains("Tags: {Developer, DoubleJump}"), "riley's tags", 10f, server, client);
             client.Do("type Name bob");

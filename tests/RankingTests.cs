@@ -15,20 +15,6 @@ namespace Tests
             game.Dispose();
         }
 
-        private dynamic OnServer(string name, string type)
-        {
-            dynamic player = game.Players().Single(p => p.m_PlayerName == name).m_Instance;
-            return type == null ? player : player.GetComponent(game.Server.Type("Assets.Scripts." + type));
-        }
-
-        /// <summary>Joins the player standing still (the pointer on it).</summary>
-        private World Join(string name)
-        {
-            var client = game.Join(name);
-            client.Do("mouse 640 360");
-            return client;
-        }
-
         private static string Rank(int rank, string name, string weapon, string kills)
         {
             return string.Format("Rank{0}Name:  #{0}     {1}\nRank{0}Weapon: {2}\nRank{0}Kills: {3} \n", rank, name, weapon, kills);
@@ -45,9 +31,9 @@ namespace Tests
         public void ThreePlayersAreListedByExperienceOnEveryClientWhichSeesItsOwnRankAndTheCompassOnTheLeader()
         {
             var names = new[] { "sam", "alex", "riley" };
-            var clients = names.Select(Join).ToArray();
-            OnServer("sam", "PlayerRelated.PlayerExperienceManager").IntakeExperience(300);
-            OnServer("alex", "PlayerRelated.PlayerExperienceManager").IntakeExperience(150);
+            var clients = names.Select(name => game.JoinStill(name)).ToArray();
+            game.OnServer("sam", "PlayerRelated.PlayerExperienceManager").IntakeExperience(300);
+            game.OnServer("alex", "PlayerRelated.PlayerExperienceManager").IntakeExperience(150);
             var board = Rank(1, "sam", "Heavy Cannon", "0 KILLS") + Rank(2, "alex", "Machine Gun", "0 KILLS") + Rank(3, "riley", "Pistol", "0 KILLS");
             for (var i = 0; i < 3; i++)
             {
@@ -57,8 +43,8 @@ namespace Tests
                 // From where the players are now: they drift a little while their cameras settle on them.
                 Func<double> bearing = () =>
                 {
-                    var leader = OnServer("sam", null).transform.position;
-                    var self = client.Static("Assets.Scripts.GameManager", "LocalPlayer").transform.position;
+                    var leader = game.OnServer("sam").transform.position;
+                    var self = Game.Local(client).transform.position;
                     return Math.Atan2(leader.x - self.x, leader.y - self.y) * 180 / Math.PI;
                 };
                 game.RunUntil(() => i == 0 ? client.Ui().Contains("Compass: off") : Math.Abs((Compass(client) - bearing() + 540) % 360 - 180) <= 2, "compass of " + names[i]);
@@ -68,11 +54,9 @@ namespace Tests
         [Fact]
         public void KillUpdatesTheKillsShown()
         {
-            var riley = Join("riley");
-            Join("sam");
-            var health = OnServer("sam", "PlayerRelated.PlayerHealthManager");
-            game.RunUntil(() => !World.Field(health, "invincible"), "invulnerability of sam over");
-            health.TakeDamage(OnServer("riley", null), "riley", 100f, false);
+            var riley = game.JoinStill("riley");
+            game.JoinStill("sam", vulnerable: true);
+            game.OnServer("sam", "PlayerRelated.PlayerHealthManager").TakeDamage(game.OnServer("riley"), "riley", 100f, false);
             game.RunUntil(() => riley.Ui().Contains(Rank(1, "riley", "Pistol", "1 KILL")), "riley's kill on the leaderboard");
         }
     }

@@ -24,13 +24,6 @@ namespace Tests
             offline.Dispose();
         }
 
-        private World Client(int webPort)
-        {
-            var client = World.Client("--web", "127.0.0.1:" + webPort);
-            game.Clients.Add(client);
-            return client;
-        }
-
         private void OpenStore(World client)
         {
             client.Frame();
@@ -46,13 +39,11 @@ namespace Tests
         /// <summary>A client with that product bought and equipped in its saved equipment plays once connected (its play button then sends the receipts).</summary>
         private World PlayWith(string name, string equipped, string product)
         {
-            var client = Client((int)World.Field(game, "webPort"));
+            var client = game.Client(game.WebPort);
             client.Call("UnityEngine.PlayerPrefs", "SetString", "equipped", "{\"strings\":" + equipped + "}");
             client.Call("UnityEngine.PlayerPrefs", "SetString", "receipts", "{\"mapping\":[{\"productId\":\"" + product + "\",\"receipt\":\"paid\"}]}");
             game.RunUntil(() => client.Call("UnityEngine.GameObject", "Find", "ChatOptions") != null, "connected");
-            client.Do("type Name " + name);
-            client.Do("click PlayButton");
-            game.RunUntil(() => client.Static("Assets.Scripts.GameManager", "LocalPlayer") != null, "join of " + name);
+            game.Play(client, name, ownPrefs: true);
             return client;
         }
 
@@ -72,7 +63,7 @@ namespace Tests
         [Fact]
         public void BuyingFromAConnectedClientAnswersUnpaidThenItPlaysOnceConnectedAgain()
         {
-            var client = Client((int)World.Field(game, "webPort"));
+            var client = game.Client(game.WebPort);
             game.RunUntil(() => client.Call("UnityEngine.GameObject", "Find", "ChatOptions") != null, "connected");
             OpenStore(client);
             int errors = client.Static("UnityEngine.Host.Records", "ErrorCount");
@@ -84,16 +75,13 @@ namespace Tests
             Assert.DoesNotContain("skin_one", client.Call("UnityEngine.PlayerPrefs", "GetString", "receipts"));
             Assert.Equal("", client.Do("click CloseStoreButton"));
             game.RunUntil(() => client.Call("UnityEngine.GameObject", "Find", "ChatOptions") != null, "connected again");
-            client.Call("UnityEngine.PlayerPrefs", "SetInt", "done-tutorial", 1);
-            client.Do("type Name riley");
-            client.Do("click PlayButton");
-            game.RunUntil(() => client.Static("Assets.Scripts.GameManager", "LocalPlayer") != null, "join of riley");
+            game.Play(client, "riley");
         }
 
         [Fact]
         public void ProductMarkedPaidBecomesOwnedAndCanBeEquipped()
         {
-            var client = Client(offlinePort);
+            var client = game.Client(offlinePort);
             OpenStore(client);
             client.Call("UnityEngine.Purchasing.StandardPurchasingModule", "MarkPaid", "skin_one");
             client.Do("click Red");

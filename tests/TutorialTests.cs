@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -9,13 +8,10 @@ namespace Tests
     public class TutorialTests : IDisposable
     {
         private readonly Game game = new Game();
-        private readonly string prefs = Path.GetTempFileName();
 
         public void Dispose()
         {
             game.Dispose();
-            Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_FILE", null);
-            File.Delete(prefs);
         }
 
         private bool InTutorial()
@@ -26,7 +22,7 @@ namespace Tests
         [Fact]
         public void FirstJoinPlaysTheTutorialToItsEndThenJoinsGoStraightInUnlessTheTutorialButtonIsPressed()
         {
-            Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_FILE", prefs);
+            game.KeepPrefs();
             var client = game.Join("riley", ownPrefs: true);
             client.Do("mouse 1280 360");
             Assert.True(InTutorial());
@@ -41,7 +37,7 @@ namespace Tests
             game.RunUntil(() => client.Ui().Contains("TutorialMessage: Now shoot the target!") && client.Ui().Contains("Tutorial: Bars 0.00 0.00"), "all collected, bars gone, the target's turn");
             Assert.DoesNotContain("Rank1Name", client.Ui());
             client.Do("mouse 640 360");
-            dynamic spawner = ((Array)game.Server.Call("UnityEngine.Object", "FindObjectsOfType", game.Server.Type("Assets.Scripts.PlayerRelated.PrefabSpawnPoint"))).Cast<dynamic>().Single();
+            dynamic spawner = Game.Find(game.Server, "Assets.Scripts.PlayerRelated.PrefabSpawnPoint").Single();
             var target = spawner.Spawned.GetComponent(game.Server.Type("Assets.Scripts.PlayerRelated.PlayerHealthManager"));
             game.RunUntil(() => !World.Field(target, "invincible"), "the target can be hurt");
             target.TakeDamage(player, "riley", 1000f, false);
@@ -50,7 +46,7 @@ namespace Tests
             client.Do("mouse 1280 360");
             game.RunUntil(() => client.Call("UnityEngine.PlayerPrefs", "GetInt", "done-tutorial") == 1 && client.Static("Assets.Scripts.Tutorial.ClientTutorial", "Tutorial") == null, "done, tutorial removed");
             game.RunUntil(() => !InTutorial(), "through the portal into the arena");
-            Assert.Empty((Array)game.Server.Call("UnityEngine.Object", "FindObjectsOfType", game.Server.Type("Assets.Scripts.Tutorial.TutorialScript")));
+            Assert.Empty(Game.Find(game.Server, "Assets.Scripts.Tutorial.TutorialScript"));
             client.Do("quit");
 
             game.Join("riley", ownPrefs: true);
@@ -62,7 +58,7 @@ namespace Tests
             int errors = game.Server.Static("UnityEngine.Host.Engine", "ExceptionCount");
             game.Clients.Remove(sam);
             sam.Dispose();
-            game.RunUntil(() => ((Array)game.Server.Call("UnityEngine.Object", "FindObjectsOfType", game.Server.Type("Assets.Scripts.Tutorial.TutorialScript"))).Length == 0, "sam's tutorial gone");
+            game.RunUntil(() => Game.Find(game.Server, "Assets.Scripts.Tutorial.TutorialScript").Length == 0, "sam's tutorial gone");
             game.Run(60);
             Assert.Equal(errors, (int)game.Server.Static("UnityEngine.Host.Engine", "ExceptionCount"));
         }

@@ -17,14 +17,14 @@ namespace Tests
             Game.Join("sam");
             Game.Join("kim");
             foreach (var client in Game.Clients) Hold(client, true);
-            Game.RunUntil(() => Game.Players().All(p => !World.Field(p.m_Instance.GetComponent(Game.Server.Type("Assets.Scripts.PlayerRelated.PlayerHealthManager")), "invincible")), "invulnerability over");
+            foreach (var name in new[] { "riley", "sam", "kim" }) Game.RunUntilVulnerable(name);
         }
 
         /// <summary>Holds the client's player still whatever its pointer, as the tutorial does, or lets it follow the pointer again.</summary>
         public static void Hold(World client, bool still)
         {
             client.Do("mouse 640 360");
-            client.Static("Assets.Scripts.GameManager", "LocalPlayer").GetComponent(client.Type("Assets.Scripts.PlayerRelated.Control.PlayerInput")).SetFreeze(still);
+            Game.Component(client, Game.Local(client), "PlayerRelated.Control.PlayerInput").SetFreeze(still);
         }
 
         public void Dispose()
@@ -47,10 +47,10 @@ namespace Tests
             riley = arena.Riley;
             riley.Do("release Mouse0");
             WeaponArena.Hold(riley, true);
-            shooter = OnServer("riley");
-            sam = OnServer("sam");
-            kim = OnServer("kim");
-            dynamic turn = Component(shooter, "PlayerRelated.Control.PlayerRotation");
+            shooter = game.OnServer("riley");
+            sam = game.OnServer("sam");
+            kim = game.OnServer("kim");
+            dynamic turn = Game.Component(game.Server, shooter, "PlayerRelated.Control.PlayerRotation");
             if (World.Field(turn, "currentInput").normalized.x < 0.98f)
             {
                 Point(200f, 0f);
@@ -60,46 +60,26 @@ namespace Tests
             game.RunUntil(() => shooter.transform.Find("Body").up.x >= 0.98f, "riley facing right");
             foreach (var player in new[] { shooter, sam, kim })
             {
-                Component(player, "PlayerRelated.Control.PlayerMovement").AddBump((dynamic)Activator.CreateInstance(game.Server.Type("UnityEngine.Vector2")), true);
-                Component(player, "PlayerRelated.PlayerHealthManager").Heal(100f);
+                Game.Component(game.Server, player, "PlayerRelated.Control.PlayerMovement").AddBump((dynamic)Activator.CreateInstance(game.Server.Type("UnityEngine.Vector2")), true);
+                Game.Component(game.Server, player, "PlayerRelated.PlayerHealthManager").Heal(100f);
             }
             Place(sam, 0f, 30f);
             Place(kim, -30f);
-            dynamic camera = riley.Static("UnityEngine.Camera", "main").transform, body = riley.Static("Assets.Scripts.GameManager", "LocalPlayer").transform;
+            dynamic camera = riley.Static("UnityEngine.Camera", "main").transform, body = Game.Local(riley).transform;
             game.RunUntil(() => Math.Abs(camera.position.x - body.position.x) + Math.Abs(camera.position.y - body.position.y) < 0.05f, "riley's camera on riley");
-            game.RunUntil(() => Find(game.Server, "Assets.Scripts.Weapons.ProjectileScript").Count(p => !p.disabled) + Find(game.Server, "Assets.Scripts.Weapons.Types.Pulse.Pulse").Length == 0, "arena clear");
-        }
-
-        private dynamic OnServer(string name)
-        {
-            return game.Players().Single(p => p.m_PlayerName == name).m_Instance;
-        }
-
-        private dynamic Component(dynamic player, string type)
-        {
-            return player.GetComponent(game.Server.Type("Assets.Scripts." + type));
-        }
-
-        private dynamic Vector(float x, float y)
-        {
-            return Activator.CreateInstance(game.Server.Type("UnityEngine.Vector3"), x, y, 0f);
-        }
-
-        private void Jump(dynamic player, object to)
-        {
-            Component(player, "PlayerRelated.Control.PlayerMovement").PortalJumpToPosition((dynamic)to);
+            game.RunUntil(() => Game.Find(game.Server, "Assets.Scripts.Weapons.ProjectileScript").Count(p => !p.disabled) + Game.Find(game.Server, "Assets.Scripts.Weapons.Types.Pulse.Pulse").Length == 0, "arena clear");
         }
 
         /// <summary>Moves the player ahead of riley (facing +x) and to its right.</summary>
         private void Place(dynamic player, float forward, float right = 0f)
         {
-            Jump(player, shooter.transform.position + Vector(forward, -right));
+            game.Jump(player, shooter.transform.position + game.Vector(forward, -right));
         }
 
         /// <summary>Gives riley the weapon of that name: the rank it is, from a rank below the last (the last leads on to a random weapon).</summary>
         private void Arm(string weapon)
         {
-            dynamic guns = Component(shooter, "Weapons.GunManager");
+            dynamic guns = Game.Component(game.Server, shooter, "Weapons.GunManager");
             var names = ((IEnumerable)guns.Weapons.List).Cast<dynamic>().Select(w => (string)w.name).ToList();
             while (World.Field(guns, "currentWeaponIndex") == names.Count - 1) guns.GenerateRandomGunIndex();
             guns.IncrementGun(names.IndexOf(weapon) + 1);
@@ -115,17 +95,12 @@ namespace Tests
 
         private float Lost(dynamic player)
         {
-            return 100f - Component(player, "PlayerRelated.PlayerHealthManager").GetCurrentHealth();
+            return 100f - Game.Component(game.Server, player, "PlayerRelated.PlayerHealthManager").GetCurrentHealth();
         }
 
         private float Speed(dynamic player)
         {
-            return Component(player, "PlayerRelated.PlayerStats").GetSpeed();
-        }
-
-        private static dynamic[] Find(World world, string type)
-        {
-            return ((IEnumerable)world.Call("UnityEngine.Object", "FindObjectsOfType", world.Type(type))).Cast<dynamic>().ToArray();
+            return Game.Component(game.Server, player, "PlayerRelated.PlayerStats").GetSpeed();
         }
 
         private float Time()
@@ -139,9 +114,7 @@ namespace Tests
             Arm("Chain Gun");
             Place(sam, 5f);
             Place(kim, 5f, 4f);
-            riley.Do("hold Mouse0");
-            game.RunUntil(() => Lost(kim) > 0f, "kim hit by the jump");
-            riley.Do("release Mouse0");
+            game.FireUntil(riley, () => Lost(kim) > 0f, "kim hit by the jump");
             Assert.InRange(Lost(sam), 8f, 10f);
             Assert.InRange(Lost(kim), 6f, 8f);
         }
@@ -164,9 +137,7 @@ namespace Tests
         {
             Arm("Cluster Bomb");
             Place(sam, 5f);
-            riley.Do("hold Mouse0");
-            game.RunUntil(() => Find(riley, "Assets.Scripts.Weapons.Types.ClusterBomb.ClusterProjectileChild").Length == 8, "8 children on riley's screen");
-            riley.Do("release Mouse0");
+            game.FireUntil(riley, () => Game.Find(riley, "Assets.Scripts.Weapons.Types.ClusterBomb.ClusterProjectileChild").Length == 8, "8 children on riley's screen");
             Assert.InRange(Lost(sam), 13f, 15f);
         }
 
@@ -176,9 +147,9 @@ namespace Tests
             Arm("Cluster Bomb");
             Place(kim, 5f);
             Place(sam, 6.2f);
-            dynamic child = game.Server.Call("UnityEngine.Object", "Instantiate", (object)Component(shooter, "Weapons.GunManager").CurrentWeapon.BabyCluster);
+            dynamic child = game.Server.Call("UnityEngine.Object", "Instantiate", (object)Game.Component(game.Server, shooter, "Weapons.GunManager").CurrentWeapon.BabyCluster);
             child.transform.position = kim.transform.position;
-            dynamic script = Component(child, "Weapons.ProjectileScript");
+            dynamic script = Game.Component(game.Server, child, "Weapons.ProjectileScript");
             script.AssociatedPlayer = shooter;
             game.Server.Call("UnityEngine.Networking.NetworkServer", "Spawn", (object)child);
             game.RunUntil(() => Lost(sam) > 0f, "sam blasted");
@@ -204,9 +175,7 @@ namespace Tests
         {
             Arm("Freeze Ray");
             Place(sam, 5f);
-            riley.Do("hold Mouse0");
-            game.RunUntil(() => Speed(sam) < 10f, "sam frozen");
-            riley.Do("release Mouse0");
+            game.FireUntil(riley, () => Speed(sam) < 10f, "sam frozen");
             var frozen = Time();
             Assert.Equal(1f, Speed(sam), 3);
             game.RunUntil(() => Speed(sam) == 10f, "sam thawed");
@@ -220,7 +189,7 @@ namespace Tests
             Place(sam, 5f);
             dynamic body = sam.transform.Find("Body");
             riley.Do("hold Mouse0");
-            game.RunUntil(() => Find(riley, "Assets.Scripts.Weapons.Types.Needler.NeedleProjectile").Any(n => n.transform.parent != null && n.transform.parent.name == "Body"), "a needle stuck to sam on riley's screen");
+            game.RunUntil(() => Game.Find(riley, "Assets.Scripts.Weapons.Types.Needler.NeedleProjectile").Any(n => n.transform.parent != null && n.transform.parent.name == "Body"), "a needle stuck to sam on riley's screen");
             game.RunUntil(() => Lost(sam) >= 45f, "needles exploded");
             riley.Do("release Mouse0");
             Assert.InRange(Lost(sam), 49f, 57f);
@@ -232,9 +201,7 @@ namespace Tests
         {
             Arm("Ricochet");
             Place(sam, 5f);
-            riley.Do("hold Mouse0");
-            game.RunUntil(() => Find(riley, "Assets.Scripts.Weapons.ProjectileScript").Count(p => p.name == "RicochetShell(Clone)") == 8, "8 shells on riley's screen");
-            riley.Do("release Mouse0");
+            game.FireUntil(riley, () => Game.Find(riley, "Assets.Scripts.Weapons.ProjectileScript").Count(p => p.name == "RicochetShell(Clone)") == 8, "8 shells on riley's screen");
             Assert.InRange(Lost(sam), 8f, 10f);
         }
 
@@ -243,12 +210,10 @@ namespace Tests
         {
             Arm("Poison Gun");
             Place(sam, 5f);
-            riley.Do("hold Mouse0");
-            game.RunUntil(() => Lost(sam) > 0f, "sam hit");
-            riley.Do("release Mouse0");
-            var health = Component(sam, "PlayerRelated.PlayerHealthManager");
+            game.FireUntil(riley, () => Lost(sam) > 0f, "sam hit");
+            var health = Game.Component(game.Server, sam, "PlayerRelated.PlayerHealthManager");
             Assert.InRange(Lost(sam), 3f, 5f);
-            dynamic bar = game.Clients[1].Static("Assets.Scripts.GameManager", "LocalPlayer").transform.Find("HealthBars/poisonBar");
+            dynamic bar = Game.Local(game.Clients[1]).transform.Find("HealthBars/poisonBar");
             game.RunUntil(() => bar.localScale.x > 0.5f, "poison bar on sam's screen");
             game.RunUntil(() => bar.localScale.x == 0f, "poison bar cleared");
             Assert.InRange(Lost(sam), 25f, 31f);
@@ -260,14 +225,12 @@ namespace Tests
         {
             Arm("Boomerang");
             Place(sam, 2.5f);
-            riley.Do("hold Mouse0");
-            game.RunUntil(() => Find(game.Server, "Assets.Scripts.Weapons.Types.Boomerrang.Boomerrang").Length > 0, "boomerangs thrown");
-            riley.Do("release Mouse0");
+            game.FireUntil(riley, () => Game.Find(game.Server, "Assets.Scripts.Weapons.Types.Boomerrang.Boomerrang").Length > 0, "boomerangs thrown");
             var thrown = Time();
-            game.RunUntil(() => Find(game.Server, "Assets.Scripts.Weapons.Types.Boomerrang.Boomerrang").Length == 0, "boomerangs caught");
+            game.RunUntil(() => Game.Find(game.Server, "Assets.Scripts.Weapons.Types.Boomerrang.Boomerrang").Length == 0, "boomerangs caught");
             Assert.InRange(Time() - thrown, 0.4f, 2f);
             Assert.InRange(Lost(sam), 8f, 60f);
-            game.RunUntil(() => Find(riley, "Assets.Scripts.Weapons.Types.Boomerrang.Boomerrang").Length == 0, "boomerangs gone on riley's screen");
+            game.RunUntil(() => Game.Find(riley, "Assets.Scripts.Weapons.Types.Boomerrang.Boomerrang").Length == 0, "boomerangs gone on riley's screen");
         }
 
         [Fact]
@@ -276,12 +239,10 @@ namespace Tests
             Arm("Pulse");
             Place(sam, 3f);
             Place(kim, -4.5f);
-            riley.Do("hold Mouse0");
-            game.RunUntil(() => Lost(sam) > 0f, "sam reached");
-            riley.Do("release Mouse0");
+            game.FireUntil(riley, () => Lost(sam) > 0f, "sam reached");
             Assert.Equal(0f, Lost(kim));
             game.RunUntil(() => Lost(kim) > 0f, "kim reached");
-            game.RunUntil(() => Find(game.Server, "Assets.Scripts.Weapons.Types.Pulse.Pulse").Length == 0, "ring gone");
+            game.RunUntil(() => Game.Find(game.Server, "Assets.Scripts.Weapons.Types.Pulse.Pulse").Length == 0, "ring gone");
             Assert.InRange(Lost(sam), 13f, 15f);
             Assert.InRange(Lost(kim), 11f, 13f);
         }
@@ -291,13 +252,13 @@ namespace Tests
         {
             Arm("Flail");
             dynamic ball = null;
-            game.RunUntil(() => (ball = Find(game.Server, "Assets.Scripts.Weapons.Types.Flail.FlailBall").FirstOrDefault()) != null, "ball");
-            Jump(sam, shooter.transform.position + (ball.transform.position - shooter.transform.position) * 0.5f);
+            game.RunUntil(() => (ball = Game.Find(game.Server, "Assets.Scripts.Weapons.Types.Flail.FlailBall").FirstOrDefault()) != null, "ball");
+            game.Jump(sam, shooter.transform.position + (ball.transform.position - shooter.transform.position) * 0.5f);
             game.RunUntil(() => Lost(sam) > 0f, "sam struck");
             game.Run(10);
             Assert.InRange(Lost(sam), 1f, 40f);
             var before = ball.transform.position;
-            Jump(shooter, shooter.transform.position + Vector(10f, 0f));
+            game.Jump(shooter, shooter.transform.position + game.Vector(10f, 0f));
             Assert.Equal(10f, (float)(ball.transform.position.x - before.x), 3);
         }
 
@@ -308,7 +269,7 @@ namespace Tests
             Place(sam, 3f);
             riley.Do("hold Mouse0");
             game.RunUntil(() => Lost(sam) >= 6f, "sam burnt twice");
-            dynamic weapon = riley.Static("Assets.Scripts.GameManager", "LocalPlayer").GetComponent(riley.Type("Assets.Scripts.Weapons.GunManager")).CurrentWeapon;
+            dynamic weapon = Game.Component(riley, Game.Local(riley), "Weapons.GunManager").CurrentWeapon;
             dynamic flame = weapon.gameObject.GetComponentInChildren(riley.Type("UnityEngine.ParticleSystem"));
             Assert.True(flame.isPlaying);
             riley.Do("release Mouse0");
@@ -325,7 +286,7 @@ namespace Tests
             Place(sam, 4f, 5f);
             riley.Do("hold Mouse0");
             dynamic missile = null;
-            game.RunUntil(() => (missile = Find(riley, "Assets.Scripts.Weapons.Types.HomingMissile.HomingMissileReciever").FirstOrDefault()) != null, "missile on riley's screen");
+            game.RunUntil(() => (missile = Game.Find(riley, "Assets.Scripts.Weapons.Types.HomingMissile.HomingMissileReciever").FirstOrDefault()) != null, "missile on riley's screen");
             riley.Do("release Mouse0");
             Assert.True(World.Field(missile, "timeBeforeSearch") < 0.25f, "riley's screen got the search delay");
             game.RunUntil(() => Lost(sam) > 0f, "sam hit");
@@ -337,9 +298,7 @@ namespace Tests
         {
             Arm("Guided Missile");
             Place(sam, 3.5f, 5f);
-            riley.Do("hold Mouse0");
-            game.RunUntil(() => Find(game.Server, "Assets.Scripts.Weapons.Types.GuidedMissile.GuidedMissileProjectile").Length > 0, "missile fired");
-            riley.Do("release Mouse0");
+            game.FireUntil(riley, () => Game.Find(game.Server, "Assets.Scripts.Weapons.Types.GuidedMissile.GuidedMissileProjectile").Length > 0, "missile fired");
             Point(0f, 200f);
             game.RunUntil(() => Lost(sam) > 0f, "sam hit");
             Assert.InRange(Lost(sam), 18f, 20f);
@@ -350,13 +309,11 @@ namespace Tests
         {
             Arm("Mine Layer");
             Place(sam, -5f);
-            riley.Do("hold Mouse0");
-            game.RunUntil(() => Find(game.Server, "Assets.Scripts.Weapons.Types.Mine.Mine").Length > 0, "mine laid");
-            riley.Do("release Mouse0");
+            game.FireUntil(riley, () => Game.Find(game.Server, "Assets.Scripts.Weapons.Types.Mine.Mine").Length > 0, "mine laid");
             game.RunUntil(() => Lost(sam) > 0f, "sam hit");
             Assert.InRange(Lost(sam), 23f, 25f);
             game.Run(1);
-            Assert.Empty(Find(game.Server, "Assets.Scripts.Weapons.Types.Mine.Mine"));
+            Assert.Empty(Game.Find(game.Server, "Assets.Scripts.Weapons.Types.Mine.Mine"));
         }
 
         [Fact]
@@ -365,9 +322,7 @@ namespace Tests
             Arm("Spike");
             Place(sam, 6f);
             Point(100f, 0f);
-            riley.Do("hold Mouse0");
-            game.RunUntil(() => Lost(sam) > 0f, "sam spiked");
-            riley.Do("release Mouse0");
+            game.FireUntil(riley, () => Lost(sam) > 0f, "sam spiked");
             Assert.InRange(Lost(sam), 1f, 40f);
         }
     }
