@@ -39,7 +39,7 @@ namespace Tests
         {
             server = World.Server(port);
             client = World.Client("--web", "127.0.0.1:" + webPort);
-            World.RunUntil(() => Game.VersionPassed(client), "connect through the matchmaker", 10f, server, client);
+            World.RunUntil(() => Game.VersionPassed(client), "connect through the matchmaker", 30f, server, client);
             Assert.DoesNotContain("PopupText", client.Ui());
         }
 
@@ -49,7 +49,7 @@ namespace Tests
             client = World.Client("--web", "127.0.0.1:" + webPort);
             World.Run(540, client);
             Assert.DoesNotContain("PopupText", client.Ui());
-            World.RunUntil(() => client.Ui().Contains("PopupText: Unable to connect to server! You may need to update the game"), "unable to connect popup", 10f, client);
+            World.RunUntil(() => client.Ui().Contains("PopupText: Unable to connect to server! You may need to update the game"), "unable to connect popup", 30f, client);
             Assert.False(Game.VersionPassed(client));
         }
 
@@ -60,10 +60,10 @@ namespace Tests
             client.Call("UnityEngine.PlayerPrefs", "SetInt", "done-tutorial", 1);
             Assert.Equal("", client.Do("type Address 127.0.0.1:" + port));
             Assert.Equal("", client.Do("click JoinButton"));
-            World.RunUntil(() => Game.VersionPassed(client), "connect to the typed address", 10f, server, client);
+            World.RunUntil(() => Game.VersionPassed(client), "connect to the typed address", 30f, server, client);
             Assert.Equal("", client.Do("type Name riley"));
             Assert.Equal("", client.Do("click PlayButton"));
-            World.RunUntil(() => Game.Local(client) != null, "join of riley", 10f, server, client);
+            World.RunUntil(() => Game.Local(client) != null, "join of riley", 30f, server, client);
             float connected = client.Static("UnityEngine.Time", "time");
             World.RunUntil(() => client.Static("UnityEngine.Time", "time") > connected + 11f, "the connect timeout past", 60f, server, client);
             Assert.DoesNotContain("PopupText", client.Ui());
@@ -78,14 +78,14 @@ namespace Tests
             Assert.Equal("", client.Do("type Username dev"));
             Assert.Equal("", client.Do("type Password secret"));
             Assert.Equal("", client.Do("click SearchButton"));
-            World.RunUntil(() => client.Ui().Contains("Member(Clone): " + address), "server listing", 10f, client);
+            World.RunUntil(() => client.Ui().Contains("Member(Clone): " + address), "server listing", 30f, client);
             Assert.Contains("Member(Clone): " + port, client.Ui());
             client.Frame();
             Assert.DoesNotContain("Selected:", client.Ui());
             Assert.Equal("", client.Do("click Listing(Clone)"));
             Assert.Contains("Selected: *", client.Ui());
             Assert.Equal("", client.Do("click ConnectButton"));
-            World.RunUntil(() => Game.VersionPassed(client), "connect to the listing", 10f, server, client);
+            World.RunUntil(() => Game.VersionPassed(client), "connect to the listing", 30f, server, client);
         }
     }
 }

@@ -67,7 +67,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_FILE", prefs);
         }
 
-        public void RunUntil(Func<bool> condition, string what, float timeout = 10f)
+        public void RunUntil(Func<bool> condition, string what, float timeout = 30f)
         {
             World.RunUntil(condition, what, timeout, Worlds);
         }

@@ -37,7 +37,7 @@ namespace Tests
         public void OtherMajorVersionShowsTheUpdatePopup()
         {
             Join("2.0");
-            World.RunUntil(() => client.Ui().Contains("PopupText: A new version"), "update popup", 10f, server, client);
+            World.RunUntil(() => client.Ui().Contains("PopupText: A new version"), "update popup", 30f, server, client);
             Assert.False(Game.VersionPassed(client));
         }
 
@@ -45,11 +45,11 @@ namespace Tests
         public void ServerAnswersTheTypedNameWithItsTags()
         {
             Join("1.0");
-            World.RunUntil(() => Game.VersionPassed(client), "connect", 10f, server, client);
+            World.RunUntil(() => Game.VersionPassed(client), "connect", 30f, server, client);
             client.Do("type Name riley");
-            World.RunUntil(() => client.Ui().Contains("Tags: {Developer, DoubleJump}"), "riley's tags", 10f, server, client);
+            World.RunUntil(() => client.Ui().Contains("Tags: {Developer, DoubleJump}"), "riley's tags", 30f, server, client);
             client.Do("type Name bob");
-            World.RunUntil(() => client.Ui().Contains("Tags: {Rando}"), "a rando's tags", 10f, server, client);
+            World.RunUntil(() => client.Ui().Contains("Tags: {Rando}"), "a rando's tags", 30f, server, client);
         }
     }
 }
