@@ -34,7 +34,6 @@ namespace UnityEngine.Networking
         public const short Rpc = 2;
         public const short ObjectSpawn = 3;
         public const short Owner = 4;
-        public const short Command = 5;
         public const short UpdateVars = 8;
         public const short ObjectSpawnScene = 10;
         public const short SpawnFinished = 12;

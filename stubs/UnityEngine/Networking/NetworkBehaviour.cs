@@ -13,7 +13,7 @@ public class NetworkBehaviour : MonoBehaviour
 {
     public delegate void CmdDelegate(NetworkBehaviour obj, NetworkReader reader);
 
-    internal enum InvokeKind { Command, ClientRpc }
+    internal enum InvokeKind { ClientRpc }
 
     private class Invoker
     {

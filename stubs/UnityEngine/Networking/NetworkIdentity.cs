@@ -185,9 +185,6 @@ public sealed class NetworkIdentity : MonoBehaviour
         m_IsServer = false;
     }
 
-    // Runs the [Command] with this hash on the behaviour of the registered class.
-    internal void HandleCommand(int cmdHash, NetworkReader reader) => HandleInvoke(cmdHash, reader, NetworkBehaviour.InvokeKind.Command);
-
     // Runs the [ClientRpc]/[TargetRpc] with this hash on the behaviour of the registered class.
     internal void HandleRPC(int cmdHash, NetworkReader reader) => HandleInvoke(cmdHash, reader, NetworkBehaviour.InvokeKind.ClientRpc);
 

@@ -43,7 +43,6 @@ public sealed class NetworkServer
         s_ServerHostId = 0;
         s_Active = true;
         s_Handlers[MsgType.Ready] = OnClientReadyMessage;
-        s_Handlers[MsgType.Command] = OnCommandMessage;
         s_Handlers[MsgType.RemovePlayer] = OnRemovePlayerMessage;
         NetworkBackend.Current.RegisterServerHandlers();
         return true;
@@ -127,25 +126,6 @@ public sealed class NetworkServer
         }
         netMsg.conn.RemovePlayerController(msg.playerControllerId);
         if (player.gameObject != null) Destroy(player.gameObject);
-    }
-
-    // A Command from a client: packed cmdHash, netId, then the arguments.
-    private static void OnCommandMessage(NetworkMessage netMsg)
-    {
-        var cmdHash = (int)netMsg.reader.ReadPackedUInt32();
-        var netId = netMsg.reader.ReadNetworkId();
-        if (!s_Objects.TryGetValue(netId, out var uv) || uv == null)
-        {
-            Debug.LogWarning("Instance not found when handling Command message [netId=" + netId + "]");
-            return;
-        }
-        var owner = netMsg.conn.playerControllers.Any(p => p.gameObject != null && p.gameObject == uv.gameObject);
-        if (!owner && uv.clientAuthorityOwner != netMsg.conn)
-        {
-            Debug.LogWarning("Command for object without authority [netId=" + netId + "]");
-            return;
-        }
-        uv.HandleCommand(cmdHash, netMsg.reader);
     }
 
     public static bool SendToAll(short msgType, MessageBase msg)
