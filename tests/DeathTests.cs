@@ -58,7 +58,7 @@ namespace Tests
             Func<int> near = () => Game.Find(riley, "Assets.Scripts.Experience.ExperienceScript")
                 .Count(p => (bool)(Math.Abs(p.transform.position.x - spot.x) < 5f && Math.Abs(p.transform.position.y - spot.y) < 5f));
             var before = near();
-            experience.IntakeExperience(200);
+            experience.IntakeExperience(200 - experience.GetCurrentExperience());
             game.OnServer("sam", "PlayerRelated.PlayerHealthManager").ForceDeath("the wall", true);
             // Death costs 20 percent of the experience.
             Assert.Equal(160, (int)experience.GetCurrentExperience());

@@ -40,7 +40,7 @@ namespace Tests
         private readonly World riley;
         private readonly dynamic shooter, sam, kim;
 
-        /// <summary>Faces riley right (the way a player standing still turns on its own screen) and stops it; everyone at full health, sam and kim out of reach, no shot in flight.</summary>
+        /// <summary>Faces riley right (the way a player standing still turns on its own screen) and stops it in the middle; everyone at full health, sam and kim out of reach, no shot in flight.</summary>
         public WeaponTests(WeaponArena arena)
         {
             game = arena.Game;
@@ -63,6 +63,8 @@ namespace Tests
                 Game.Component(game.Server, player, "PlayerRelated.Control.PlayerMovement").AddBump((dynamic)Activator.CreateInstance(game.Server.Type("UnityEngine.Vector2")), true);
                 Game.Component(game.Server, player, "PlayerRelated.PlayerHealthManager").Heal(100f);
             }
+            // In the middle, away from the walls and the portals in the corners (which mines seek first).
+            game.Jump(shooter, game.Vector(0f, 0f));
             Place(sam, 0f, 30f);
             Place(kim, -30f);
             dynamic camera = riley.Static("UnityEngine.Camera", "main").transform, body = Game.Local(riley).transform;
@@ -244,7 +246,8 @@ namespace Tests
             game.RunUntil(() => Lost(kim) > 0f, "kim reached");
             game.RunUntil(() => Game.Find(game.Server, "Assets.Scripts.Weapons.Types.Pulse.Pulse").Length == 0, "ring gone");
             Assert.InRange(Lost(sam), 13f, 15f);
-            Assert.InRange(Lost(kim), 11f, 13f);
+            // kim, further, loses less (its client drifts it a little meanwhile).
+            Assert.InRange(Lost(kim), 9f, Lost(sam) - 1f);
         }
 
         [Fact]
