@@ -83,7 +83,8 @@ namespace Example
             Engine.Set(killed, "OnKilledEvent", new UnityEvent());
             ((UnityEvent)Engine.Get(killed, "OnKilledEvent")).AddListener(Played(At(root.transform, "Killed", Vector3.zero),
                 Event(0f, Actions.SetText, portalText.gameObject, text.gameObject), Event(0f, Actions.SetActive, arrow)).Trigger);
-            var portal = Volume(root.transform, "Portal", new Vector3(30f, 0f, 0f), Event(0f, Actions.DestroyObject, arrow), Event(0f, Actions.EndTutorial));
+            // Above the way to the target, so that the player comes to it once sent.
+            var portal = Volume(root.transform, "Portal", new Vector3(20f, 12f, 0f), Event(0f, Actions.DestroyObject, arrow), Event(0f, Actions.EndTutorial));
             portal.tag = "Portal";
             Engine.Set(script, "portalScript", portal.AddComponent<PortalScript>());
             return root;

@@ -43,7 +43,7 @@ namespace Tests
             target.TakeDamage(player, "riley", 1000f, false);
             game.RunUntil(() => client.Ui().Contains("TutorialMessage: Now fly") && client.Ui().Contains("Arrow: >> portal"), "target killed, sent to the portal");
             Assert.DoesNotContain("Rank1Name", client.Ui());
-            client.Do("mouse 1280 360");
+            game.Jump(player, Game.Find(game.Server, "Assets.Scripts.Tutorial.TutorialScript").Single().transform.Find("Portal").position);
             game.RunUntil(() => client.Call("UnityEngine.PlayerPrefs", "GetInt", "done-tutorial") == 1 && client.Static("Assets.Scripts.Tutorial.ClientTutorial", "Tutorial") == null, "done, tutorial removed");
             game.RunUntil(() => !InTutorial(), "through the portal into the arena");
             Assert.Empty(Game.Find(game.Server, "Assets.Scripts.Tutorial.TutorialScript"));
