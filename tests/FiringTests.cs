@@ -20,8 +20,9 @@ namespace Tests
             var sam = game.JoinStill("sam", vulnerable: true);
             dynamic shooter = game.OnServer("riley"), target = game.OnServer("sam");
             dynamic health = game.OnServer("sam", "PlayerRelated.PlayerHealthManager");
-            // riley stands still facing where it does, sam 5 ahead of it.
+            // Both stand still (no drift after their pointers), riley facing where it does, sam 5 ahead of it.
             WeaponArena.Hold(riley, true);
+            WeaponArena.Hold(sam, true);
             game.Jump(target, shooter.transform.position + shooter.transform.Find("Body").up * 5f);
             var before = target.transform.position;
             game.FireUntil(riley, () => health.GetCurrentHealth() < 100f, "sam hit");
