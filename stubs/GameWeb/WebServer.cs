@@ -28,8 +28,9 @@ namespace GameWeb
             web.Pages["/matchmakers"] = () => "127.0.0.1";
             // The game server's own figures, from its management API (get-status, on the game port plus 10); the address and port alone when it does not answer.
             var status = "http://" + gameAddress + ":" + (gamePort + 10) + "/get-status";
-            web.Pages["/server"] = () => Status(status) ?? server;
-            web.Pages["/servers"] = () => "[" + (Status(status) ?? server) + "]";
+            Func<string> current = () => Status(status) ?? server;
+            web.Pages["/server"] = current;
+            web.Pages["/servers"] = () => "[" + current() + "]";
             web.Pages["/iaps"] = () => "{\"iaps\":[" + string.Join(",", Products.Select(p => "{\"productId\":\"" + p + "\",\"crc\":0,\"version\":1}")) + "]}";
             foreach (var platform in new[] { "StandaloneWindows64", "Android", "iOS", "WebGL" })
                 foreach (var product in Products) web.Pages["/bundles/" + platform + "/" + product] = () => product;

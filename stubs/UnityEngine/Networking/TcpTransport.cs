@@ -59,8 +59,7 @@ internal class TcpBackend : NetworkProtocolBackend
     private int m_MaxConnections;
     private readonly List<Peer> m_Peers = new List<Peer>();
     private readonly Dictionary<NetworkConnection, Peer> m_ByConn = new Dictionary<NetworkConnection, Peer>(ReferenceEqualityComparer.Instance);
-    private readonly List<NetworkConnection> m_LocalDisconnects = new List<NetworkConnection>();
-    private readonly Dictionary<NetworkConnection, NetworkClient> m_LocalClients = new Dictionary<NetworkConnection, NetworkClient>(ReferenceEqualityComparer.Instance);
+    private readonly List<Peer> m_LocalDisconnects = new List<Peer>();
     private int m_Generation;
 
     // On every address.
@@ -248,8 +247,7 @@ internal class TcpBackend : NetworkProtocolBackend
         if (conn == null || !m_ByConn.TryGetValue(conn, out var peer)) return;
         Close(peer, true);
         // UNET reports a connection that a side closed itself as a Disconnect event on that side too.
-        m_LocalDisconnects.Add(conn);
-        if (!peer.serverSide) m_LocalClients[conn] = peer.client;
+        m_LocalDisconnects.Add(peer);
     }
 
     public override int RemotePort(NetworkConnection conn) =>
@@ -368,12 +366,13 @@ internal class TcpBackend : NetworkProtocolBackend
         if (m_LocalDisconnects.Count == 0) return;
         var list = m_LocalDisconnects.ToArray();
         m_LocalDisconnects.Clear();
-        foreach (var conn in list)
+        foreach (var peer in list)
         {
+            var conn = peer.conn;
             // A client's own: unless it was stopped meanwhile (StopClient drops its connection).
-            if (m_LocalClients.Remove(conn, out var client))
+            if (!peer.serverSide)
             {
-                if (client != null && client.connection == conn) Safe(() => client.TransportDisconnected(NetworkError.Ok));
+                if (peer.client != null && peer.client.connection == conn) Safe(() => peer.client.TransportDisconnected(NetworkError.Ok));
                 continue;
             }
             if (!NetworkServer.active) continue;
@@ -492,7 +491,6 @@ internal class TcpBackend : NetworkProtocolBackend
         m_Peers.Clear();
         m_ByConn.Clear();
         m_LocalDisconnects.Clear();
-        m_LocalClients.Clear();
         base.Reset();
     }
 }
