@@ -90,17 +90,18 @@ namespace Tests
             // Past UNET's default of 4: the scene's NetworkManager allows an arena's worth.
             Assert.Equal("OK", Get("set-max-player-count?count=5"));
             var first = Enumerable.Range(0, 5).Select(_ => MenuClient()).ToArray();
-            Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", "1");
-            var second = World.Client();
-            Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", null);
-            game.Clients.Add(second);
-            second.Do("type Address 127.0.0.1:" + game.Port);
-            second.Do("click JoinButton");
-            game.RunUntil(() => !second.Static("UnityEngine.Networking.NetworkClient", "active"), "second client refused");
+            // A release client, which its menu connects again after each refusal.
+            var bob = game.Client(game.WebPort);
+            var connected = false;
+            game.RunUntil(() => (connected |= bob.Static("UnityEngine.Networking.NetworkClient", "active")) && !bob.Static("UnityEngine.Networking.NetworkClient", "active"), "bob refused");
             game.Run(30);
             Assert.Equal(5, Connections());
             Assert.All(first, client => Assert.True(client.Static("UnityEngine.Networking.NetworkClient", "active")));
             Assert.Equal(5, Status().GetProperty("maxPlayerCount").GetInt32());
+            // Once there is room, the refused client joins and plays.
+            Assert.Equal("OK", Get("set-max-player-count?count=6"));
+            game.RunUntil(() => Connections() == 6 && bob.Call("UnityEngine.GameObject", "Find", "LevelSize") != null, "bob online");
+            game.Play(bob, "bob");
         }
 
         [Fact]

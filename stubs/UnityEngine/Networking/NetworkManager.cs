@@ -169,7 +169,8 @@ public class NetworkManager : MonoBehaviour
         loaded = (scene, mode) =>
         {
             SceneManagement.SceneManager.sceneLoaded -= loaded;
-            OnClientConnect(conn);
+            // UNET makes no closed connection ready: only the client's live one.
+            if (client != null && client.connection == conn && conn.isConnected) OnClientConnect(conn);
         };
         SceneManagement.SceneManager.sceneLoaded += loaded;
         SceneManagement.SceneManager.LoadScene(m_OnlineScene);
