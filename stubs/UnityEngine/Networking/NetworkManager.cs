@@ -170,7 +170,7 @@ public class NetworkManager : MonoBehaviour
         {
             SceneManagement.SceneManager.sceneLoaded -= loaded;
             // UNET makes no closed connection ready: only the client's live one.
-            if (client != null && client.connection == conn && conn.isConnected) OnClientConnect(conn);
+            if (client != null && client.connection == conn) OnClientConnect(conn);
         };
         SceneManagement.SceneManager.sceneLoaded += loaded;
         SceneManagement.SceneManager.LoadScene(m_OnlineScene);
