@@ -57,9 +57,10 @@ namespace Tests
             return client;
         }
 
+        /// <summary>The connections the server keeps: one it dropped (its address cleared) is reported gone only in its next frame.</summary>
         private int Connections()
         {
-            return ((IEnumerable)game.Server.Static("UnityEngine.Networking.NetworkServer", "connections")).Cast<object>().Count(c => c != null);
+            return ((IEnumerable)game.Server.Static("UnityEngine.Networking.NetworkServer", "connections")).Cast<dynamic>().Count(c => c != null && c.address != "");
         }
 
         private static float WallScale(World world)
