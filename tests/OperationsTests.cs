@@ -71,6 +71,8 @@ namespace Tests
         [Fact]
         public void PlayerCountAndStatusTellTheServersState()
         {
+            // No round trip is measured before a player pings.
+            Assert.Equal(0f, Status().GetProperty("rtt").GetSingle());
             game.Join("riley");
             Assert.Equal("1", Get("get-player-count"));
             game.Server.Call("UnityEngine.Debug", "LogError", "a logged error");
@@ -82,7 +84,6 @@ namespace Tests
             Assert.Equal("1.0", status.GetProperty("version").GetString());
             Assert.InRange(status.GetProperty("ticks").GetSingle(), 0.001f, 0.1f);
             Assert.True(status.GetProperty("errors").GetSingle() > 0f);
-            Assert.Equal(0f, status.GetProperty("rtt").GetSingle());
         }
 
         [Fact]
