@@ -639,6 +639,8 @@ namespace UnityEngine
         public string error { get; private set; }
         public string text => isDone ? Http.Decode(data) : "";
         public override bool keepWaiting => !isDone;
+        // Releases the downloaded bytes.
+        public void Dispose() => data = null;
     }
 
     // HTTP GET on background tasks; the answer is handed to the main thread at the start of the next
@@ -786,6 +788,9 @@ namespace UnityEngine.Networking
             isDone = true;
             operation.Complete();
         }
+
+        // Releases the download handler and its bytes.
+        public void Dispose() => downloadHandler = null;
     }
 }
 

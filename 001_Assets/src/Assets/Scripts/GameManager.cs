@@ -296,7 +296,7 @@ public class GameManager : NetworkBehaviour
 
 	public int CalculateXPOnRespawn(GameObject player){
 		int xp = player.GetComponent<PlayerExperienceManager>().GetCurrentExperience();
-		return Mathf.RoundToInt(xp * (xpRestoreOnRespawn/100f));
+		return Mathf.RoundToInt(xp * xpRestoreOnRespawn);
 	}
 
 	public int GetNumberOfTimesPlayerDied(GameObject player)
@@ -390,7 +390,7 @@ public class GameManager : NetworkBehaviour
 		if (!NetworkServer.active)
 			return 0;
 		
-		int rank = 0;
+		int rank = -1;
 		PlayerManager pm = GetPlayerManager (player);
 		if (pm != null) {
 			rank = m_Players.IndexOf(pm);

@@ -84,10 +84,6 @@ public class ObvitecPlayServices: Singleton<ObvitecPlayServices>
                 return;
             });
         }
-        Social.ReportProgress(ID, 100, success =>
-        {
-            return;
-        });
     }
 
     public void IncrementAchievement(string ID, int increment, int max)
@@ -95,10 +91,6 @@ public class ObvitecPlayServices: Singleton<ObvitecPlayServices>
         if (isAuthenticated)
         {
 
-            PlayGamesPlatform.Instance.IncrementAchievement(ID, increment, success =>
-            {
-                return;
-            });
             PlayGamesPlatform.Instance.IncrementAchievement(ID, increment, success =>
             {
                 return;

@@ -83,6 +83,7 @@ namespace Assets.Scripts.DebugMenu
                         }
                     }
                 }
+                www.Dispose();
             }
         }
     }

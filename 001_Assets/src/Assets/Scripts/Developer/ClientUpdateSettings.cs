@@ -21,9 +21,14 @@ namespace Assets.Scripts.Developer
                 return;
 
             GameManager.OnNewLocalPlayer += NewLocalPlayer;
-            sendInterval.Setup(v => input.SendInterval = v);
-            maxDot.Setup(v => input.MaximumDotToSend = v);
-            minMagDelta.Setup(v => input.MinimumMagDeltaToSend = v);
+            sendInterval.Setup(v => { if (input != null) input.SendInterval = v; });
+            maxDot.Setup(v => { if (input != null) input.MaximumDotToSend = v; });
+            minMagDelta.Setup(v => { if (input != null) input.MinimumMagDeltaToSend = v; });
+        }
+
+        void OnDestroy()
+        {
+            GameManager.OnNewLocalPlayer -= NewLocalPlayer;
         }
 
         private void NewLocalPlayer(GameObject player)
@@ -88,9 +93,12 @@ namespace Assets.Scripts.Developer
                 ignoreChanges = true;
                 onChange(v);
 
-                decimalValue.text = v.ToString(format);
+                if (decimalValue != null)
+                    decimalValue.text = v.ToString(format);
                 ignoreChanges = false;
             });
+            if (decimalValue == null)
+                return;
             decimalValue.onValueChanged.AddListener(s =>
             {
                 if (ignoreChanges)

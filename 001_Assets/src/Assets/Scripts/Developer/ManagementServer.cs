@@ -61,7 +61,9 @@ namespace Assets.Scripts.Developer
             }
             catch (Exception)
             {
-                // closed
+                // closed, or the client aborted: keep accepting while listening
+                if (httpListener.IsListening)
+                    httpListener.BeginGetContext(Receive, httpListener);
             }
         }
 

@@ -50,7 +50,7 @@ namespace Assets.Scripts.Developer
         private float nextPingMin;
         private Dictionary<int, float> pings;
         private int currentPing;
-        private int latestReceived;
+        private int latestReceived = -1;
         private float latestReceivedRtt;
 
         private RollingAverage average;

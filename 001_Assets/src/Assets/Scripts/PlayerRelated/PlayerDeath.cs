@@ -101,6 +101,7 @@ namespace Assets.Scripts.PlayerRelated
                     showReward = true;
             }
             oldReward.gameObject.SetActive(showReward);
+            showRewardButton = showReward;
 
             var respawnWeapon = gunManager.Weapons.List[weaponRespawnRank - 1].GetComponent<Weapon>().WeaponName;
             var rewardWeapon = gunManager.Weapons.List[weaponRewardRank - 1].GetComponent<Weapon>().WeaponName;

@@ -197,12 +197,12 @@ namespace Assets.Scripts.PlayerRelated
         {
             currentExperience = experience;
 
-            ObvitecPlayServices.Instance.SetScoreToLeaderBoard(currentExperience, "LEADERBOARD_ID_PLACEHOLDER");
-
             if (!isLocalPlayer)
             {
                 return;
             }
+
+            ObvitecPlayServices.Instance.SetScoreToLeaderBoard(currentExperience, "LEADERBOARD_ID_PLACEHOLDER");
 
             if (!isPassedLastLevel)
             {

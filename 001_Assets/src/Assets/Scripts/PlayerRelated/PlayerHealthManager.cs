@@ -277,7 +277,9 @@ namespace Assets.Scripts.PlayerRelated
                 killer.Heal(killer.statLoader.GetValue(killer.killHealStat));
                 killer.UpdateMaxHealth();
                 killer.healthIncreaseScript.StartAnimation();
-                sourcePlayer.GetComponent<NetworkIdentity>().connectionToClient.Send(49, new StringMessage(victimName));
+                var killerConnection = sourcePlayer.GetComponent<NetworkIdentity>().connectionToClient;
+                if (killerConnection != null)
+                    killerConnection.Send(49, new StringMessage(victimName));
             }
             var deathCounter = GetComponent<PlayerDeathCounter>();
             deathCounter.Deaths++;

@@ -35,12 +35,12 @@ namespace Assets.Scripts.PlayerRelated
         [ClientRpc]
         public void RpcAddKill(int kills)
         {
+            this.kills = kills;
             if (gunManager == null || gunManager.CurrentWeapon == null || !isLocalPlayer) return;
             var event_name = "kill";
             var event_data = new System.Collections.Generic.Dictionary<string, object>();
             event_data.Add("weapon", gunManager.CurrentWeapon.WeaponName);
             Analytics.CustomEvent(event_name, event_data);
-            this.kills = kills;
             if (isLocalPlayer)
             {
                 ObvitecPlayServices.Instance.IncrementAchievement("ACHIEVEMENT_ID_PLACEHOLDER_1", 1, 100);

@@ -37,7 +37,7 @@ namespace Assets.Scripts.UITools
 
         IEnumerator StartBlackBars()
         {
-            while (!UIUtil.RectLerp(topBlackBar, topMinLerpOpen, topMaxLerpOpen, lerpSpeed) || !UIUtil.RectLerp(bottomBlackBar, bottomMinLerpOpen, bottomMaxLerpOpen, lerpSpeed))
+            while (!UIUtil.RectLerp(topBlackBar, topMinLerpOpen, topMaxLerpOpen, lerpSpeed) | !UIUtil.RectLerp(bottomBlackBar, bottomMinLerpOpen, bottomMaxLerpOpen, lerpSpeed))
                 yield return null;
         }
 
@@ -49,7 +49,7 @@ namespace Assets.Scripts.UITools
 
         IEnumerator StartUnBlackBars()
         {
-            while (!UIUtil.RectLerp(topBlackBar, topMinLerpClose, topMaxLerpClose, lerpSpeed) || !UIUtil.RectLerp(bottomBlackBar, bottomMinLerpClose, bottomMaxLerpClose, lerpSpeed))
+            while (!UIUtil.RectLerp(topBlackBar, topMinLerpClose, topMaxLerpClose, lerpSpeed) | !UIUtil.RectLerp(bottomBlackBar, bottomMinLerpClose, bottomMaxLerpClose, lerpSpeed))
                 yield return null;
         }
 

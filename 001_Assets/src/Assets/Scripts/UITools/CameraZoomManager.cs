@@ -30,7 +30,7 @@ namespace Assets.Scripts.UITools
                 elapsed += Time.deltaTime / zoomDuration;
                 _camera.orthographicSize = Mathf.Lerp(previousSize, targetSize, elapsed);
 
-                if (elapsed > zoomDuration)
+                if (elapsed >= 1f)
                 {
                     elapsed = 0;
                     previousSize = targetSize;

@@ -19,7 +19,7 @@ namespace Assets.Scripts.Vallelio
         private void Awake()
         {
             if (Instance != null)
-                Destroy(Instance);
+                Destroy(Instance.gameObject);
 
             Instance = this;
             DontDestroyOnLoad(gameObject);

@@ -50,6 +50,7 @@ namespace Assets.Scripts.Vallelio {
                 string[] addresses = www.downloadHandler.text.Split('\n');
                 yield return StartCoroutine( QueryMatchmakers(addresses, path, (ip, json)=> { serverIp = ip; serverJson = json; } ) );
             }
+            www.Dispose();
 
             // Use AWS if matchmaker query resulted in nothing
             if (serverJson == string.Empty) {
@@ -100,6 +101,8 @@ namespace Assets.Scripts.Vallelio {
                 yield return null;
             }
 
+            foreach (WWW www in wwws)
+                www.Dispose();
             callback(ip, response);
         }
 
@@ -184,7 +187,9 @@ namespace Assets.Scripts.Vallelio {
             PlayerPrefs.SetString(savedAddressKey, address.text);
             string[] addressParts = this.address.text.Split(':');
             manager.networkAddress = addressParts[0];
-            manager.networkPort = int.Parse(addressParts[1]);
+            int port;
+            if (addressParts.Length > 1 && int.TryParse(addressParts[1], out port))
+                manager.networkPort = port;
             SetTransport();
             ConnectNow();
         }

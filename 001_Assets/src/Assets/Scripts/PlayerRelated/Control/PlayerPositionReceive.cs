@@ -93,7 +93,7 @@ namespace Assets.Scripts.PlayerRelated.Control
 
 		private void AddBump(Vector2 add, bool reset)
 		{
-			bump += add;
+			bump = reset ? add : bump + add;
 		}
 
 		private void Input(MovementInput input)

@@ -109,7 +109,7 @@ namespace Assets.Scripts.PlayerRelated.Control
 			BufferEntry before = Get(currentCheck);
 			BufferEntry after = Get(currentCheck + 1);
 
-			float remaining = debufferTime - before.Time;
+			float remaining = Mathf.InverseLerp(before.Time, after.Time, debufferTime);
 
 			Vector2 unbuffered = Vector2.Lerp(before.Position, after.Position, remaining);
 

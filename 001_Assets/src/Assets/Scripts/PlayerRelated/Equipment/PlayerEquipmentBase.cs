@@ -27,6 +27,7 @@ namespace Assets.Scripts.PlayerRelated.Equipment
 		protected void ChangeHook(string newEquip)
 		{
 			currentEquipId = newEquip;
+			StopAllCoroutines();
 			StartCoroutine(OnChanged(newEquip));
 		}
 

@@ -29,7 +29,7 @@ namespace Assets.Scripts.Weapons.Types.ChainShotPistol
             set
             {
                 doesChainAttacks = value;
-                SetChain(true);
+                SetChain(value);
             }
         }
 

@@ -39,10 +39,10 @@ namespace Assets.Scripts.Weapons.Types.ChainShotPistol
             projectile.NumberOfChains = NumberOfChains;
             projectile.SearchRadius = SearchRadius;
             projectile.DamageDeductionPerChain = DamageDeductionPerChain;
-            projectile.DoesChainDamage = true;
+            projectile.DoesChainDamage = DoesChainDamage;
 
             ProjectileScript projScr = this.projectile.gameObject.GetComponent<ProjectileScript>();
-            projScr.SetChain(true);
+            projScr.SetChain(DoesChainDamage);
         }
 
         public override void Fire(Vector2 velocity)

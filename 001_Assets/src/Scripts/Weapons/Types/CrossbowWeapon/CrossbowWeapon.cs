@@ -66,7 +66,7 @@ namespace Assets.Scripts.Weapons.Types.CrossbowWeapon
 
             if (projectileRef != null) 
             {
-                if (bulletDamage == maxDamage) 
+                if (applyFreeze && bulletDamage == maxDamage) 
                 {
                     projectileRef.ApllyFreeze = true;
                 }

@@ -60,6 +60,7 @@ namespace Assets.Scripts.Purchasing
 				if (!string.IsNullOrEmpty(json))
 				{
 					equipped = JsonUtility.FromJson<StringArray>(json);
+					Array.Resize(ref equipped.strings, categories.Count);
 				}
 				else
 				{

@@ -79,6 +79,7 @@ namespace Assets.Scripts.Weapons.Types.Boomerrang
         void Update()
         {
             if (!NetworkServer.active) return;
+            if (owner == null) { Destroy(gameObject); return; }
 
             if (!isReturning)
             {

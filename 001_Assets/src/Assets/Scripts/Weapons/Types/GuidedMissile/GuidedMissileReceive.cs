@@ -17,6 +17,8 @@ namespace Assets.Scripts.Weapons.Types.GuidedMissile
 
         private void Update()
         {
+            if (isServer)
+                return;
             transform.position += currentVelocity * Time.deltaTime;
         }
     }

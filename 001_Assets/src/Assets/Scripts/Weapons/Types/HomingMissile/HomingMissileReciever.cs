@@ -74,7 +74,7 @@ namespace Assets.Scripts.Weapons.Types.HomingMissile
         [ClientCallback]
         private void Update()
         {
-            if (!NetworkClient.active)
+            if (!NetworkClient.active || isServer)
                 return;
 
             if (target != null)

@@ -100,7 +100,7 @@ namespace Assets.Scripts.Weapons.Types.Pulse
             {
                 this.UpdateServer();
             }
-            else if (NetworkClient.active)
+            if (NetworkClient.active)
             {
                 this.UpdateClient();
             }

@@ -129,8 +129,8 @@ namespace Assets.Scripts.Vallelio
         public string GenerateName()
         {
             var vowelStarts = new List<string>() { "A", "E", "I", "O", "U" };
-            var adj = adjectives[UnityEngine.Random.Range(0, adjectives.Length - 1)];
-            var noun = nouns[UnityEngine.Random.Range(0, nouns.Length - 1)];
+            var adj = adjectives[UnityEngine.Random.Range(0, adjectives.Length)];
+            var noun = nouns[UnityEngine.Random.Range(0, nouns.Length)];
             var ret = (vowelStarts.Contains(adj[0] + string.Empty) ? "An " : "A ") + adj + " " + noun;
             return ret;
         }
