@@ -72,14 +72,14 @@ namespace Tests
             var sam = game.JoinStill("sam", vulnerable: true);
             game.OnServer("sam", "PlayerRelated.PlayerExperienceManager").IntakeExperience(200);
             // Zoomed out, with a zoom shorter than a second: death zooms back all the way.
-            dynamic camera = sam.Call("UnityEngine.GameObject", "Find", "Main Camera");
+            dynamic camera = sam.Call("UnityEngine.GameObject", "Find", "Main Camera").GetComponent(sam.Type("UnityEngine.Camera"));
             dynamic zoom = camera.GetComponent(sam.Type("Assets.Scripts.UITools.CameraZoomManager"));
             zoom.GetType().GetField("zoomDuration", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(zoom, 0.5f);
-            camera.GetComponent(sam.Type("UnityEngine.Camera")).orthographicSize = 30f;
+            camera.orthographicSize = 30f;
             var xp = DieAndPress(sam, "sam", "RespawnButton");
             Assert.Equal((int)(xp.Item1 * 0.5f), xp.Item2);
             game.RunUntil(() => !World.Field(zoom, "adjust"), "zoom back done");
-            Assert.Equal(15f, (float)camera.GetComponent(sam.Type("UnityEngine.Camera")).orthographicSize);
+            Assert.Equal(15f, (float)camera.orthographicSize);
             // The reward button was offered and not taken.
             Assert.Contains((KeyValuePair<string, IDictionary<string, object>>[])sam.Static("UnityEngine.Host.Records", "AnalyticsEvents"),
                 e => e.Key == "offeredRewardAd" && (string)e.Value["playerDecision"] == "didntWatchAd");
