@@ -240,7 +240,7 @@ namespace Tests
         {
             Arm("Pulse");
             Place(sam, 3f);
-            Place(kim, -4.5f);
+            Place(kim, -4.8f);
             game.FireUntil(riley, () => Lost(sam) > 0f, "sam reached");
             Assert.Equal(0f, Lost(kim));
             game.RunUntil(() => Lost(kim) > 0f, "kim reached");
