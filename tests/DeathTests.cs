@@ -72,7 +72,7 @@ namespace Tests
             var sam = game.JoinStill("sam", vulnerable: true);
             game.OnServer("sam", "PlayerRelated.PlayerExperienceManager").IntakeExperience(200);
             // Zoomed out, with a zoom shorter than a second: death zooms back all the way.
-            dynamic camera = sam.Call("UnityEngine.GameObject", "Find", "Main Camera").GetComponent(sam.Type("UnityEngine.Camera"));
+            dynamic camera = sam.Static("UnityEngine.Camera", "main");
             dynamic zoom = camera.GetComponent(sam.Type("Assets.Scripts.UITools.CameraZoomManager"));
             zoom.GetType().GetField("zoomDuration", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(zoom, 0.5f);
             camera.orthographicSize = 30f;
