@@ -81,7 +81,7 @@ namespace Assets.Scripts.Weapons.Types.Mine
 
             float distanceToTarget = Vector2.Distance(transform.position, target.transform.position);
 
-            if (distanceToTarget > detachDistance && distanceToTarget > detachDistance)
+            if (distanceToTarget > detachDistance)
             {
                 target = null;
 
