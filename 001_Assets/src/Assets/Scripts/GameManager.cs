@@ -196,13 +196,13 @@ public class GameManager : NetworkBehaviour
 
         Vector3 pos = tutPositions.Dequeue();
 
-        GameObject tut = (GameObject)Instantiate(tutPrefab,pos, Quaternion.identity);
+        GameObject tut = Instantiate(tutPrefab,pos, Quaternion.identity);
         return tut.GetComponent<TutorialScript>();
     }
 
     public static void CreatePlayer(AddPlayerData data, int points)
     {
-        var player = (GameObject)Instantiate(data.PlayerPrefab, data.StartPosition, data.StartRotation);
+        var player = Instantiate(data.PlayerPrefab, data.StartPosition, data.StartRotation);
         //Spawned with it, so that its client hides the leaderboard from the start
         player.GetComponent<TutorialPlayerController>().TutorialStarted = !data.Msg.DoneTutorial;
         var uuid = data.Msg.Uuid == Guid.Empty ? Guid.NewGuid() : data.Msg.Uuid;
@@ -256,7 +256,7 @@ public class GameManager : NetworkBehaviour
         previousDeaths[conn] = GetNumberOfTimesPlayerDied(player);
         if (OnKillPlayer != null)
             OnKillPlayer(conn);
-        var ghost = (GameObject)Instantiate(playerGhost, player.transform.position, Quaternion.identity);
+        var ghost = Instantiate(playerGhost, player.transform.position, Quaternion.identity);
         ghost.GetComponent<PlayerGhost>().Connection = conn;
         NetworkServer.Spawn(ghost);
         OnGhostSpawned(conn);
@@ -266,7 +266,7 @@ public class GameManager : NetworkBehaviour
 
     public override void OnStartServer()
     {
-        NetworkServer.RegisterHandler(67, OnBackToMenu);
+        NetworkServer.RegisterHandler(PlayerDeath.PlayerRespawnMessageId, OnBackToMenu);
     }
 
     //The dead player went back to the menu: its next spawn starts afresh
@@ -283,7 +283,7 @@ public class GameManager : NetworkBehaviour
         if (!data.Msg.DoneTutorial)
         {
             tutorial = Instance.SpawnTutorial();
-            data.Connection.Send(63, new Vector3Message(tutorial.transform.position));
+            data.Connection.Send(ClientTutorial.SpawnTutorialMsgType, new Vector3Message(tutorial.transform.position));
             data.StartPosition = tutorial.SpawnPosition;
         }
         CreatePlayer(data, ServerSessionPointsManager.Instance.GetPoints(data.Msg.SessionId));
@@ -301,8 +301,7 @@ public class GameManager : NetworkBehaviour
 
 	public int GetNumberOfTimesPlayerDied(GameObject player)
     {
-        int i = player.GetComponent<PlayerDeathCounter>().IntersitialDeathCounter;
-        return i;
+        return player.GetComponent<PlayerDeathCounter>().IntersitialDeathCounter;
 	}
 
 	public static void SetLocalPlayer(GameObject player)
@@ -345,14 +344,14 @@ public class GameManager : NetworkBehaviour
 	private void SetRanks()
     {
 		int rank = 1;
-		foreach (PlayerManager i in m_Players)
+		foreach (PlayerManager player in m_Players)
         {
-			i.rankDisplay.WeaponName = i.gunManager.CurrentWeapon.WeaponName;
-			i.rankDisplay.Name = i.GetName();
-			i.rankDisplay.PlayerColor = i.playerColour.GetPlayersColor();
-			i.rankDisplay.Rank = rank++;
-			i.rankDisplay.Kills = i.killManager.Kills;
-			i.rankDisplay.Percent = i.gunManager.GetPercent();
+			player.rankDisplay.WeaponName = player.gunManager.CurrentWeapon.WeaponName;
+			player.rankDisplay.Name = player.GetName();
+			player.rankDisplay.PlayerColor = player.playerColour.GetPlayersColor();
+			player.rankDisplay.Rank = rank++;
+			player.rankDisplay.Kills = player.killManager.Kills;
+			player.rankDisplay.Percent = player.gunManager.GetPercent();
 		}
 	}
 

@@ -31,7 +31,7 @@ namespace Assets.Scripts {
 
         // Update is called once per frame
         private void Update() {
-            if ((gameManager == null))
+            if (gameManager == null)
             {
                 this.gameManager = GameManager.GetInstance();
             }
@@ -42,13 +42,13 @@ namespace Assets.Scripts {
         }
 
         private void DisplayPanel() {
-            int j = 0;
+            int rank = 0;
             List<GameManager.topPlayerData> ranks = gameManager.GetTopPlayersData();
 
             for (int i = 0; i < ranks.Count; i++) {
                 if (i < numberOfRanksToDisplay) {
-                    j++;
-                    setPlayerStatus(playerStatusComponents[i], j, ranks[i].playerName, ranks[i].numKills, ranks[i].playerColour, ranks[i].percentDone, ranks[i].weaponName);
+                    rank++;
+                    setPlayerStatus(playerStatusComponents[i], rank, ranks[i].playerName, ranks[i].numKills, ranks[i].playerColour, ranks[i].percentDone, ranks[i].weaponName);
                 }
 
             }

@@ -64,15 +64,15 @@ public class ObvitecPlayServices: Singleton<ObvitecPlayServices>
 
     public bool SetScoreToLeaderBoard(int score, string board)
     {
-        bool flag = false;
+        bool reported = false;
         if (isAuthenticated)
         {
             Social.ReportScore(score, board, success =>
             {
-                flag = success;
+                reported = success;
             });
         }
-        return flag;
+        return reported;
     }
 
     public void UnlockAchievement(string ID)

@@ -161,7 +161,7 @@ namespace Assets.Scripts
 
 		public GameObject SpawnXp(Vector3 position, bool destroyOverTime = true)
 		{
-			var resourcePickupXpInstanceSmall = Instantiate(resourceSmall, position, Quaternion.identity) as GameObject;
+			var resourcePickupXpInstanceSmall = Instantiate(resourceSmall, position, Quaternion.identity);
 
 			var exp = resourcePickupXpInstanceSmall.GetComponent<ExperienceScript>();
 			exp.NaturallySpawned = true;
@@ -188,7 +188,7 @@ namespace Assets.Scripts
 
 		public GameObject SpawnPowerup (GameObject powerup, Vector3 position)
 		{
-			var powerupInstance = Instantiate (powerup, position, Quaternion.identity) as GameObject;
+			var powerupInstance = Instantiate (powerup, position, Quaternion.identity);
 			NetworkServer.Spawn (powerupInstance);
 			return powerupInstance;
 		}

@@ -11,7 +11,7 @@ namespace Assets.Scripts.AdRelated
         private const string gameId = "YOUR_UNITY_ADS_GAME_ID";
         public static AdManager Instance;
         public bool GiveReward { get; private set; }
-        public bool Invoke { get; private set; }
+        public bool RewardPending { get; private set; }
         public UnityEvent onReward;
         ShowOptions options;
         public string uuidCacheKey = "uuid-cache";
@@ -59,7 +59,7 @@ namespace Assets.Scripts.AdRelated
             if (result == ShowResult.Finished)
             {
                 GiveReward = true;
-                Invoke = true;
+                RewardPending = true;
                 PlayerPrefs.SetString(uuidCacheKey, PlayerPrefs.GetString(ExperienceDatabase.Instance.ExpUuidKey));
             }
         }
@@ -71,9 +71,9 @@ namespace Assets.Scripts.AdRelated
 
         void Update()
         {
-            if (Invoke)
+            if (RewardPending)
             {
-                Invoke = false;
+                RewardPending = false;
                 onReward.Invoke();
             }
         }

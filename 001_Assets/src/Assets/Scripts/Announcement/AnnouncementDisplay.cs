@@ -1,3 +1,4 @@
+using Assets.Scripts.Developer.RequestProcessors;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
@@ -20,7 +21,7 @@ namespace Assets.Scripts.Announcement
 
             if (NetworkClient.active)
             {
-                NetworkManager.singleton.client.RegisterHandler(50, HandleAnnouncement);
+                NetworkManager.singleton.client.RegisterHandler(AnnouncementProcessor.AnnouncementMsgType, HandleAnnouncement);
             }
         }
 

@@ -42,7 +42,7 @@ namespace Assets.Scripts.AudioRelated
             sources = new List<AudioSource>();
             for (int i = 0; i < numToPool; i++)
             {
-                GameObject go = (GameObject)Object.Instantiate(audioSourcePrefab, transform.position, transform.rotation);
+                GameObject go = Object.Instantiate(audioSourcePrefab, transform.position, transform.rotation);
                 go.transform.parent = transform;
                 sources.Add(go.GetComponent<AudioSource>());
             }

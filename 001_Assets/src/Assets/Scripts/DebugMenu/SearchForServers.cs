@@ -30,7 +30,7 @@ namespace Assets.Scripts.DebugMenu
 
             Dictionary<string, string> members = type.GetFields().ToDictionary(f => f.Name, f => string.Empty + f.GetValue(serverData));
 
-            GameObject listing = (GameObject)Instantiate(listingPrefab, listingParent);
+            GameObject listing = Instantiate(listingPrefab, listingParent);
             listing.GetComponent<ServerListing>().SetListing(serverData, matchmaker, members);
             listing.transform.localScale = Vector3.one;
         }

@@ -24,7 +24,7 @@ namespace Assets.Scripts.DebugMenu
                 if (!keysToList.Contains(member))
                     continue;
 
-                GameObject listing = (GameObject)Instantiate(listingMemberPrefab, membersParent);
+                GameObject listing = Instantiate(listingMemberPrefab, membersParent);
                 string value = members[member];
                 if (value == "127.0.0.1")
                     value = matchmaker;

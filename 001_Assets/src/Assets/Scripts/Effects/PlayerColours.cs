@@ -103,11 +103,11 @@ namespace Assets.Scripts.Effects
 
             for (int i = colourArray.Length - 1; i > 0; i--)
             {
-                int g = rnd.Next(0, i + 1);
+                int j = rnd.Next(0, i + 1);
 
                 Color temp = colourArray[i];
-                colourArray[i] = colourArray[g];
-                colourArray[g] = temp;
+                colourArray[i] = colourArray[j];
+                colourArray[j] = temp;
             }
         }
 
@@ -147,18 +147,18 @@ namespace Assets.Scripts.Effects
             if(Application.isMobilePlatform && isLocalPlayer)
             {
                 //Update the buttons
-                var image = SceneElements.SceneElements.Get(chatButtonBorder).gameObject.GetComponent<Image>();
-                var image1 = SceneElements.SceneElements.Get(expandedChatButtonBorder).gameObject.GetComponent<Image>();
-                if (image != null)
+                var chatButtonImage = SceneElements.SceneElements.Get(chatButtonBorder).gameObject.GetComponent<Image>();
+                var expandedChatButtonImage = SceneElements.SceneElements.Get(expandedChatButtonBorder).gameObject.GetComponent<Image>();
+                if (chatButtonImage != null)
                 {
-                    image.color = c;
+                    chatButtonImage.color = c;
                 }
 
                 //disable expanded chat when colour is assigned...because wow that looks bad
-                if (image1 != null)
+                if (expandedChatButtonImage != null)
                 {
-                    image1.color = c;
-                    image1.gameObject.transform.parent.gameObject.SetActive(false);
+                    expandedChatButtonImage.color = c;
+                    expandedChatButtonImage.gameObject.transform.parent.gameObject.SetActive(false);
                 }
             }
 

@@ -162,8 +162,8 @@ namespace Assets.Scripts.Experience
             {
                 var distribution = xpCurve.Evaluate(curInterval);
                 var distMax = maxXp * distribution;
-                var val = (int)(baseXp + distMax);
-                rankExperienceChanges[i] = val;
+                var rankXp = (int)(baseXp + distMax);
+                rankExperienceChanges[i] = rankXp;
                 curInterval += intervalUnit;
             }
         }

@@ -29,15 +29,15 @@ namespace Assets.Scripts.PlayerRelated
             if (otherBounce != null)
                 BouncePlayers(this, otherBounce);
         }
-        static void BouncePlayers(PlayerBounce a, PlayerBounce b)
+        static void BouncePlayers(PlayerBounce first, PlayerBounce second)
         {
             // Pushed apart far enough to travel bumpDistance, and harder the faster they met
-            Vector2 away = ((Vector2)a.body.position - (Vector2)b.body.position).normalized;
-            float speed = (a.mover.GetResultVelocity() - b.mover.GetResultVelocity()).magnitude;
-            a.mover.AddBump(away * (speed * a.bumpMultiplier + a.bumpDistance * a.mover.BumpRecovery), false);
-            b.mover.AddBump(-away * (speed * b.bumpMultiplier + b.bumpDistance * b.mover.BumpRecovery), false);
-            a.nextBounceTime = Time.time + a.timeBetweenBounces;
-            b.nextBounceTime = Time.time + b.timeBetweenBounces;
+            Vector2 away = ((Vector2)first.body.position - (Vector2)second.body.position).normalized;
+            float speed = (first.mover.GetResultVelocity() - second.mover.GetResultVelocity()).magnitude;
+            first.mover.AddBump(away * (speed * first.bumpMultiplier + first.bumpDistance * first.mover.BumpRecovery), false);
+            second.mover.AddBump(-away * (speed * second.bumpMultiplier + second.bumpDistance * second.mover.BumpRecovery), false);
+            first.nextBounceTime = Time.time + first.timeBetweenBounces;
+            second.nextBounceTime = Time.time + second.timeBetweenBounces;
         }
     }
 }

@@ -20,8 +20,8 @@ namespace Assets.Scripts.PlayerRelated
 {
     public class PlayerDeath : MonoBehaviour
     {
-        private const short PlayerDieMessageId = 48;
-        private const short PlayerRespawnMessageId = 67;
+        public const short PlayerDieMessageId = 48;
+        public const short PlayerRespawnMessageId = 67;
 
         [SerializeField]
         private ExperienceChart chart;
@@ -79,8 +79,6 @@ namespace Assets.Scripts.PlayerRelated
         private void HandleDeath(NetworkMessage netMsg)
         {
             msg = netMsg.ReadMessage<PlayerDeathMessage>();
-            var points = msg.Points;
-
             var playerXp = msg.PlayerXp;
             var weaponRespawnXp = GameManager.Instance.GetRespawnXp(msg.PlayerXp);
             var weaponRewardXp = GameManager.Instance.GetRewardXp(msg.PlayerXp);

@@ -50,12 +50,12 @@ namespace Assets.Scripts.PlayerRelated
             EmmitPositionBased(spawnableResource100, hundreds);
             EmmitPositionBased(spawnableResource1000, thousands);
         }
-        private void EmmitPositionBased(GameObject type, int amount)
+        private void EmmitPositionBased(GameObject resourcePrefab, int amount)
         {
             for (var i = 0; i < amount; i++)
             {
                 var spawnedObject =
-                    Instantiate(type, playersBodyTransform.position, Quaternion.identity) as GameObject;
+                    Instantiate(resourcePrefab, playersBodyTransform.position, Quaternion.identity);
                 var script = spawnedObject.GetComponent<ExperienceScript>();
                 script.SetLifeTime();
                 NetworkServer.Spawn(spawnedObject);

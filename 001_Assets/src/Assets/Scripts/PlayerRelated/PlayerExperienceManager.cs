@@ -133,14 +133,12 @@ namespace Assets.Scripts.PlayerRelated
         /// <returns></returns>
         public int CheckOnEmmisionLossAmount(int amount)
         {
-            int result = currentExperience;
-
             if (shouldMysteryBox && isPassedLastLevel)
             {
                 //return zero experience if the player is at current mystery level
-                if (result - amount < currentLevelCap - nextBoxInterval)
+                if (currentExperience - amount < currentLevelCap - nextBoxInterval)
                 {
-                    return result - (currentLevelCap - nextBoxInterval);
+                    return currentExperience - (currentLevelCap - nextBoxInterval);
                 }
                 else //return amount
                 {
@@ -150,11 +148,11 @@ namespace Assets.Scripts.PlayerRelated
             else
             {
                 //return total exp present in players currebt level
-                int value = GetPointsRequiredForRank();
+                int pointsRequiredForRank = GetPointsRequiredForRank();
 
-                if (result - amount < value)
+                if (currentExperience - amount < pointsRequiredForRank)
                 {
-                    return result - value;
+                    return currentExperience - pointsRequiredForRank;
                 }
                 else  //return amount
                 {

@@ -118,7 +118,7 @@ namespace Assets.Scripts.PlayerRelated
 
         private PlayerKillManager killManager;
 
-        private long timeAlive;
+        private long spawnTime;
 
         [SerializeField]
         [Header("Reward")]
@@ -140,7 +140,7 @@ namespace Assets.Scripts.PlayerRelated
             experienceManager = GetComponent<PlayerExperienceManager>();
             damageIndicator = GetComponent<PlayerDamageIndicator>();
             statLoader = GetComponent<StatLoader>();
-            timeAlive = (long) Time.time;
+            spawnTime = (long) Time.time;
             if (NetworkClient.active) cameraRef = SceneElements.SceneElements.Get(cameraReference).GetComponent<Camera>();
             HotNetworkManager.Instance.OnServerDisconnectEvent += DestroyOnDisconnect;
         }
@@ -279,7 +279,7 @@ namespace Assets.Scripts.PlayerRelated
                 killer.healthIncreaseScript.StartAnimation();
                 var killerConnection = sourcePlayer.GetComponent<NetworkIdentity>().connectionToClient;
                 if (killerConnection != null)
-                    killerConnection.Send(49, new StringMessage(victimName));
+                    killerConnection.Send(PlayerKiller.DeathMessageType, new StringMessage(victimName));
             }
             var deathCounter = GetComponent<PlayerDeathCounter>();
             deathCounter.Deaths++;
@@ -287,9 +287,9 @@ namespace Assets.Scripts.PlayerRelated
             var showAd = deathCounter.IntersitialDeathCounter % numDeathsBeforeAd == 0;
             //The tutorial's target has no client
             if (connectionToClient != null)
-                connectionToClient.Send(48, new PlayerDeathMessage(sourceName, experienceManager.GetCurrentExperience(), showAd,
+                connectionToClient.Send(PlayerDeath.PlayerDieMessageId, new PlayerDeathMessage(sourceName, experienceManager.GetCurrentExperience(), showAd,
                     GetComponent<PlayerPointsManager>().Points));
-            CallRpcDeathAnalytics(gunManager.CurrentWeapon.WeaponName, killManager.Kills, Time.time - timeAlive);
+            CallRpcDeathAnalytics(gunManager.CurrentWeapon.WeaponName, killManager.Kills, Time.time - spawnTime);
             CallRpcCameraZoomReset();
             OnPlayerDeath(sourcePlayer, sourceName);
             GameManager.Instance.KillPlayer(gameObject);
@@ -543,30 +543,30 @@ namespace Assets.Scripts.PlayerRelated
                 writer.Write(currentMaxHealth);
                 return true;
             }
-            bool flag = false;
+            bool wroteDirtyBits = false;
             if ((base.syncVarDirtyBits & 1u) != 0u)
             {
-                if (!flag)
+                if (!wroteDirtyBits)
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
-                    flag = true;
+                    wroteDirtyBits = true;
                 }
                 writer.Write(currentHealth);
             }
             if ((base.syncVarDirtyBits & 2u) != 0u)
             {
-                if (!flag)
+                if (!wroteDirtyBits)
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
-                    flag = true;
+                    wroteDirtyBits = true;
                 }
                 writer.Write(currentMaxHealth);
             }
-            if (!flag)
+            if (!wroteDirtyBits)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
             }
-            return flag;
+            return wroteDirtyBits;
         }
         
         public override void OnDeserialize(NetworkReader reader, bool initialState)
@@ -577,12 +577,12 @@ namespace Assets.Scripts.PlayerRelated
                 currentMaxHealth = reader.ReadSingle();
                 return;
             }
-            int num = (int)reader.ReadPackedUInt32();
-            if ((num & 1) != 0)
+            int dirtyBits = (int)reader.ReadPackedUInt32();
+            if ((dirtyBits & 1) != 0)
             {
                 OnChangeHealth(reader.ReadSingle());
             }
-            if ((num & 2) != 0)
+            if ((dirtyBits & 2) != 0)
             {
                 OnMaxHealthChange(reader.ReadSingle());
             }

@@ -90,8 +90,7 @@ namespace Assets.Scripts.PlayerRelated
 
         public override bool OnSerialize(NetworkWriter writer, bool forceAll)
         {
-            bool flag = default(bool);
-            return flag;
+            return false;
         }
 
         public override void OnDeserialize(NetworkReader reader, bool initialState)

@@ -7,7 +7,7 @@ namespace Assets.Scripts.PlayerRelated
 {
     public class PlayerKiller : MonoBehaviour
     {
-        private const short DeathMessageType = 49;
+        public const short DeathMessageType = 49;
 
         [SerializeField]
         private string killMessage = "You killed {victim}!";
@@ -36,8 +36,8 @@ namespace Assets.Scripts.PlayerRelated
 
         private void HandleDeath(NetworkMessage netMsg)
         {
-            var whoAttackedPlayerName = netMsg.ReadMessage<StringMessage>().value;
-            var message = killMessage.Replace("{victim}", whoAttackedPlayerName);
+            var victimName = netMsg.ReadMessage<StringMessage>().value;
+            var message = killMessage.Replace("{victim}", victimName);
             display.text = message;
             animationTime = 0f;
             animating = true;

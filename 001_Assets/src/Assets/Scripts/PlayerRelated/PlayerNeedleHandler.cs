@@ -30,7 +30,7 @@ namespace Assets.Scripts.PlayerRelated
         [SerializeField]
         private int delayBeforeDeduction = 3;
 
-        private float time;
+        private float nextDeductionTime;
 
         private List<GameObject> needlesInPlayer;
         private int currentNeedleCount;
@@ -59,7 +59,7 @@ namespace Assets.Scripts.PlayerRelated
             sourcePlayer = source;
             weaponName = sourceName;
             contactVelocity = velocity;
-            time = Time.time + timeBeforeNeedleDeduction;
+            nextDeductionTime = Time.time + timeBeforeNeedleDeduction;
 
             if (currentNeedleCount >= needlesRequiredForExplosion)
             {
@@ -70,12 +70,12 @@ namespace Assets.Scripts.PlayerRelated
         //Stuck needles wear off one at a time
         private void Update()
         {
-            if (currentNeedleCount == 0 || Time.time < time)
+            if (currentNeedleCount == 0 || Time.time < nextDeductionTime)
             {
                 return;
             }
 
-            time = Time.time + timeBeforeNeedleDeduction;
+            nextDeductionTime = Time.time + timeBeforeNeedleDeduction;
             currentNeedleCount--;
             if (needlesInPlayer[0] != null)
             {

@@ -12,7 +12,7 @@ namespace Assets.Scripts.PlayerRelated
 
         protected override GameObject SpawnObject()
         {
-            var spawned = (GameObject)Instantiate(prefab, transform.position, transform.rotation);
+            var spawned = Instantiate(prefab, transform.position, transform.rotation);
             NetworkServer.Spawn(spawned);
             return spawned;
         }

@@ -21,9 +21,9 @@ public class SpawnParticleOnDeath : MonoBehaviour
         if (!NetworkClient.active || ShutdownProcessor.shuttingDown) return;
 
         //Spawn the particle at the objects position and rotation
-        GameObject killedTextInstance = (GameObject) Instantiate(particlePrefab,transform.position, transform.rotation);
+        GameObject particleInstance = Instantiate(particlePrefab,transform.position, transform.rotation);
 
         //Destroy the spawned object
-        Destroy(killedTextInstance, destroyTime);
+        Destroy(particleInstance, destroyTime);
     }
 }

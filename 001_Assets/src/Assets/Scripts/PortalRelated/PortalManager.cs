@@ -111,7 +111,7 @@ namespace Assets.Scripts.PortalRelated
             
             //Cache a copy of a random number generator
             System.Random r = new System.Random();
-            var size = (int) newList.Count;
+            var size = newList.Count;
 
             //Generate a random number between 0 and the size of our list - keep in mind that the max is exclusive
             int index = r.Next(0, size);

@@ -129,14 +129,14 @@ namespace Assets.Scripts.Purchasing
 					continue;
 				}
 
-				var projectIdReceipts = new ProductIdReceipt[productIdToReceipt.mapping.Length + 1];
+				var productIdReceipts = new ProductIdReceipt[productIdToReceipt.mapping.Length + 1];
 
 				for (int i = 0; i < productIdToReceipt.mapping.Length; ++i)
 				{
-					projectIdReceipts[i] = productIdToReceipt.mapping[i];
+					productIdReceipts[i] = productIdToReceipt.mapping[i];
 				}
 
-				productIdToReceipt.mapping = projectIdReceipts;
+				productIdToReceipt.mapping = productIdReceipts;
 				var newReceipt = new ProductIdReceipt(product.definition.id, product.receipt);
 				productIdToReceipt.mapping[productIdToReceipt.mapping.Length - 1] = newReceipt;
 			}
@@ -155,12 +155,12 @@ namespace Assets.Scripts.Purchasing
 
 				if (!string.IsNullOrEmpty(equippedProductId))
 				{
-					foreach (var productId in productIdToReceipt.mapping)
+					foreach (var idReceipt in productIdToReceipt.mapping)
 					{
-						if (productId.productId == equippedProductId)
+						if (idReceipt.productId == equippedProductId)
 						{
-							receipts[i].productId = productId.productId;
-							receipts[i].receipt = productId.receipt;
+							receipts[i].productId = idReceipt.productId;
+							receipts[i].receipt = idReceipt.receipt;
 							break;
 						}
 					}

@@ -59,7 +59,7 @@ namespace Assets.Scripts.Store
                 return;
             }
 
-            GameObject itemObject = Instantiate(itemPrefab, Vector2.zero, Quaternion.identity) as GameObject;
+            GameObject itemObject = Instantiate(itemPrefab, Vector2.zero, Quaternion.identity);
             StoreItem item = itemObject.GetComponent<StoreItem>();
 
             itemObject.transform.SetParent(sidebar.ContentContainer);
@@ -115,7 +115,7 @@ namespace Assets.Scripts.Store
                 sidebarScript.Init(containerManager, sidebarManager, container.transform as RectTransform, category);
 
 
-                GameObject item = Instantiate(itemPrefab, Vector2.zero, Quaternion.identity) as GameObject;
+                GameObject item = Instantiate(itemPrefab, Vector2.zero, Quaternion.identity);
                 StoreItem itemScript = item.GetComponent<StoreItem>();
 
                 itemScript.ItemName = defaultName;

@@ -7,7 +7,7 @@ namespace Assets.Scripts.Tutorial
 {
     public class ClientTutorial : MonoBehaviour
     {
-        private const short SpawnTutorialMsgType = 63;
+        public const short SpawnTutorialMsgType = 63;
 
         public static TutorialScript Tutorial { get; private set; }
 

@@ -23,7 +23,7 @@ namespace Assets.Scripts.UITools
         {
             nameInput = GetComponent<InputField>();
 
-            nameInput.onEndEdit.AddListener(a =>
+            nameInput.onEndEdit.AddListener(submittedText =>
             {
                 if (Input.GetKeyDown(KeyCode.Return))
                 {

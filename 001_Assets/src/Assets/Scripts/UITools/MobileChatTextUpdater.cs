@@ -9,14 +9,14 @@ namespace Assets.Scripts.UITools
 
         public void UpdateMobileText(string[] desiredText)
         {
-            int a = 0;
+            int index = 0;
             foreach (string text in desiredText)
             {
-                if (a >= buttons.Length)
+                if (index >= buttons.Length)
                     break;
 
-                buttons[a].SetIndex(a);
-                buttons[a++].SetText(text);
+                buttons[index].SetIndex(index);
+                buttons[index++].SetText(text);
             }
         }
     }

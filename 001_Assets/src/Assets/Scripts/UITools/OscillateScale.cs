@@ -22,9 +22,8 @@ namespace Assets.Scripts.UITools
 
         void Update()
         {
-            float x = curve.Evaluate(time);
-            Vector3 value = new Vector3(x, x, 1.0f);
-            tf.localScale = value;
+            float scale = curve.Evaluate(time);
+            tf.localScale = new Vector3(scale, scale, 1.0f);
             
             time += Time.deltaTime * speed;
 

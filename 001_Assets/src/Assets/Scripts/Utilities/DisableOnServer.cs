@@ -12,11 +12,11 @@ namespace Assets.Scripts.Utilities
         {
             if (NetworkServer.active)
             {
-                foreach (GameObject a in disable)
+                foreach (GameObject go in disable)
                 {
-                    if (a != null)
+                    if (go != null)
                     {
-                        Destroy(a);
+                        Destroy(go);
                     }
                 }
             }

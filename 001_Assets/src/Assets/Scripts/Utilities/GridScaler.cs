@@ -45,9 +45,9 @@ namespace Assets.Scripts.Utilities
                 desiredWidth -= size * (cols - 1);
                 desiredWidth /= cols;
 
-                float desiredX = desiredWidth * aspect;
+                float desiredHeight = desiredWidth * aspect;
 
-                grid.cellSize = new Vector2(desiredWidth, desiredX);
+                grid.cellSize = new Vector2(desiredWidth, desiredHeight);
             }
             else
             {

@@ -8,9 +8,9 @@ namespace Assets.Scripts.Utilities
         private readonly int maxSamples;
         private float sum;
 
-        public RollingAverage(int samples, float initial)
+        public RollingAverage(int sampleCount, float initial)
         {
-            maxSamples = samples < 1 ? 1 : samples;
+            maxSamples = sampleCount < 1 ? 1 : sampleCount;
             for (int i = 0; i < maxSamples; i++)
                 AddSample(initial);
         }

@@ -47,8 +47,7 @@ namespace Assets.Scripts.Vallelio
 
             GameObject prefab = spawnables.First(g => g.ServerPrefab.GetComponent<NetworkIdentity>().assetId.Equals(hash)).ClientPrefab; 
 
-            prefab = (GameObject)GameObject.Instantiate(prefab, position, Quaternion.identity);
-            return prefab;
+            return GameObject.Instantiate(prefab, position, Quaternion.identity);
         }
 
         public void UnspawnHandler(GameObject go)

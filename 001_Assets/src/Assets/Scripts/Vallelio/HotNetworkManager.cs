@@ -155,8 +155,7 @@ namespace Assets.Scripts.Vallelio
             float max = 60f;
             if (boundary != null)
                 max = (boundary.YMax - inset);
-            Vector3 spawnPos = Vector3.zero;
-            spawnPos = UnityEngine.Random.insideUnitCircle * max;
+            Vector3 spawnPos = UnityEngine.Random.insideUnitCircle * max;
             return spawnPos;
         }
 

@@ -164,8 +164,7 @@ namespace Assets.Scripts.Weapons
 
         public float GetPercent()
         {
-            float percent = 0;
-            percent = (float) percentageIndex / (float) ( weapons.List.Count - 1);
+            float percent = (float) percentageIndex / (float) ( weapons.List.Count - 1);
             percent = Mathf.Clamp(percent, 0, 1);
             return percent;
         }
@@ -480,7 +479,7 @@ namespace Assets.Scripts.Weapons
             //Change initial values in gun on gun switching
             ResetHeatVariables();
             //instantiate weapon on player
-            var spawnedWeapon = Instantiate(prefab, childSlot.transform.position, playersBody.rotation) as GameObject;
+            var spawnedWeapon = Instantiate(prefab, childSlot.transform.position, playersBody.rotation);
 
             spawnedWeapon.transform.SetParent(childSlot.transform, true);
             spawnedWeapon.transform.localScale = Vector3.one;

@@ -6,7 +6,7 @@ namespace Assets.Scripts.Developer.RequestProcessors
 {
     public class AnnouncementProcessor : MonoBehaviour, RequestProcessor
     {
-        private const short AnnouncementMsgType = 50;
+        public const short AnnouncementMsgType = 50;
 
         public string Key { get { return "announcement";} }
 

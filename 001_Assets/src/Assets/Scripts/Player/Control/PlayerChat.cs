@@ -54,15 +54,15 @@ namespace Assets.Scripts.Player.Control
             bubble.transform.SetParent(bubbleParent, false);
             var chatBubble = bubble.GetComponent<ChatBubble>();
             var chatEmote = bubble.GetComponentInChildren<ChatEmote>();
-            var sheet = emote.EmoteSpriteSheet != null && emote.EmoteSpriteSheet.Length > 0;
+            var hasSheet = emote.EmoteSpriteSheet != null && emote.EmoteSpriteSheet.Length > 0;
 
             // The prefab overrides the sprite sheet, which overrides the sprite, which overrides the text.
-            chatEmote.Text.gameObject.SetActive(emote.EmotePrefab == null && !sheet && emote.EmoteSprite == null);
-            chatEmote.Image.gameObject.SetActive(emote.EmotePrefab == null && (sheet || emote.EmoteSprite != null));
+            chatEmote.Text.gameObject.SetActive(emote.EmotePrefab == null && !hasSheet && emote.EmoteSprite == null);
+            chatEmote.Image.gameObject.SetActive(emote.EmotePrefab == null && (hasSheet || emote.EmoteSprite != null));
 
             if (emote.EmotePrefab != null)
                 Instantiate(emote.EmotePrefab, chatBubble.EmoteContainer, false);
-            else if (sheet)
+            else if (hasSheet)
                 chatEmote.Image.GetComponent<SpriteAnimation>().Play(emote.EmoteSpriteSheet, bubbleTime, emote.FixedLengthGif);
             else if (emote.EmoteSprite != null)
                 chatEmote.Image.sprite = emote.EmoteSprite;

@@ -12,9 +12,9 @@ namespace Assets.Scripts.PlayerRelated.Equipment
 		[SyncVar(hook = "ChangeHook")]
 		private string currentEquipId;
 
-		public void SetEquipId(string str)
+		public void SetEquipId(string equipId)
 		{
-			currentEquipId = str;
+			currentEquipId = equipId;
 		}
 
 		public string CurrentEquipId { get { return currentEquipId; } }

@@ -38,13 +38,13 @@ namespace Assets.Scripts.Weapons.Types
             for (int j = 0; j < this.barrels.Length; j++)
             {
                 Vector2 position = this.barrels[j].position;
-                Transform t = this.gameObject.GetComponentInParent<GetPlayerVisualTransform>().GetPlayersBodyTransform();
+                Transform bodyTransform = this.gameObject.GetComponentInParent<GetPlayerVisualTransform>().GetPlayersBodyTransform();
 
-                Quaternion orientation = t.rotation;
+                Quaternion orientation = bodyTransform.rotation;
 
                 for (int i = 0; i < this.roundsPerFire; i++)
                 {
-                    GameObject projectile = (GameObject)Instantiate(this.projectile, position, orientation);
+                    GameObject projectile = Instantiate(this.projectile, position, orientation);
 
                     Vector2 upVector = this.transform.up;
                     if (this.hasBulletSpread)
@@ -54,7 +54,7 @@ namespace Assets.Scripts.Weapons.Types
                         upVector = new Vector2(upVector.x + kickx, upVector.y + kicky);
                     }
 
-                    Vector2 v = velocity + this.bulletForce * upVector;
+                    Vector2 projectileVelocity = velocity + this.bulletForce * upVector;
 
                     ProjectileScript script = SetupProjectile(projectile);
                     script.Damage = this.bulletDamage;
@@ -64,10 +64,10 @@ namespace Assets.Scripts.Weapons.Types
 
                     if (this.isBidirectional && j == this.bidirectionalBarrelIndex)
                     {
-                        v = v * -1;
+                        projectileVelocity = projectileVelocity * -1;
                     }
 
-                    send.Velocity = v;
+                    send.Velocity = projectileVelocity;
                     NetworkServer.Spawn(projectile.gameObject);
                 }
             }

@@ -53,12 +53,12 @@ namespace Assets.Scripts.Weapons.Types.ClusterBomb
             for(int i = 0; i < numberOfChildClusters; i++)
             {
                 //Create the clusters baby
-                GameObject f = Instantiate(clusterBabyShell); 
-                f.transform.position = transform.position;
-                f.transform.rotation = transform.rotation;
+                GameObject babyShell = Instantiate(clusterBabyShell); 
+                babyShell.transform.position = transform.position;
+                babyShell.transform.rotation = transform.rotation;
 
                 //Apply player rules
-                ProjectileScript proj = f.GetComponent<ProjectileScript>();
+                ProjectileScript proj = babyShell.GetComponent<ProjectileScript>();
                 proj.SetPlayersNotToCollideWith(hitPlayer, shootingPlayer);
                 proj.AssociatedPlayer = shootingPlayer;
                 proj.AppliedKnockBack = childKnockBack;
@@ -67,22 +67,22 @@ namespace Assets.Scripts.Weapons.Types.ClusterBomb
 
                 // Random Rotation
                 int random = Random.Range(0, 360);
-                f.transform.eulerAngles = new Vector3(0, 0, random);
+                babyShell.transform.eulerAngles = new Vector3(0, 0, random);
 
                 //Randomly change the speed
                 float launchSpeed = Random.Range(minChildLaunchForce, maxChildLaunchForce);
                 //apply the propulsive speed
-                Vector2 propVelocity = f.transform.up * launchSpeed;
+                Vector2 propVelocity = babyShell.transform.up * launchSpeed;
                 //Apply it to the networked bullet sender
-                BulletPositionSend send = f.GetComponent<BulletPositionSend>();
+                BulletPositionSend send = babyShell.GetComponent<BulletPositionSend>();
                 send.Velocity = propVelocity;
 
                 //Randomly Change its time
                 float randomTime = Random.Range(minChildLife, maxChildLife);
                 //Destroy in that time
-                Destroy(f, randomTime);
+                Destroy(babyShell, randomTime);
 
-                NetworkServer.Spawn(f);
+                NetworkServer.Spawn(babyShell);
             }
 
         }

@@ -29,7 +29,7 @@ namespace Assets.Scripts.Weapons.Types.Flail
         private IEnumerator CreateBall()
         {
             yield return 0;
-            GameObject ballInstance = (GameObject) Instantiate(ballPrefab, transform.position + spawnOffset, Quaternion.identity);
+            GameObject ballInstance = Instantiate(ballPrefab, transform.position + spawnOffset, Quaternion.identity);
             ball = ballInstance.GetComponent<FlailBall>();
             ball.Player = Player;
             ball.onHit += Strike;

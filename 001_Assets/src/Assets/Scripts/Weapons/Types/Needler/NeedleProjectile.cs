@@ -64,7 +64,7 @@ namespace Assets.Scripts.Weapons.Types.Needler
         {
             base.OnStartClient();
 
-            if ((bool)this.parent)
+            if (this.parent)
             {
                 this.transform.parent = this.parent.transform.root.GetComponent<GetPlayerVisualTransform>().GetPlayersBodyTransform();
                 this.transform.position = this.transform.parent.position + this.offset;
@@ -77,7 +77,7 @@ namespace Assets.Scripts.Weapons.Types.Needler
         public void SetParentOffset(Vector3 offset)
         {
             this.offset = offset;
-            if ((bool)this.parent)
+            if (this.parent)
             {
                 this.send.ResetVelocity();
                 this.transform.parent = this.parent.transform.root.GetComponent<GetPlayerVisualTransform>().GetPlayersBodyTransform();
@@ -91,7 +91,7 @@ namespace Assets.Scripts.Weapons.Types.Needler
         public void SetParentParent(GameObject parent)
         {
             this.parent = parent;
-            if ((bool)this.parent)
+            if (this.parent)
             {
                 this.send.ResetVelocity();
                 this.transform.parent = this.parent.transform.root.GetComponent<GetPlayerVisualTransform>().GetPlayersBodyTransform();

@@ -15,10 +15,10 @@ namespace Assets.Scripts.Weapons.Types.Pulse
             GameObject pulse = Instantiate(pulsePrefab);
             pulse.transform.position = this.transform.root.position;
             pulse.transform.rotation = this.transform.root.rotation;
-            Pulse p = pulse.GetComponent<Pulse>();
-            p.AssociatedPlayer = this.Player;
-            p.DamageSource = this.DamageSourceName;
-            p.Knockback = this.knockBackApplier;
+            Pulse pulseScript = pulse.GetComponent<Pulse>();
+            pulseScript.AssociatedPlayer = this.Player;
+            pulseScript.DamageSource = this.DamageSourceName;
+            pulseScript.Knockback = this.knockBackApplier;
 
             NetworkServer.Spawn(pulse);
         }

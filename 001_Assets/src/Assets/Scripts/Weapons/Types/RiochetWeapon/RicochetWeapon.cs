@@ -43,8 +43,8 @@ namespace Assets.Scripts.Weapons.Types.RiochetWeapon
             projectile.SpawnsRicochets = true;
             projectile.RicochetShell = RicochetProjectile;
             projectile.NumberOfRicochets = NumberOfChildProjectiles;
-            ProjectileScript p = this.projectile.gameObject.GetComponent<ProjectileScript>();
-            p.SetRicochet(true);
+            ProjectileScript projectileScript = this.projectile.gameObject.GetComponent<ProjectileScript>();
+            projectileScript.SetRicochet(true);
             base.Fire(velocity);
         }
     }
