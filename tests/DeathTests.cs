@@ -39,7 +39,9 @@ namespace Tests
             dynamic shooter = game.OnServer("riley");
             dynamic target = game.OnServer("sam");
             game.OnServer("sam", "PlayerRelated.PlayerHealthManager").TakeDamage(null, "test", 95f, false);
-            target.transform.position = shooter.transform.position + shooter.transform.Find("Body").up * 5f;
+            WeaponArena.Hold(riley, true);
+            WeaponArena.Hold(sam, true);
+            game.Jump(target, shooter.transform.position + shooter.transform.Find("Body").up * 5f);
             riley.Do("hold Mouse0");
             RunUntilDeathScreen(sam, "riley's Pistol");
             riley.Do("release Mouse0");
